@@ -1,0 +1,20 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class ZZHandler : MonoBehaviour {
+
+	public GameObject[] ZZ;
+
+	private IEnumerator Start () {
+		var initTimer = 0.0f;
+		foreach(var G in ZZ) {
+			InitZZ(G);
+			// Waits in scaled time, so a zero time scale stalls remaining objects.
+			yield return new WaitForSeconds(0.2f);
+		}
+	}
+
+	private void InitZZ (GameObject z) {
+	}
+}
