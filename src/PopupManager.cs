@@ -30,7 +30,7 @@ public class PopupManager : MonoBehaviour {
 	/// <param name="Message">Message.</param>
 	/// <param name="Callback">Callback.</param>
 	/// <param name="NoCallback">No callback.</param>
-	public void ShowPopupWithOptions (string Message, System.Action Callback, System.Action NoCallback)
+	public void ShowPopupWithOptions (string Message, System.Action Callback, System.Action NoCallback = null)
 	{
 		MessageLabel.text = Message;
 		YesLabel.text = "Yes";

@@ -891,8 +891,8 @@ public class ProfileUIManager : MonoBehaviour
             Debug.Log(response);
             if (response.Contains("exception"))
             {
-                JSONObject j1 = new JSONObject(response);
-                PopupManager.inst.ShowPopupWithoutOptions(j1["message"].str);
+                JSONObject error = new JSONObject(response);
+                PopupManager.inst.ShowPopupWithoutOptions(error["message"].str);
                 IsPressed = false;
                 
                     CreateCirclePopup.GetComponentInChildren<UIInput>().value = string.Empty;

@@ -1,5 +1,4 @@
 using System.Runtime;
-using System.Runtime.Remoting.Messaging;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +15,11 @@ public class ServiceCall: MonoBehaviour
 	public string SessionToken;
 	public string BaseUrl = string.Empty;
 	public string ApiKey = string.Empty;
+	/// <summary>
+	/// Host and port that the connection check connects to.
+	/// </summary>
+	public string ConnectionHost = "api.gameserver.example";
+	public int ConnectionPort = 80;
 	string mData = string.Empty;
 	ConnectivityTest _con = new ConnectivityTest();
 	float mTime = 0f;
@@ -36,8 +40,8 @@ public class ServiceCall: MonoBehaviour
 		{
 			instance = this;
 		}
-		_con._IP = "api.gameserver.example";
-		_con._port = 80;
+		_con._IP = ConnectionHost;
+		_con._port = ConnectionPort;
 		// CheckVersion returns without calling back when currentVersionIndex is empty, so no
 		// update prompt appears in that case.
 		CheckVersion((result) =>

@@ -1,0 +1,199 @@
+// Stand-in for the Google Play Games plug-in (GooglePlayGames and .BasicApi, .BasicApi.Events, .Android): signs in without a dialog as the account SignInStandIn names.
+using System;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace GooglePlayGames
+{
+    using GooglePlayGames.BasicApi;
+
+    /// <summary>
+    /// Sign-in answers at once, on the caller's stack: success when SignInStandIn.GoogleName is set,
+    /// failure otherwise.
+    /// </summary>
+    public class PlayGamesPlatform : ISocialPlatform
+    {
+        private static PlayGamesPlatform instance;
+
+        private readonly PlayGamesLocalUser user;
+        private string signedInName;
+        private string signedInEmail;
+        private string signedInGender;
+
+        private PlayGamesPlatform()
+        {
+            user = new PlayGamesLocalUser(this);
+        }
+
+        public static bool DebugLogEnabled { get; set; }
+
+        public static PlayGamesPlatform Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new PlayGamesPlatform();
+                }
+                return instance;
+            }
+        }
+
+        public ILocalUser localUser
+        {
+            get { return user; }
+        }
+
+        /// <summary>The configuration registered by InitializeInstance.</summary>
+        internal static PlayGamesClientConfiguration Configuration { get; private set; }
+
+        public static void InitializeInstance(PlayGamesClientConfiguration config)
+        {
+            Configuration = config;
+        }
+
+        /// <summary>Makes Play Games the active social platform (UnityEngine.Social.Active).</summary>
+        public static PlayGamesPlatform Activate()
+        {
+            Social.Active = Instance;
+            return Instance;
+        }
+
+        public void Authenticate(Action<bool> callback)
+        {
+            string name = EngineHost.SignInStandIn.GoogleName;
+            bool success = !string.IsNullOrEmpty(name);
+            if (success)
+            {
+                signedInName = name;
+                signedInEmail = EngineHost.SignInStandIn.GoogleEmail ?? string.Empty;
+                signedInGender = EngineHost.SignInStandIn.GoogleGender ?? string.Empty;
+            }
+            if (callback != null)
+            {
+                callback(success);
+            }
+        }
+
+        public bool IsAuthenticated()
+        {
+            return signedInName != null;
+        }
+
+        /// <summary>The signed-in account's email; null when nobody is signed in.</summary>
+        public string GetUserEmail()
+        {
+            return signedInEmail;
+        }
+
+        public string GetUserDisplayName()
+        {
+            return signedInName ?? string.Empty;
+        }
+
+        /// <summary>SignInStandIn.GoogleImageUrl while signed in (empty when it is not set); null when nobody is signed in.</summary>
+        public string GetUserImageUrl()
+        {
+            if (!IsAuthenticated())
+            {
+                return null;
+            }
+            return EngineHost.SignInStandIn.GoogleImageUrl ?? string.Empty;
+        }
+
+        public void SignOut()
+        {
+            signedInName = null;
+            signedInEmail = null;
+            signedInGender = null;
+        }
+
+        /// <summary>The access token of the signed-in account, as AndroidTokenClient hands it out.</summary>
+        internal string CurrentToken()
+        {
+            string id = EngineHost.SignInStandIn.AccountId("google", signedInName, signedInEmail);
+            return EngineHost.SignInStandIn.MakeToken(EngineHost.SignInStandIn.GooglePrefix, signedInName, signedInEmail, signedInGender, id);
+        }
+    }
+
+    internal class PlayGamesLocalUser : ILocalUser
+    {
+        private readonly PlayGamesPlatform platform;
+
+        internal PlayGamesLocalUser(PlayGamesPlatform platform)
+        {
+            this.platform = platform;
+        }
+
+        public void Authenticate(Action<bool> callback)
+        {
+            platform.Authenticate(callback);
+        }
+    }
+}
+
+namespace GooglePlayGames.BasicApi
+{
+    public struct PlayGamesClientConfiguration
+    {
+        private PlayGamesClientConfiguration(Builder builder)
+        {
+            PermissionRationale = builder.Rationale;
+        }
+
+        internal string PermissionRationale { get; private set; }
+
+        public class Builder
+        {
+            internal string Rationale { get; private set; }
+
+            public Builder WithPermissionRationale(string rationale)
+            {
+                Rationale = rationale;
+                return this;
+            }
+
+            public PlayGamesClientConfiguration Build()
+            {
+                return new PlayGamesClientConfiguration(this);
+            }
+        }
+    }
+}
+
+namespace GooglePlayGames.BasicApi.Events
+{
+    /// <summary>Placeholder: src imports this namespace but uses nothing from it.</summary>
+    public interface IEventsClient
+    {
+    }
+}
+
+namespace GooglePlayGames.Android
+{
+    public class AndroidTokenClient
+    {
+        /// <summary>Status code of a fetch when no Google account is signed in.</summary>
+        private const int SignInRequired = 4;
+
+        /// <summary>
+        /// Answers at once with (0, access token, id token, email) for the signed-in account, or
+        /// (SignInRequired, null, null, null) when nobody is signed in.
+        /// </summary>
+        public static void FetchToken(string scope, string rationale, bool fetchEmail, bool fetchAccessToken, bool fetchIdToken, Action<int, string, string, string> callback)
+        {
+            PlayGamesPlatform platform = PlayGamesPlatform.Instance;
+            if (callback == null)
+            {
+                return;
+            }
+            if (!platform.IsAuthenticated())
+            {
+                callback(SignInRequired, null, null, null);
+                return;
+            }
+            string token = platform.CurrentToken();
+            callback(0, fetchAccessToken ? token : null, fetchIdToken ? token : null, fetchEmail ? platform.GetUserEmail() : null);
+        }
+    }
+}
