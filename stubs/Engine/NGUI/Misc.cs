@@ -9,11 +9,6 @@ public class EventDelegate
 
     private readonly Callback mCallback;
 
-    /// <summary>An empty delegate (as an unset inspector field would hold): Execute does nothing.</summary>
-    public EventDelegate()
-    {
-    }
-
     public EventDelegate(Callback call)
     {
         mCallback = call;

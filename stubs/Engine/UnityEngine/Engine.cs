@@ -155,16 +155,13 @@ namespace EngineHost
             return null;
         }
 
+        /// <summary>A tap, as a finger makes it: pressed, let go, then the click.</summary>
         public static void Click(GameObject go)
         {
             if (go is null) return;
+            go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
             go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        }
-
-        public static void Press(GameObject go, bool down)
-        {
-            if (go is null) return;
-            go.SendMessage("OnPress", down, SendMessageOptions.DontRequireReceiver);
         }
 
         /// <summary>True for a type defined in the stand-ins' assembly (engine, NGUI, plug-ins).</summary>

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+// Runs the start (example/) as a player would: the game server stand-in on a free port in this process, the
+// example in its own process reading the action lines, and what it printed handed back to the test.
+public sealed class Play : IDisposable
+{
+	public const string ApiKey = "test-api-key";
+	public readonly GameServer.Server Server;
+	public readonly string DataFolder;
+	public string Output = string.Empty;
+
+	public Play(int version = 1, bool forceUpdate = false)
+	{
+		Server = new GameServer.Server(GameServer.Server.FreePort(), ApiKey, version, forceUpdate);
+		Server.Start();
+		DataFolder = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataFolder);
+	}
+
+	/// <summary>
+	/// Starts the game (again, on the same data folder) and plays the given lines; returns what it printed.
+	/// </summary>
+	public string Run(string extraOptions, params string[] lines)
+	{
+		string example = Path.Combine(Path.GetDirectoryName(typeof(Play).Assembly.Location), "Example.dll");
+		ProcessStartInfo start = new ProcessStartInfo("dotnet")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false,
+		};
+		start.Arguments = "\"" + example + "\" --server http://127.0.0.1:" + Server.Port + "/ --apikey " + ApiKey
+			+ " --data \"" + DataFolder + "\" " + extraOptions;
+		using (Process process = Process.Start(start))
+		{
+			process.StandardInput.Write(string.Join("\n", lines) + "\n");
+			process.StandardInput.Close();
+			System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
+			Output = process.StandardOutput.ReadToEnd();
+			Assert.True(process.WaitForExit(120000), "the game did not end");
+			Output += error.Result;
+		}
+		return Output;
+	}
+
+	public string Run(params string[] lines)
+	{
+		return Run(string.Empty, lines);
+	}
+
+	public void Dispose()
+	{
+		Server.Stop();
+		try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+	}
+}
