@@ -77,7 +77,7 @@ public static class Program
 			case "type":
 				{
 					string[] target = words[1].Split('.');
-					UIInput input = (UIInput)Member(SceneComponent(target[0]), target[1]);
+					UIInput input = words[1].Contains('/') ? Scene.Find(words[1]).GetComponent<UIInput>() : (UIInput)Member(SceneComponent(target[0]), target[1]);
 					input.value = words.Length > 2 ? words[2] : string.Empty;
 					Engine.Frame();
 					break;
@@ -129,10 +129,12 @@ public static class Program
 	/// </summary>
 	static void Show()
 	{
-		foreach (GameObject o in Engine.AllObjects().Where(o => o.activeInHierarchy).ToList())
+		foreach (GameObject o in Engine.AllObjects().Where(Visible).ToList())
 		{
 			UIInput input = o.GetComponents<UIInput>().FirstOrDefault();
 			UILabel label = o.GetComponents<UILabel>().FirstOrDefault();
+			UISprite sprite = o.GetComponents<UISprite>().FirstOrDefault();
+			UITexture texture = o.GetComponents<UITexture>().FirstOrDefault();
 			if (input != null)
 			{
 				Engine.Print("[" + Scene.PathOf(o) + "] " + input.value);
@@ -141,12 +143,39 @@ public static class Program
 			{
 				Engine.Print("[" + Scene.PathOf(o) + "] " + label.text);
 			}
+			else if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName))
+			{
+				Engine.Print("[" + Scene.PathOf(o) + "] sprite " + sprite.spriteName);
+			}
+			else if (texture != null && texture.mainTexture != null)
+			{
+				Engine.Print("[" + Scene.PathOf(o) + "] picture " + texture.mainTexture.name);
+			}
 		}
+	}
+
+	/// <summary>
+	/// On screen: active, and neither it nor a parent faded out or shrunk to nothing.
+	/// </summary>
+	static bool Visible(GameObject o)
+	{
+		if (!o.activeInHierarchy)
+		{
+			return false;
+		}
+		for (Transform t = o.transform; t != null; t = t.parent)
+		{
+			if (t.localScale.x == 0 || t.GetComponents<UIRect>().Any(r => r.alpha <= 0))
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	static Component SceneComponent(string typeName, bool required = true)
 	{
-		foreach (GameObject o in Engine.AllObjects())
+		foreach (GameObject o in Engine.AllObjects().OrderBy(o => !o.activeInHierarchy))
 		{
 			foreach (Component c in o.GetComponents<Component>())
 			{

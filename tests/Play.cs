@@ -54,6 +54,18 @@ public sealed class Play : IDisposable
 		return Run(string.Empty, lines);
 	}
 
+	/// <summary>
+	/// An account that signed up before the test, registered through the server's own route.
+	/// </summary>
+	public void AddUser(string username, string password, string firstName, string email, string dateOfBirth = "1-1-1990", string parentEmail = "")
+	{
+		Server.Handle("user", new System.Collections.Generic.Dictionary<string, string>
+		{
+			{ "apikey", ApiKey }, { "Username", username }, { "Password", password }, { "Email", email },
+			{ "Firstname", firstName }, { "Lastname", "Tester" }, { "DOB", dateOfBirth }, { "ParentEmail", parentEmail }, { "Gender", "" },
+		});
+	}
+
 	public void Dispose()
 	{
 		Server.Stop();
