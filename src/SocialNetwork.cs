@@ -106,14 +106,16 @@ public class SocialNetwork : MonoBehaviour
 						try
 						{
 							// A one-word name has no index 1. The exception is caught, and
-							// "lastName" is then missing from values.
+							// "lastName" is then left empty.
 							values.Add("lastName", localUserName.Split(new string[] { " " }, StringSplitOptions.None)[1]);
 						}
 						catch (Exception e)
 						{
 							Debug.LogError("Last name not found");
+							values.Add("lastName", string.Empty);
 						}
 						values.Add("email", arg4);
+						values.Add("id", PlayGamesPlatform.Instance.GetUserId());
 
 						// An empty currEmailSocial means no account was preselected. Otherwise the
 						// Google email must match it, or the flow stops and the preselection is

@@ -1601,6 +1601,7 @@ public class UIController : MonoBehaviour
                         Debug.LogError(e.Message);
                     }
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;
@@ -1673,6 +1674,7 @@ public class UIController : MonoBehaviour
                     }
                     GoogleTracking.LogScreen("Home Screen");
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;
@@ -1784,6 +1786,7 @@ public class UIController : MonoBehaviour
                         Debug.LogError(e.Message);
                     }
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;
@@ -1855,6 +1858,7 @@ public class UIController : MonoBehaviour
                     }
                     GoogleTracking.LogScreen("Home Screen");
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;
@@ -1983,6 +1987,7 @@ public class UIController : MonoBehaviour
                         Debug.LogError(e.Message);
                     }
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;
@@ -2178,6 +2183,7 @@ public class UIController : MonoBehaviour
                     }
                     GoogleTracking.LogScreen("Home Screen");
                     CheckLoginTime();
+                    ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                     TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                     _b.style = UITweener.Style.Once;
                     _b.from = 1f;

@@ -86,6 +86,12 @@ namespace GooglePlayGames
             return signedInEmail;
         }
 
+        /// <summary>The signed-in account's id (the one its access token carries); null when nobody is signed in.</summary>
+        public string GetUserId()
+        {
+            return signedInName == null ? null : EngineHost.SignInStandIn.AccountId("google", signedInName, signedInEmail);
+        }
+
         public string GetUserDisplayName()
         {
             return signedInName ?? string.Empty;
