@@ -296,8 +296,13 @@ namespace Facebook.Unity
             }
         }
 
+        /// <summary>Ends the session; prints the sign-out when a session was open.</summary>
         public static void LogOut()
         {
+            if (IsLoggedIn)
+            {
+                EngineHost.Engine.Print("Facebook: logged out");
+            }
             AccessToken.CurrentAccessToken = null;
             account = null;
             granted = new HashSet<string>();

@@ -107,8 +107,13 @@ namespace GooglePlayGames
             return EngineHost.SignInStandIn.GoogleImageUrl ?? string.Empty;
         }
 
+        /// <summary>Ends the session; prints the sign-out when someone was signed in.</summary>
         public void SignOut()
         {
+            if (IsAuthenticated())
+            {
+                EngineHost.Engine.Print("Google Play Games: signed out");
+            }
             signedInName = null;
             signedInEmail = null;
             signedInGender = null;
