@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Xunit;
+
+// Facebook and Google sign-in, sign-up, sharing and sign-out, through the sign-in stand-ins.
+public class SocialTests
+{
+	const string Ann = "--facebook \"Ann Lee,ann@example.com,female\"";
+	const string Bob = "--google \"Bob Stone,bob@example.com,male\"";
+	static readonly string[] Start = { "tap UIController.OnKnockPressed", "wait 3", "tap UIController.OnYesPressed", "wait 2" };
+	static readonly string[] NewPlayer = { "tap UIController.OnKnockPressed", "wait 3", "tap UIController.OnNoPressed", "wait 2",
+		"tap UI/Welcome/Instructions/AgreeToTerms", "tap UIController.HideInstruction", "wait 1" };
+	static readonly string[] SignUpAsIndividual = { "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnSetDatePressed", "wait 2",
+		"tap UIController.OnIndividualPressed", "wait 4" };
+
+	static string[] Lines(params string[][] parts)
+	{
+		return parts.SelectMany(p => p).ToArray();
+	}
+
+	static User Stored(Play play, string email)
+	{
+		lock (play.Server.Sync)
+		{
+			return play.Server.Users.SingleOrDefault(u => u.Email == email);
+		}
+	}
+
+	static string SavedProfiles(Play play)
+	{
+		return File.ReadAllText(Path.Combine(play.DataFolder, "PlayerPrefs.json"));
+	}
+
+	[Fact]
+	public void FacebookSignInOfAKnownAccountGreetsItAndSavesItsTile()
+	{
+		using (Play play = new Play())
+		{
+			play.AddUser("ann", "secret1", "Ann", "ann@example.com");
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 4" }));
+			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
+			Assert.Contains("Ann:ann@example.com:fb", SavedProfiles(play));
+		}
+	}
+
+	[Fact]
+	public void FacebookSignInOfAnUnknownAccountSignsItUpAndPlayWorks()
+	{
+		using (Play play = new Play())
+		{
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 2" }, SignUpAsIndividual, new[] {
+				"tap UIController.OnPlayPressed", "wait 8", "tap GameController.DisableSpotMeTutorial", "wait 3",
+				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlaySpotMePressed", "wait 10" }));
+			Assert.Contains("Would you like to sign up?", output);
+			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
+			// The level screen lists SpotMe's levels from the new user's level data: only level 1 open.
+			Assert.Contains("Error: True\nError: False", output);
+			Assert.DoesNotContain("Exception", output);
+			User ann = Stored(play, "ann@example.com");
+			Assert.Equal("Lee", ann.LastName);
+			Assert.NotEmpty(ann.FacebookId);
+			Assert.Equal(new DateTime(1995, 1, 1), ann.DateOfBirth);
+		}
+	}
+
+	[Fact]
+	public void GoogleSignsUpAnUnknownAccountOnYesOnlyThenSignsItIn()
+	{
+		using (Play play = new Play())
+		{
+			string[] google = { "tap UIController.OnGoogleLoginPressed", "wait 2" };
+			play.Run(Bob, Lines(Start, google, new[] { "tap Popup/Window/YesNo/No", "wait 1" }));
+			Assert.Null(Stored(play, "bob@example.com"));
+			Assert.Contains("WelcomeHeading: Welcome \nBob", play.Run(Bob, Lines(Start, google, SignUpAsIndividual)));
+			Assert.NotEmpty(Stored(play, "bob@example.com").GoogleId);
+			Assert.Contains("WelcomeHeading: Welcome \nBob", play.Run(Bob, Lines(Start, google, new[] { "wait 4" })));
+			Assert.Contains("Bob:bob@example.com:google", SavedProfiles(play));
+		}
+	}
+
+	[Fact]
+	public void TheSocialSignUpScreenRegistersWithTheChosenDateOfBirth()
+	{
+		using (Play play = new Play())
+		{
+			string[] year = { "type UI/Welcome/DOB/Year/Value 1990", "tap UIController.OnSetDatePressed", "wait 2", "tap UIController.OnIndividualPressed", "wait 2" };
+			string output = play.Run(Ann, Lines(NewPlayer, year, new[] { "tap UIController.OnFacebookSignUpPressed", "wait 4" }));
+			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
+			output = play.Run(Bob, Lines(NewPlayer, year, new[] { "tap UIController.OnGoogleSignUpPressed", "wait 4" }));
+			Assert.Contains("WelcomeHeading: Welcome \nBob", output);
+			Assert.Equal(new DateTime(1990, 1, 1), Stored(play, "ann@example.com").DateOfBirth);
+			Assert.Equal(new DateTime(1990, 1, 1), Stored(play, "bob@example.com").DateOfBirth);
+		}
+	}
+
+	[Fact]
+	public void AChildSignsUpWithGoogleUnderTheParentsEmail()
+	{
+		using (Play play = new Play())
+		{
+			string output = play.Run("--google \"Eli,eli@example.com,male\"", Lines(NewPlayer, new[] {
+				"type UI/Welcome/DOB/Year/Value 2014", "tap UIController.OnSetDatePressed", "wait 2",
+				"tap UIController.OnGoogleSignUpPressed", "wait 2", "tap UIController.OnAfterFbChildSignUpPressed", "tap Popup/Window/Ok", "wait 1",
+				"type UIController.AfterFbChildPatentEmail mum@example.com", "tap UIController.OnAfterFbChildSignUpPressed", "wait 4" }));
+			Assert.Contains("Please enter parent's email id!", output);
+			Assert.Contains("WelcomeHeading: Welcome \nEli", output);
+			User eli = Stored(play, "eli@example.com");
+			Assert.Equal("mum@example.com", eli.ParentEmail);
+			Assert.Matches("^[0-9A-F]{48}$", eli.Password);
+			Assert.Equal(new DateTime(2014, 1, 1), eli.DateOfBirth);
+		}
+	}
+
+	[Fact]
+	public void SavedSocialTilesSignInThroughTheirService()
+	{
+		using (Play play = new Play())
+		{
+			play.AddUser("ann", "secret1", "Ann", "ann@example.com");
+			play.AddUser("bob", "secret1", "Bob", "bob@example.com");
+			File.WriteAllText(Path.Combine(play.DataFolder, "PlayerPrefs.json"),
+				"{\"LoginData\":\"[{\\\"Data\\\":\\\"Ann:ann@example.com:fb\\\"},{\\\"Data\\\":\\\"Bob:bob@example.com:google\\\"}]\"}");
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[0]", "wait 4" }));
+			Assert.Contains("Facebook Sign In Screen", output);
+			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
+			output = play.Run(Bob, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 4" }));
+			Assert.Contains("Google Sign In Screen", output);
+			Assert.Contains("WelcomeHeading: Welcome \nBob", output);
+		}
+	}
+
+	[Fact]
+	public void SharingACircleListPostsItToFacebook()
+	{
+		using (Play play = new Play())
+		{
+			play.AddUser("ann", "secret1", "Ann", "ann@example.com");
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 4",
+				"tap ProfileUIManager.OnLeaderboardPressed", "wait 2", "tap ProfileUIManager.ShareonFB", "wait 1" }));
+			Assert.Matches("Facebook share: https://\\S+ \\| \\S+ \\| Top Circles", output);
+			Assert.Contains("Message: Posted Successfully", output);
+		}
+	}
+
+	[Fact]
+	public void SteppingBackFromASocialSignUpSignsOutOfBothServices()
+	{
+		using (Play play = new Play())
+		{
+			string output = play.Run(Ann + " " + Bob, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2",
+				"tap UIController.OnBackPressed", "wait 2", "tap UIController.OnYesPressed", "wait 2",
+				"tap UIController.OnGoogleLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnBackPressed", "wait 2" }));
+			Assert.Contains("Facebook: logged out", output);
+			Assert.Contains("Google Play Games: signed out", output);
+		}
+	}
+}
