@@ -86,6 +86,12 @@ namespace GooglePlayGames
             return signedInEmail;
         }
 
+        /// <summary>The signed-in account's id (the one its access token carries); null when nobody is signed in.</summary>
+        public string GetUserId()
+        {
+            return signedInName == null ? null : EngineHost.SignInStandIn.AccountId("google", signedInName, signedInEmail);
+        }
+
         public string GetUserDisplayName()
         {
             return signedInName ?? string.Empty;
@@ -101,8 +107,13 @@ namespace GooglePlayGames
             return EngineHost.SignInStandIn.GoogleImageUrl ?? string.Empty;
         }
 
+        /// <summary>Ends the session; prints the sign-out when someone was signed in.</summary>
         public void SignOut()
         {
+            if (IsAuthenticated())
+            {
+                EngineHost.Engine.Print("Google Play Games: signed out");
+            }
             signedInName = null;
             signedInEmail = null;
             signedInGender = null;
