@@ -75,7 +75,7 @@ public static partial class Scene
 			OnTap(Obj("Pencil", slot), root, "OnPencilPressed");
 			profile.UserCircles.Add(circle);
 		}
-		profile.CreateCircleBtn = Obj("CreateButton", circles);
+		profile.CreateCircleBtn = Button("CreateButton", circles, root, "OnCreateNewCircle", "Create circle");
 		profile.InsideCircleIndicator = Obj("Invites", circles, false);
 		Label("Count", profile.InsideCircleIndicator);
 

@@ -960,7 +960,7 @@ public class ProfileUIManager : MonoBehaviour
 
                 // Without a family circle in the list, a placeholder Family entry is added, using
                 // " " as its id.
-                if (!circleType.Contains("Family "))
+                if (!circleType.Contains("Family"))
                 {
                     circleNames.Add("Family");
                     circleId.Add(" ");

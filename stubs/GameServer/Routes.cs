@@ -231,7 +231,27 @@ namespace GameServer
                 Created = DateTime.UtcNow,
             };
             Users.Add(u);
+            JoinFamily(u);
             return u;
+        }
+
+        /// <summary>A parent and the children who signed up with the parent's email share a family circle (type "1").</summary>
+        void JoinFamily(User u)
+        {
+            User parent = u.ParentEmail.Length > 0 ? FindByEmail(u.ParentEmail) : u;
+            List<User> kin = parent == null || parent.Email.Length == 0 ? new List<User>()
+                : Users.Where(x => x == parent || string.Equals(x.ParentEmail, parent.Email, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (kin.Count < 2)
+            {
+                return;
+            }
+            CircleRecord family = Circles.FirstOrDefault(c => c.IsFamily && c.Members.Contains(parent));
+            if (family == null)
+            {
+                family = new CircleRecord { Id = Circles.Count == 0 ? 1 : Circles.Max(c => c.Id) + 1, Name = "Family", Type = "1", Owner = parent, Created = DateTime.UtcNow };
+                Circles.Add(family);
+            }
+            family.Members.AddRange(kin.Where(k => !family.Members.Contains(k)));
         }
 
         static string DisplayName(User u)
@@ -885,9 +905,7 @@ namespace GameServer
         // ------------------------------------------------------------------ circles
 
         /// <summary>
-        /// circle/TotalUserCircle — the user's circles, family first. circleId is a string here. A family circle's type is
-        /// "Family " with a trailing space: the client adds a "Family" placeholder unless it finds exactly that text, and
-        /// would put a second copy in the family slot for "Family".
+        /// circle/TotalUserCircle — the user's circles, family first. circleId is a string here; a family circle's type is "Family".
         /// </summary>
         Reply ListCircles(string param, Dictionary<string, string> form)
         {
@@ -903,7 +921,7 @@ namespace GameServer
                 {
                     ["circleId"] = c.Id.ToString(CultureInfo.InvariantCulture),
                     ["circleName"] = c.Name,
-                    ["circleType"] = c.IsFamily ? "Family " : "Friends",
+                    ["circleType"] = c.IsFamily ? "Family" : "Friends",
                 });
             }
             return Json(list);
