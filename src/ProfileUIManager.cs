@@ -1257,13 +1257,13 @@ public class ProfileUIManager : MonoBehaviour
         {
             firstTempName = CurrentLoggedInUser.firstName;
         }
-        // A profile with no gender is sent as "M".
+        // A profile with no gender defaults to "M" here; the gender sent is the toggles' one.
         if (string.IsNullOrEmpty(CurrentLoggedInUser.gender))
         {
             // By default assigning to male if empty
             CurrentLoggedInUser.gender = "M";
         }
-        ServiceCall.UpdateProfile(fName, lName, cityName, schoolName, className, CurrentLoggedInUser.gender, (string response) =>
+        ServiceCall.UpdateProfile(fName, lName, cityName, schoolName, className, getGender, (string response) =>
         {
             Debug.Log(response);
                 if (response.Contains("exception"))
