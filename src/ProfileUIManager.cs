@@ -2291,7 +2291,7 @@ public class ProfileUIManager : MonoBehaviour
 
         tx.Apply();
 
-        UserImage.GetComponent<MeshRenderer>().materials[0].SetTexture("_MainTex", tx);
+        UserImage.mainTexture = tx;
         // Subtracts 90 degrees from the current rotation, so each picked photo turns the image a
         // further quarter-turn on top of whatever rotation it already had.
         UserImage.transform.localEulerAngles -= new Vector3(0f, 0f, 90f);
@@ -2300,9 +2300,9 @@ public class ProfileUIManager : MonoBehaviour
         // number. For example, y = 200 with a 600x800 source gives x = (int)(200 * 0.75) = 150.
         temp.x = (int)(temp.y * ((float)tex.width / (float)tex.height));
         UserImage.transform.localScale = temp;
-        // The full source texture is saved here, not the square crop. The file is named after the
+        // The square crop is saved. The file is named after the
         // first name, so two profiles with the same first name write to the same file.
-        string path = SaveImageInSystem(tex, CurrentLoggedInUser.firstName);
+        string path = SaveImageInSystem(tx, CurrentLoggedInUser.firstName);
         ClosePanelOnly(PhotoOptions);
         // LoginUserImage is a JSON object that maps a first name to its saved image path. It is
         // created on first use and extended after that.
