@@ -154,16 +154,16 @@ public class ProfileUIManager : MonoBehaviour
                     UIController.instance.IsChild = true;
                 }
                 GetUserLevelDetails(j1);
+                if (j1.GetField("email") != null)
+                {
+                    CurrentLoggedInUser.emailID = j1.GetField("email").str;
+                }
                 if (UIController.instance.IsParent)
                 {                  
                     PopupManager.inst.ShowPopupWithOptions("Do you want to add your child?", () =>
                     {
                         OnAddChildPressed();
                     }, null);
-                    if (j1.GetField("email") != null)
-                    {
-                        CurrentLoggedInUser.emailID = j1.GetField("email").str;
-                    }
                 }
                 else
                 {
