@@ -187,10 +187,12 @@ public static partial class Scene
 		GameObject reports = Panel("Reports", root, false, 0f);
 		profile.ReportPanel = reports;
 		profile.OptionReport = Panel("Options", reports, true);
+		Button("Overall", profile.OptionReport, root, "OnOverallPressed", "Overall");
+		Button("GameWise", profile.OptionReport, root, "OnGameWisePressed", "Game-wise");
 		profile.GamesReport = Panel("GameWise", reports, true, 0f);
 		foreach (string game in GameNames)
 		{
-			OnTap(Obj(game, profile.GamesReport), root, "OnGamePressed");
+			Button(game, profile.GamesReport, root, "OnGamePressed", game);
 		}
 		profile.MainReports = Panel("Skills", reports, true, 0f);
 		profile.GamelabelReports = Label("Heading", profile.MainReports);
@@ -199,6 +201,7 @@ public static partial class Scene
 		profile.Dashes = new GameObject[5];
 		SkillRows(profile.MainReports, root, profile.SkillName, profile.SkillBadge, profile.Dashes);
 		profile.BadgeDesc = Panel("BadgeHelp", reports, false, 0f);
+		Label("Text", profile.BadgeDesc, "Badges go from Level 1 to Level 5");
 	}
 
 	/// <summary>Skill0..n rows: a Name label (tapped for its description), a Badge and a Dash.</summary>
@@ -210,7 +213,7 @@ public static partial class Scene
 			names[i] = Label("Name", row);
 			OnTap(names[i].gameObject, handler, "OnSkillPressed");
 			badges[i] = Add<UITexture>(Obj("Badge", row));
-			dashes[i] = Obj("Dash", row, false);
+			dashes[i] = Label("Dash", row, "-", false).gameObject;
 		}
 	}
 

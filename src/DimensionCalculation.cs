@@ -147,7 +147,7 @@ public class DimensionCalculation
             }
             else
             {
-                result = (((((decimal)Score / (decimal)LevelTopScore)) * (dims[i].LevelPercentages[LevelID-1]/dims[i].LevelPercentages[LevelID-1])) * 100);
+                result = (((((decimal)Score / (decimal)LevelTopScore)) * (dims[i].LevelPercentages[LevelID-1] == 0 ? 0 : 1)) * 100);
             }
             returnDims.Add(dims[i].CurrentDimension.ToString(), result);
         }
@@ -179,8 +179,8 @@ public class DimensionCalculation
                     totalLevelPercentages+=dims[i].LevelPercentages[j];
                 }
                 // Dividing by the weight sum keeps the result on a 0 to 100 scale when every Score
-                // is at most its LevelTopScore.
-                result = (result / totalLevelPercentages)*100;
+                // is at most its LevelTopScore. A skill no level weighs comes out 0.
+                result = totalLevelPercentages == 0 ? 0 : (result / totalLevelPercentages)*100;
             }
             else
             {
@@ -188,7 +188,7 @@ public class DimensionCalculation
                     result += ((decimal)Score[j] / (decimal)LevelTopScore[j])*dims[i].LevelPercentages[j];
                     totalLevelPercentages+=dims[i].LevelPercentages[j];
                 }
-                result = (result / totalLevelPercentages)*100;
+                result = totalLevelPercentages == 0 ? 0 : (result / totalLevelPercentages)*100;
             }
             returnDims.Add(dims[i].CurrentDimension.ToString(), result);
         }

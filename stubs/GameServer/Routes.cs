@@ -799,8 +799,8 @@ namespace GameServer
 
         /// <summary>
         /// The skill percentages (0..100) of one game, by the project's DimensionCalculation, from the user's best
-        /// score of each level against the best score anyone made on it. Zeros while the calculation throws (it divides
-        /// by the top score of levels that nobody has played yet).
+        /// score of each level against the best score anyone made on it (1 for a level nobody has scored on yet, as the
+        /// calculation divides by it).
         /// </summary>
         Dictionary<string, decimal> SkillPercentages(User u, int game)
         {
@@ -809,21 +809,9 @@ namespace GameServer
             for (int l = 1; l <= 4; l++)
             {
                 mine[l - 1] = Scores.Where(s => s.User == u && s.GameId == game && s.LevelId == l).Select(s => s.Score).DefaultIfEmpty(0).Max();
-                top[l - 1] = Scores.Where(s => s.GameId == game && s.LevelId == l).Select(s => s.Score).DefaultIfEmpty(0).Max();
+                top[l - 1] = Math.Max(1, Scores.Where(s => s.GameId == game && s.LevelId == l).Select(s => s.Score).DefaultIfEmpty(0).Max());
             }
-            try
-            {
-                return new DimensionCalculation().GetGamePercentage(game, mine, top);
-            }
-            catch (Exception)
-            {
-                Dictionary<string, decimal> zeros = new Dictionary<string, decimal>();
-                foreach (Dimension.Dimensions d in Enum.GetValues(typeof(Dimension.Dimensions)))
-                {
-                    zeros[d.ToString()] = 0m;
-                }
-                return zeros;
-            }
+            return new DimensionCalculation().GetGamePercentage(game, mine, top);
         }
 
         /// <summary>{"eyeMovement":0.6625,...}: camelCase dimension names, fractions (the client multiplies by 100).</summary>
