@@ -2291,7 +2291,7 @@ public class ProfileUIManager : MonoBehaviour
 
         tx.Apply();
 
-        UserImage.mainTexture = tx;
+        UserImage.GetComponent<MeshRenderer>().materials[0].SetTexture("_MainTex", tx);
         // Subtracts 90 degrees from the current rotation, so each picked photo turns the image a
         // further quarter-turn on top of whatever rotation it already had.
         UserImage.transform.localEulerAngles -= new Vector3(0f, 0f, 90f);
