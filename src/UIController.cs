@@ -2442,8 +2442,13 @@ public class UIController : MonoBehaviour
         _a.to = 0f;
         _a.ResetToBeginning();
         _a.Play();
+        // A parent adding children gets the add-child form for each date.
+        if (IsAddingChild)
+        {
+            Invoke("OpenAddChildScreen", _a.duration);
+        }
         // Social sign-ups skip the age check and always get the account type choice.
-        if (IsSocialSignUp_fb || IsSocialSignUp_gp)
+        else if (IsSocialSignUp_fb || IsSocialSignUp_gp)
         {
             Invoke("OpenIndiSelection", _a.duration);
             GoogleTracking.LogScreen("Individual Selection Screen");
@@ -3033,6 +3038,8 @@ public class UIController : MonoBehaviour
                                      }
                                      else
                                      {
+                                         ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                         ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
 
                                          // The saved list is read before DeleteAll so the new
                                          // profile is appended to it. DeleteAll also clears every
@@ -3129,6 +3136,8 @@ public class UIController : MonoBehaviour
                                         }
                                         else
                                         {
+                                            ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                            ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                                             TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                                             _b.style = UITweener.Style.Once;
                                             _b.from = 1f;

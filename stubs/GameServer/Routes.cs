@@ -342,7 +342,7 @@ namespace GameServer
             {
                 AddUser(Get(c, "Username"), Get(c, "Email"), Get(c, "Password"), Get(c, "Firstname"), Get(c, "Lastname"), Get(c, "DOB"), Get(c, "Gender"), p.Email);
             }
-            return Bare(true);
+            return JsonString(NewSession(p));
         }
 
         static string Get(Dictionary<string, string> d, string key)
