@@ -284,6 +284,7 @@ public static partial class Scene
 		for (int i = 0; i < ui.creditPanels.Length; i++)
 		{
 			ui.creditPanels[i] = Panel("Credits" + (i + 1), welcome, true, 0f);
+			Label("Text", ui.creditPanels[i], "Credits " + (i + 1));
 		}
 
 		ui.SignIn = Panel("SignIn", welcome, false, 0f);
@@ -304,7 +305,10 @@ public static partial class Scene
 
 		ui.Gender = Panel("Gender", welcome, false, 0f);
 		ui.IndiSelectionScreen = Panel("IndiSelection", welcome, false, 0f);
+		Button("Parent", ui.IndiSelectionScreen, root, "OnParentPressed", "Parent");
+		Button("Individual", ui.IndiSelectionScreen, root, "OnIndividualPressed", "Individual");
 		ui.SocialLogin = Panel("SocialLogin", welcome, false, 0f);
+		Button("SignUp", ui.SocialLogin, root, "OnSignUpPressed", "Sign up");
 
 		ui.ParentSignUp = Panel("ParentSignUp", welcome, false, 0f);
 		ui.ParentFirstName = Input("FirstName", ui.ParentSignUp);
