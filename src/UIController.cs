@@ -1168,6 +1168,7 @@ public class UIController : MonoBehaviour
     {
         ForgotPasswordPanel.SetActive(false);
         SignIn.SetActive(true);
+        currPanel = SignIn;
         TweenAlpha _a = SignIn.GetComponent<TweenAlpha>();
         _a.style = UITweener.Style.Once;
         _a.from = 0f;
