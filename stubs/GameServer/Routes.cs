@@ -302,7 +302,7 @@ namespace GameServer
             return JsonString(NewSession(u));
         }
 
-        /// <summary>user/parentchildregistration — a parent and their children in one JSON form field, all or none.</summary>
+        /// <summary>user/parentchildregistration — a parent and their children in one JSON form field, all or none; the answer is the parent's session token.</summary>
         Reply RegisterParent(string param, Dictionary<string, string> form)
         {
             Dictionary<string, string> parent;
