@@ -1168,6 +1168,7 @@ public class UIController : MonoBehaviour
     {
         ForgotPasswordPanel.SetActive(false);
         SignIn.SetActive(true);
+        currPanel = SignIn;
         TweenAlpha _a = SignIn.GetComponent<TweenAlpha>();
         _a.style = UITweener.Style.Once;
         _a.from = 0f;
@@ -2448,8 +2449,13 @@ public class UIController : MonoBehaviour
         _a.to = 0f;
         _a.ResetToBeginning();
         _a.Play();
+        // A parent adding children gets the add-child form for each date.
+        if (IsAddingChild)
+        {
+            Invoke("OpenAddChildScreen", _a.duration);
+        }
         // Social sign-ups skip the age check and always get the account type choice.
-        if (IsSocialSignUp_fb || IsSocialSignUp_gp)
+        else if (IsSocialSignUp_fb || IsSocialSignUp_gp)
         {
             Invoke("OpenIndiSelection", _a.duration);
             GoogleTracking.LogScreen("Individual Selection Screen");
@@ -3039,6 +3045,8 @@ public class UIController : MonoBehaviour
                                      }
                                      else
                                      {
+                                         ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                         ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
 
                                          // The saved list is read before DeleteAll so the new
                                          // profile is appended to it. DeleteAll also clears every
@@ -3135,6 +3143,8 @@ public class UIController : MonoBehaviour
                                         }
                                         else
                                         {
+                                            ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                            ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                                             TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                                             _b.style = UITweener.Style.Once;
                                             _b.from = 1f;

@@ -322,7 +322,7 @@ namespace GameServer
             return JsonString(NewSession(u));
         }
 
-        /// <summary>user/parentchildregistration — a parent and their children in one JSON form field, all or none.</summary>
+        /// <summary>user/parentchildregistration — a parent and their children in one JSON form field, all or none; the answer is the parent's session token.</summary>
         Reply RegisterParent(string param, Dictionary<string, string> form)
         {
             Dictionary<string, string> parent;
@@ -362,7 +362,7 @@ namespace GameServer
             {
                 AddUser(Get(c, "Username"), Get(c, "Email"), Get(c, "Password"), Get(c, "Firstname"), Get(c, "Lastname"), Get(c, "DOB"), Get(c, "Gender"), p.Email);
             }
-            return Bare(true);
+            return JsonString(NewSession(p));
         }
 
         static string Get(Dictionary<string, string> d, string key)
