@@ -177,7 +177,7 @@ public static partial class Scene
 		game.designAlpha = set.design.GetComponent<TweenAlpha>();
 		game.TimerLabel = set.timer;
 		game.CenterText = Label("Word", set.game);
-		Add<TweenAlpha>(game.CenterText.gameObject);
+		Add<TweenAlpha>(game.CenterText.gameObject).duration = 0.5f;   // faded out before the next word (0.7 s)
 		Add<TweenScale>(game.CenterText.gameObject);
 		game.initScaleLabel = Vector3.one;
 		game.OverlayAlpha = set.overlay;
@@ -214,6 +214,8 @@ public static partial class Scene
 		tutorial.initScaleLabel = Vector3.one;
 		tutorial.OverlayAlpha = set.overlay;
 		tutorial.Indicator = set.indicator;
+		tutorial.CenterLabel = Label("CenterLabel", set.tutorial);
+		Add<TweenAlpha>(tutorial.CenterLabel.gameObject).duration = 0.5f;
 		GameObject tutorialArrows = Obj("Arrows", set.tutorial);
 		var triggers = new UIEventTrigger[4];
 		for (int i = 0; i < Directions.Length; i++)
