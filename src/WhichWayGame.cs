@@ -932,7 +932,7 @@ public class WhichWayGame : MonoBehaviour
                      currentValue = string.Empty;
                      CenterText.text = string.Empty;
                      CenterText.alpha = 0f;
-                     if (currentLevel == Level.TWO)
+                     if (currentLevel == Level.ONE || currentLevel == Level.TWO)
                      {
                          ShowOverlay();
                          try
