@@ -66,6 +66,7 @@ public class LevelEndManager : MonoBehaviour
 
 		currLevelNo = LevelNumber;
 		currCorrCount = correct;
+		this.GameID = GameID;
 
 		// Game ids outside 1 to 4 leave the heading from the previous game.
 		if (GameID == 1) {

@@ -124,11 +124,9 @@ public class SpotMeGame : MonoBehaviour
         Frame.transform.parent = FramePositions[0].transform;
         Frame.transform.localPosition = Vector3.zero;
         Frame.transform.localScale = Vector3.zero;
-        // CorrectSpriteNames is always drawn with 5 sprites here, while
-        // targetCorrectImagesPerLevel is left at 3 and only used in the log message.
         CorrectSpriteNames = GetInitialCorrectSprites(5);
         correctAnswerCount = 0;
-        targetCorrectImagesPerLevel = 3;
+        targetCorrectImagesPerLevel = 5;
         targetCorreceEntriesPerImage = 5;
 
         SequentialList = UpdateSequentialList();
