@@ -430,7 +430,8 @@ public static partial class Scene
 			Level level = Add<Level>(tile);
 			level.LevelNumber = i + 1;
 			level.Lock = Obj("Lock", tile);
-			level.LevelNo = Obj("Number", tile, false);
+			Add<UISprite>(level.Lock).spriteName = "Lock";
+			level.LevelNo = Label("Number", tile, (i + 1).ToString(), false).gameObject;
 			manager.Levels[i] = level;
 		}
 		OnTap(Obj("Back", screen), screen, "OnBackPressed");
