@@ -66,6 +66,7 @@ public static partial class Scene
 		Label("LevelNumber", Obj("Left", timeImage));
 		set.timer = Label("Timer", timeImage);
 		set.mainMenu = Obj("MainMenuButton", set.design);
+		Label("Caption", set.mainMenu, "Main menu");
 
 		set.gameOver = Panel("GameOver", set.parent, false, 0f);
 		set.results = new[] { Label("Time", set.gameOver), Label("Correct", set.gameOver), Label("Incorrect", set.gameOver), Label("Average", set.gameOver) };
