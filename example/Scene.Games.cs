@@ -92,6 +92,7 @@ public static partial class Scene
 		OnTap(Obj("Back", set.reports), root, "OnReportsBackPressed");
 		OnTap(Obj("Help", set.reports), root, "OnBadgePressed");
 		set.badgeHelp = Panel("BadgeHelp", set.reports, true, 0f).GetComponent<TweenAlpha>();
+		Label("Text", set.badgeHelp.gameObject, "What the badges mean");
 		return set;
 	}
 
@@ -471,6 +472,7 @@ public static partial class Scene
 		OnTap(Obj("Back", report), end, "OnReportsBackPressed");
 		OnTap(Obj("BadgeHelp", report), end, "openbadgedescription");
 		manager.badgedescription = Panel("BadgeDescription", end, true, 0f);
+		Label("Text", manager.badgedescription, "What the badges mean");
 		return end;
 	}
 }
