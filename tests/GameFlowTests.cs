@@ -323,4 +323,159 @@ public class GameFlowTests
 			}
 		}
 	}
+
+	const string Facebook = "--facebook \"Ann Tester,ann@example.com,female\"";
+
+	[Fact]
+	public void LevelEndShowsTheResultSendsTheScoresAndOffersReplayReportsShareAndMenu()
+	{
+		using (Play play = new Play())
+		{
+			AddPlayer(play, "ann", 1);
+			AddPlayer(play, "zed");
+			lock (play.Server.Sync)
+			{
+				// Another player's score makes the level's average 8.
+				play.Server.Scores.Add(new GameServer.ScoreRecord { User = play.Server.Users.First(u => u.Username == "zed"), GameId = 1, LevelId = 2, Score = 8, AttemptId = "0", Created = DateTime.UtcNow });
+			}
+			using (Live live = SignIn(play, "ann", Facebook))
+			{
+				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/SpotMe", "wait 12", "tap LevelScreen/Level2", "wait 5");
+				PlaySpotMeLevel(live, false);
+				Assert.Contains("Message: Well tried! But you need to score atleast 10 to clear this level", live.All.ToString());
+				string end = live.Do("tap Popup/Window/Ok", "wait 3", "show");
+				Assert.Contains("[LevelEnd/Main/Continue] Replay", end);
+				Assert.Contains("[Games/SpotMe/Game/InGameOverlay/OverlayText] Level 2", live.Do("tap LevelEnd/Main/Continue", "wait 3", "show"));
+
+				end = PlaySpotMeLevel(live, true);
+				int correct = Number(end, "LevelEnd/Main/Correct");
+				Assert.Contains("[LevelEnd/Main/Game] Spot Me", end);
+				Assert.Contains("[LevelEnd/Main/Level] Level 2", end);
+				Assert.Contains("[LevelEnd/Main/Continue] Continue", end);
+				Assert.Equal(8 + 2 * (correct - 8), Number(end, "LevelEnd/Main/Score"));
+				lock (play.Server.Sync)
+				{
+					string attempt = play.Server.Attempts.Last(a => a.User != null && a.User.Username == "ann").Id;
+					GameServer.ScoreRecord score = play.Server.Scores.Single(r => r.User.Username == "ann");
+					Assert.Equal(new[] { 1, 2, 8 + 2 * (correct - 8) }, new[] { score.GameId, score.LevelId, score.Score });
+					Assert.Equal(attempt, score.AttemptId);
+					GameServer.StepScoreRecord steps = play.Server.StepScores.Single(r => r.User.Username == "ann");
+					Assert.Equal(attempt, steps.AttemptId);
+					Assert.Equal(correct, Regex.Matches(steps.Steps, "T,").Count);
+				}
+
+				string report = live.Do("tap LevelEnd/Main/Reports", "wait 3", "show");
+				string skill = Regex.Match(report, @"\[LevelEnd/Report/Skills/Skill0/Name\] (.+)").Groups[1].Value;
+				Assert.NotEqual(string.Empty, skill);
+				Assert.Contains("[LevelEnd/Description/Heading] " + skill, live.Do("tap LevelEnd/Report/Skills/Skill0/Name", "wait 2", "show"));
+				Assert.Contains("[LevelEnd/BadgeDescription/Text] What the badges mean", live.Do("tap LevelEnd/Report/BadgeHelp", "wait 2", "show"));
+				Assert.Contains("[LevelEnd/Main/Score]", live.Do("tap LevelEnd/Report/Back", "wait 3", "show"));
+				Assert.Contains("Message: Posted Successfully", live.Do("tap LevelEnd/Main/Share", "wait 1"));
+				Assert.Contains("Analytics: screen Game Selection Screen", live.Do("tap Popup/Window/Ok", "tap LevelEnd/Main/MainMenu", "wait 4"));
+				// The cleared level 2 opened level 3.
+				Assert.Contains("[LevelScreen/Level3/Number] 3", live.Do("tap UI/GameSelect/SpotMe", "wait 12", "show"));
+			}
+		}
+	}
+
+	[Fact]
+	public void GameOverAfterLevelFourShowsTimeRightWrongAndAverage()
+	{
+		using (Play play = new Play())
+		{
+			AddPlayer(play, "ann", 1, 2);
+			using (Live live = SignIn(play, "ann"))
+			{
+				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/WhichWay", "wait 12", "tap LevelScreen/Level1", "wait 5");
+				int correct = 0;
+				for (int level = 1; level <= 4; level++)
+				{
+					correct += Number(PlayWhichWayLevel(live, level, true), "LevelEnd/Main/Correct");
+					live.Do("tap LevelEnd/Main/Continue", "wait 3");
+				}
+				string results = live.Do("show");
+				Assert.Matches(@"\[Games/WhichWay/GameOver/Time\] Time: \d+min \d+sec", results);
+				Assert.Equal(correct, Number(results, "Games/WhichWay/GameOver/Correct"));
+				Assert.Equal(0, Number(results, "Games/WhichWay/GameOver/Incorrect"));
+				Assert.Matches(@"\[Games/WhichWay/GameOver/Average\] Avg Correct Response: 0\.\d+", results);
+				Assert.Contains("Analytics: screen Game Selection Screen", live.Do("tap Games/WhichWay/GameOver/MainMenu", "wait 3"));
+			}
+		}
+	}
+
+	[Fact]
+	public void ResultsOfferTopScoresReportsShareAndTheNextGame()
+	{
+		using (Play play = new Play())
+		{
+			AddPlayer(play, "ann", 1);
+			using (Live live = SignIn(play, "ann", Facebook))
+			{
+				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/SpotMe", "wait 12", "tap LevelScreen/Level1", "wait 5");
+				for (int level = 1; level <= 4; level++)
+				{
+					PlaySpotMeLevel(live, true);
+					live.Do("tap LevelEnd/Main/Continue", "wait 3");
+				}
+				int best;
+				lock (play.Server.Sync)
+				{
+					best = play.Server.Scores.Where(r => r.User.Username == "ann" && r.GameId == 1).Max(r => r.Score);
+				}
+				string top = live.Do("tap Games/SpotMe/GameOver/TopScores", "wait 2", "show");
+				Assert.Contains("[Games/SpotMe/TopScore/Scores/0] 1.  " + best, top);
+				Assert.Contains("[Games/SpotMe/TopScore/Time/0] Today", top);
+				Assert.Contains("[Games/SpotMe/TopScore/Scores/3] 4.  ", top);
+				Assert.DoesNotContain("[Games/SpotMe/TopScore/Scores/4]", top);
+
+				string report = live.Do("tap Games/SpotMe/TopScore/Back", "wait 2", "tap Games/SpotMe/GameOver/Reports", "wait 2", "show");
+				string skill = Regex.Match(report, @"\[Games/SpotMe/Reports/Scores/0\] (.+)").Groups[1].Value;
+				Assert.NotEqual(string.Empty, skill);
+				Assert.Contains("[Games/SpotMe/Reports/Description/Heading] " + skill, live.Do("tap Games/SpotMe/Reports/Scores/0", "wait 2", "show"));
+				Assert.Contains("[Games/SpotMe/Reports/BadgeHelp/Text] What the badges mean", live.Do("tap Games/SpotMe/Reports/Help", "wait 2", "show"));
+				string results = live.Do("tap Games/SpotMe/Reports/Back", "wait 2", "show");
+				Assert.Contains("[Games/SpotMe/GameOver/Correct]", results);
+
+				string shared = live.Do("tap Games/SpotMe/GameOver/Share", "wait 1");
+				Assert.Contains("I scored " + Number(results, "Games/SpotMe/GameOver/Correct") + " in Spot Me", shared);
+				Assert.Contains("Message: Posted Successfully", shared);
+				// SpotMe is first in the run; Continue opens WhichWay.
+				Assert.Contains("Title: Which Way", live.Do("tap Popup/Window/Ok", "tap Games/SpotMe/GameOver/Continue", "wait 15"));
+			}
+		}
+	}
+
+	[Fact]
+	public void LeavingBackInactivityAndMashing()
+	{
+		using (Play play = new Play())
+		{
+			AddPlayer(play, "ann", 1, 2);
+			using (Live live = SignIn(play, "ann"))
+			{
+				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/WhichWay", "wait 12");
+				Assert.DoesNotContain("[LevelScreen/", live.Do("tap LevelScreen/Back", "wait 3", "show"));
+				Assert.Contains("[LevelScreen/Level1/Number] 1", live.Do("tap UI/GameSelect/WhichWay", "wait 12", "show"));
+				string playing = live.Do("tap LevelScreen/Level1", "wait 5", "tap WhichWayGame.OnContinue1Pressed", "wait 1",
+					"tap WhichWayGame.OnContinuePressed", "wait 0.5", "tap Popup/Window/YesNo/Yes", "wait 1.5", "show");
+				// The SpotMe flag is 1, so the in-game menu button shows.
+				Assert.Contains("[Games/WhichWay/Game/Design/MainMenuButton/Caption] Main menu", playing);
+
+				Assert.Contains("Message: Inactivity Detected, Resume?", live.Do("wait 16"));
+				Assert.Contains("Timer: 00:4", live.Do("tap Popup/Window/YesNo/Yes", "wait 2"));
+
+				for (int i = 0; i < 9; i++)
+				{
+					live.Do("tap Games/WhichWay/Game/Design/Arrows/Up", "wait 1");
+				}
+				Assert.Contains("Message: Consecutive single taps detected!", live.All.ToString());
+				Assert.Contains("[Games/WhichWay/Game/InGameOverlay/Indicator] Level 1", live.Do("wait 3", "show"));
+
+				live.Do("tap WhichWayGame.OnContinue1Pressed", "wait 1", "tap WhichWayGame.OnContinuePressed", "wait 0.5", "tap Popup/Window/YesNo/Yes", "wait 1.5");
+				Assert.Contains("Message: Inactivity Detected, Resume?", live.Do("wait 16"));
+				Assert.DoesNotContain("[Games/WhichWay/", live.Do("tap Popup/Window/YesNo/No", "wait 3", "show"));
+				Assert.Contains("[LevelScreen/Level1/Number] 1", live.Do("tap UI/GameSelect/SpotMe", "wait 12", "show"));
+			}
+		}
+	}
 }
