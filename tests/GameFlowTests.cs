@@ -284,6 +284,7 @@ public class GameFlowTests
 				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/WhichWay", "wait 12");
 				PlayWhichWayTutorial(live, 3, 2);
 				Assert.Contains("[Games/WhichWay/Game/InGameOverlay/Indicator] Level 1", live.Do("show"));
+				Assert.Contains("\"WhichWayTutorial\": 1", Prefs(play));
 				// A failed level 1 offers Replay, and Replay plays level 1 again (not the results screen).
 				PlayWhichWayLevel(live, 1, false);
 				string end = live.Do("tap Popup/Window/Ok", "wait 3", "show");
@@ -316,7 +317,12 @@ public class GameFlowTests
 			using (Live live = SignIn(play, "ann"))
 			{
 				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/SpotMe", "wait 12", "tap LevelScreen/Level1", "wait 5");
+				PlaySpotMeLevel(live, false);
+				// The replayed level 1 has its five pictures again.
+				Assert.Equal(0, Number(live.Do("tap Popup/Window/Ok", "wait 3", "show"), "LevelEnd/Main/Correct"));
+				live.Do("tap LevelEnd/Main/Continue", "wait 3");
 				string end = PlaySpotMeLevel(live, true);
+				Assert.DoesNotContain("Exception", live.All.ToString());
 				Assert.Equal(0, Number(end, "LevelEnd/Main/Incorrect"));
 				Assert.True(Number(end, "LevelEnd/Main/Correct") >= 10);
 				Assert.Contains("Label: " + Number(end, "LevelEnd/Main/Correct") + "\n", live.All.ToString().Replace("\r", ""));
