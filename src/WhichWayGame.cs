@@ -119,6 +119,9 @@ public class WhichWayGame : MonoBehaviour
             Debug.LogError("Level label not referenced");
         }
         LEVELLABEL.text = "Level " + ((int)currentLevel).ToString();
+        stepTimeCorrect_level.Clear();
+        stepTimeInCorrect_level.Clear();
+        scoreLabel.text = "0";
 
 
         // Only when the tutorial has just ended does the overlay fade out and the start event get
@@ -140,9 +143,6 @@ public class WhichWayGame : MonoBehaviour
             UIController.instance.GoogleTracking.LogEvent("Game", "Start Playing", "Which Way",  (long)(int)currentLevel);
         }
         catch (Exception) { }
-        stepTimeCorrect_level.Clear();
-        stepTimeInCorrect_level.Clear();
-        scoreLabel.text = "0";
     }
     void Update()
     {

@@ -477,10 +477,13 @@ public class GameFlowTests
 				Assert.Contains("Message: Consecutive single taps detected!", live.All.ToString());
 				Assert.Contains("[Games/WhichWay/Game/InGameOverlay/Indicator] Level 1", live.Do("wait 3", "show"));
 
-				live.Do("tap WhichWayGame.OnContinue1Pressed", "wait 1", "tap WhichWayGame.OnContinuePressed", "wait 0.5", "tap Popup/Window/YesNo/Yes", "wait 1.5");
+				string word = Seen(live.Do("tap WhichWayGame.OnContinue1Pressed", "wait 1", "tap WhichWayGame.OnContinuePressed", "wait 0.5",
+					"tap Popup/Window/YesNo/Yes", "wait 1.5", "show"), "Games/WhichWay/Game/Word");
+				Assert.Contains("Label: 1", live.Do("tap Games/WhichWay/Game/Design/Arrows/" + word));
 				Assert.Contains("Message: Inactivity Detected, Resume?", live.Do("wait 16"));
 				Assert.DoesNotContain("[Games/WhichWay/", live.Do("tap Popup/Window/YesNo/No", "wait 3", "show"));
-				Assert.Contains("[LevelScreen/Level1/Number] 1", live.Do("tap UI/GameSelect/SpotMe", "wait 12", "show"));
+				// Game selection again; the level starts anew with no right answers counted.
+				Assert.Matches("(?m)^Label: 0$", live.Do("tap UI/GameSelect/WhichWay", "wait 12", "tap LevelScreen/Level1", "wait 5"));
 			}
 		}
 	}
