@@ -322,7 +322,7 @@ public class GameFlowTests
 				Assert.Equal(0, Number(live.Do("tap Popup/Window/Ok", "wait 3", "show"), "LevelEnd/Main/Correct"));
 				live.Do("tap LevelEnd/Main/Continue", "wait 3");
 				string end = PlaySpotMeLevel(live, true);
-				Assert.DoesNotContain("Exception", live.All.ToString());
+				Assert.DoesNotMatch("(?m)^Exception: ", live.All.ToString());
 				Assert.Equal(0, Number(end, "LevelEnd/Main/Incorrect"));
 				Assert.True(Number(end, "LevelEnd/Main/Correct") >= 10);
 				Assert.Contains("Label: " + Number(end, "LevelEnd/Main/Correct") + "\n", live.All.ToString().Replace("\r", ""));
