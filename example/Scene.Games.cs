@@ -66,6 +66,7 @@ public static partial class Scene
 		Label("LevelNumber", Obj("Left", timeImage));
 		set.timer = Label("Timer", timeImage);
 		set.mainMenu = Obj("MainMenuButton", set.design);
+		Label("Caption", set.mainMenu, "Main menu");
 
 		set.gameOver = Panel("GameOver", set.parent, false, 0f);
 		set.results = new[] { Label("Time", set.gameOver), Label("Correct", set.gameOver), Label("Incorrect", set.gameOver), Label("Average", set.gameOver) };
@@ -91,6 +92,7 @@ public static partial class Scene
 		OnTap(Obj("Back", set.reports), root, "OnReportsBackPressed");
 		OnTap(Obj("Help", set.reports), root, "OnBadgePressed");
 		set.badgeHelp = Panel("BadgeHelp", set.reports, true, 0f).GetComponent<TweenAlpha>();
+		Label("Text", set.badgeHelp.gameObject, "What the badges mean");
 		return set;
 	}
 
@@ -177,7 +179,7 @@ public static partial class Scene
 		game.designAlpha = set.design.GetComponent<TweenAlpha>();
 		game.TimerLabel = set.timer;
 		game.CenterText = Label("Word", set.game);
-		Add<TweenAlpha>(game.CenterText.gameObject);
+		Add<TweenAlpha>(game.CenterText.gameObject).duration = 0.5f;   // faded out before the next word (0.7 s)
 		Add<TweenScale>(game.CenterText.gameObject);
 		game.initScaleLabel = Vector3.one;
 		game.OverlayAlpha = set.overlay;
@@ -214,6 +216,8 @@ public static partial class Scene
 		tutorial.initScaleLabel = Vector3.one;
 		tutorial.OverlayAlpha = set.overlay;
 		tutorial.Indicator = set.indicator;
+		tutorial.CenterLabel = Label("CenterLabel", set.tutorial);
+		Add<TweenAlpha>(tutorial.CenterLabel.gameObject).duration = 0.5f;
 		GameObject tutorialArrows = Obj("Arrows", set.tutorial);
 		var triggers = new UIEventTrigger[4];
 		for (int i = 0; i < Directions.Length; i++)
@@ -428,7 +432,8 @@ public static partial class Scene
 			Level level = Add<Level>(tile);
 			level.LevelNumber = i + 1;
 			level.Lock = Obj("Lock", tile);
-			level.LevelNo = Obj("Number", tile, false);
+			Add<UISprite>(level.Lock).spriteName = "Lock";
+			level.LevelNo = Label("Number", tile, (i + 1).ToString(), false).gameObject;
 			manager.Levels[i] = level;
 		}
 		OnTap(Obj("Back", screen), screen, "OnBackPressed");
@@ -467,6 +472,7 @@ public static partial class Scene
 		OnTap(Obj("Back", report), end, "OnReportsBackPressed");
 		OnTap(Obj("BadgeHelp", report), end, "openbadgedescription");
 		manager.badgedescription = Panel("BadgeDescription", end, true, 0f);
+		Label("Text", manager.badgedescription, "What the badges mean");
 		return end;
 	}
 }
