@@ -106,7 +106,6 @@ public static class Program
 				break;
 			case "pause":
 				Engine.Pause(true);
-				Engine.Frame();
 				break;
 			case "resume":
 				Engine.Pause(false);

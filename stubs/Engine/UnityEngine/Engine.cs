@@ -116,13 +116,25 @@ namespace EngineHost
         /// <summary>Runs frames until that much unscaled game time has passed.</summary>
         public static void Wait(float seconds)
         {
+            // An app in the background that may not run there gets no frames; only the clock goes on.
+            if (paused && !Application.runInBackground)
+            {
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+                return;
+            }
             int frames = (int)Math.Ceiling(seconds / (double)FrameStep - 1e-4);
             for (int i = 0; i < frames; i++) Frame();
         }
 
         public static void PressKey(KeyCode key) => keysPending.Add(key);
 
-        public static void Pause(bool paused) => Broadcast("OnApplicationPause", new object[] { paused });
+        static bool paused;
+
+        public static void Pause(bool paused)
+        {
+            Engine.paused = paused;
+            Broadcast("OnApplicationPause", new object[] { paused });
+        }
 
         public static void Quit()
         {
