@@ -25,7 +25,6 @@ namespace EngineHost
         public static bool EchoLabels;                          // UILabel prints "<object name>: <text>" on change
         public static string DataPath = Path.Combine(Path.GetTempPath(), "EngineHost");
         public static bool QuitRequested;
-        public static int? Seed;                                // seed for UnityEngine.Random (null: unseeded)
 
         const double Eps = 1e-6;
         const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -178,33 +177,6 @@ namespace EngineHost
 
         /// <summary>True for a type defined in the stand-ins' assembly (engine, NGUI, plug-ins).</summary>
         public static bool IsStandInType(Type t) => t != null && t.Assembly == typeof(Engine).Assembly;
-
-        /// <summary>Forgets the whole scene, timers, time, keys and the cached PlayerPrefs (for a fresh start in the same process).</summary>
-        public static void Reset()
-        {
-            foreach (GameObject go in objects)
-            {
-                go.destroyed = true;
-                foreach (Component c in go.components) c.destroyed = true;
-            }
-            objects.Clear();
-            behaviours.Clear();
-            routines.Clear();
-            invokes.Clear();
-            destroys.Clear();
-            keysPending = new HashSet<KeyCode>();
-            keysThisFrame = new HashSet<KeyCode>();
-            loaded = false;
-            building = 0;
-            scaledTime = unscaledTime = 0;
-            frameDelta = frameUnscaledDelta = 0f;
-            frameCount = 0;
-            Time.scale = 1f;
-            QuitRequested = false;
-            Social.Active = null;
-            PlayerPrefs.Forget();
-            UnityEngine.Random.Forget();
-        }
 
         // ------------------------------------------------------------------ scene and lifecycle
 

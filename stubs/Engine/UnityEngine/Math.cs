@@ -83,26 +83,10 @@ namespace UnityEngine
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
     }
 
-    /// <summary>Random numbers on System.Random; Engine.Seed makes a run repeatable.</summary>
+    /// <summary>Random numbers on System.Random.</summary>
     public static class Random
     {
-        static System.Random rng;
-        static int? rngSeed;
-
-        static System.Random Rng
-        {
-            get
-            {
-                if (rng == null || rngSeed != Engine.Seed)
-                {
-                    rngSeed = Engine.Seed;
-                    rng = Engine.Seed.HasValue ? new System.Random(Engine.Seed.Value) : new System.Random();
-                }
-                return rng;
-            }
-        }
-
-        internal static void Forget() => rng = null;
+        static readonly System.Random Rng = new System.Random();
 
         /// <summary>An int from min (included) to max (excluded); min when max is not above it.</summary>
         public static int Range(int min, int max) => max <= min ? min : Rng.Next(min, max);

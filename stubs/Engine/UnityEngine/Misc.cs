@@ -45,7 +45,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Forget() { values = null; loadedFrom = null; }
 
         static void Write()
         {
