@@ -25,6 +25,7 @@ namespace EngineHost
         public static bool EchoLabels;                          // UILabel prints "<object name>: <text>" on change
         public static string DataPath = Path.Combine(Path.GetTempPath(), "EngineHost");
         public static bool QuitRequested;
+        public static int? Seed;                                // seed for UnityEngine.Random (null: unseeded)
 
         const double Eps = 1e-6;
         const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;

@@ -83,10 +83,25 @@ namespace UnityEngine
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
     }
 
-    /// <summary>Random numbers on System.Random.</summary>
+    /// <summary>Random numbers on System.Random; Engine.Seed makes a run repeatable.</summary>
     public static class Random
     {
-        static readonly System.Random Rng = new System.Random();
+        static System.Random rng;
+        static int? rngSeed;
+
+        static System.Random Rng
+        {
+            get
+            {
+                if (rng == null || rngSeed != Engine.Seed)
+                {
+                    rngSeed = Engine.Seed;
+                    rng = Engine.Seed.HasValue ? new System.Random(Engine.Seed.Value) : new System.Random();
+                }
+                return rng;
+            }
+        }
+
 
         /// <summary>An int from min (included) to max (excluded); min when max is not above it.</summary>
         public static int Range(int min, int max) => max <= min ? min : Rng.Next(min, max);
