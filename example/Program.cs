@@ -17,6 +17,7 @@ public static class Program
 		Dictionary<string, string> options = ReadOptions(args);
 		Engine.DataPath = Path.GetFullPath(Option(options, "data", "data"));
 		Directory.CreateDirectory(Engine.DataPath);
+		Engine.Seed = options.ContainsKey("seed") ? int.Parse(options["seed"]) : (int?)null;
 		string[] facebook = Option(options, "facebook", ",,").Split(',');
 		SignInStandIn.FacebookName = facebook[0];
 		SignInStandIn.FacebookEmail = facebook[1];

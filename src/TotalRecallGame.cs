@@ -209,6 +209,11 @@ public class TotalRecallGame : MonoBehaviour
 		}
 	}
 
+	void DisableKeyboard()
+	{
+		Keyboard.gameObject.SetActive(false);
+	}
+
 	#region Update
 	void Update()
 	{
@@ -537,8 +542,8 @@ public class TotalRecallGame : MonoBehaviour
 				ServiceCall.AddStepData(true,mTime);
 				stepTimeCorrect_level.Add(mTime);
 				stepTimeCorrect.Add(mTime);
-				mTime=0;
 			}
+			mTime=0;
 			AudioHandler.instance.PlayAudio(AudioHandler.instance.Correct);
 			correctAns++;
 
@@ -623,8 +628,8 @@ public class TotalRecallGame : MonoBehaviour
 				ServiceCall.AddStepData(true,mTime);
 				stepTimeCorrect_level.Add(mTime);
 				stepTimeCorrect.Add(mTime);
-				mTime=0;
 			}
+			mTime=0;
 			AudioHandler.instance.PlayAudio(AudioHandler.instance.Correct);
 			correctAns++;
 
