@@ -11,6 +11,7 @@ using UnityEngine;
 public static class Program
 {
 	public const string ApiKey = "example-api-key";
+	static GameServer.Server server;
 
 	public static int Main(string[] args)
 	{
@@ -28,7 +29,6 @@ public static class Program
 		SignInStandIn.GoogleGender = google[2];
 		SignInStandIn.PhotoFile = Option(options, "photo", null);
 
-		GameServer.Server server = null;
 		string baseUrl = Option(options, "server", null);
 		if (baseUrl == null)
 		{
@@ -115,6 +115,16 @@ public static class Program
 				break;
 			case "quit":
 				Engine.Quit();
+				break;
+			case "server":
+				if (server != null && words[1] == "stop")
+				{
+					server.Stop();
+				}
+				else if (server != null)
+				{
+					server.Start();
+				}
 				break;
 			case "show":
 				Show();

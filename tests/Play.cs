@@ -39,10 +39,30 @@ public sealed class Play : IDisposable
 			+ " --data \"" + DataFolder + "\" " + extraOptions;
 		using (Process process = Process.Start(start))
 		{
-			process.StandardInput.Write(string.Join("\n", lines) + "\n");
-			process.StandardInput.Close();
 			System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
-			Output = process.StandardOutput.ReadToEnd();
+			Output = string.Empty;
+			int sent = 0;
+			// "server stop" / "server start": once the game reaches that line, this server goes away or comes back.
+			for (int i = 0; i < lines.Length; i++)
+			{
+				if (lines[i] == "server stop" || lines[i] == "server start")
+				{
+					process.StandardInput.Write(string.Join("\n", lines, sent, i + 1 - sent) + "\n");
+					process.StandardInput.Flush();
+					sent = i + 1;
+					string line;
+					do
+					{
+						line = process.StandardOutput.ReadLine();
+						Output += line + "\n";
+					}
+					while (line != null && line != "> " + lines[i]);
+					if (lines[i] == "server stop") Server.Stop(); else Server.Start();
+				}
+			}
+			process.StandardInput.Write(string.Join("\n", lines.Skip(sent)) + "\n");
+			process.StandardInput.Close();
+			Output += process.StandardOutput.ReadToEnd();
 			Assert.True(process.WaitForExit(120000), "the game did not end");
 			Output += error.Result;
 		}
