@@ -57,7 +57,7 @@ public class RecallShappyTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run("--seed 1", RecallTutorial(play).ToArray()); System.IO.File.WriteAllText("/tmp/h9/t_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", RecallTutorial(play).ToArray());
 			Assert.Contains("Letter: G\nLetter: C\nLetter: M\nIndicator: Now, memorize the text below", output);
 			Assert.Contains("Box1: A\n", output);
 			Assert.Contains("Indicator: Wrong!", output);
@@ -83,7 +83,7 @@ public class RecallShappyTests
 				lines.Add("wait 4.5");
 			}
 			lines.Add("wait 4");
-			string output = play.Run("--seed 1", lines.ToArray()); System.IO.File.WriteAllText("/tmp/h9/t_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", lines.ToArray());
 			Assert.Contains("Message: 5 correct answers required to complete the tutorial.\n\nTry again!", output);
 			Assert.DoesNotContain("Great Job! Lets Begin!", output);
 		}
@@ -103,7 +103,7 @@ public class RecallShappyTests
 			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
 			RecallLevel(lines, "SZVGWO", "KLOHJX");
 			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
-			string output = play.Run("--seed 1", lines.ToArray()); System.IO.File.WriteAllText("/tmp/h9/t_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", lines.ToArray());
 			Assert.Contains("Box3: P\n", output);
 			Assert.Contains("Label: 3\n", output);
 			Assert.Contains("Label: 12\n", output);
@@ -131,7 +131,7 @@ public class RecallShappyTests
 			lines.Add("server stop");
 			RecallLevel(lines, "RHP", "SRY", "CFL", "UEV");
 			lines.AddRange(new[] { "show", "server start", "tap Popup/Window/Ok", "wait 3" });
-			string output = play.Run("--seed 1", lines.ToArray()); System.IO.File.WriteAllText("/tmp/h9/t_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", lines.ToArray());
 			int away = output.IndexOf("> server stop"), back = output.IndexOf("> server start");
 			Assert.Contains("Message: Please check your internet connection! Press ok when done", output.Substring(away, back - away));
 			Assert.Contains("Caption: Syncing", output.Substring(back));
@@ -183,7 +183,7 @@ public class RecallShappyTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run("--seed 1", ShappyTutorial(play).ToArray()); System.IO.File.WriteAllText("/tmp/h9/s_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", ShappyTutorial(play).ToArray());
 			Assert.Contains("Indicator: Count the number of shapes\nof all type in this image", output);
 			Assert.Contains("Indicator: Enter the number of shapes", output);
 			Assert.Contains("Indicator: Lets try some shapes!", output);
@@ -205,9 +205,9 @@ public class RecallShappyTests
 			ShappyLevel(lines, "2141", "2321", "3113", "2141");
 			ShappyLevel(lines, "0384", "3272", "5343", "1374");
 			ShappyLevel(lines, "8574", "1000", "4596", "4596");
-			string output = play.Run("--seed 1", lines.ToArray()); System.IO.File.WriteAllText("/tmp/h9/s_" + System.Environment.TickCount64 + ".txt", output);
+			string output = play.Run("--seed 1", lines.ToArray());
 			Assert.DoesNotContain("Value: -1", output);
-			Assert.Contains("Value: 2\n> tap " + circle + "Minus\nValue: 1", output);
+			Assert.Contains("Value: 2\n> " + circle + "Minus\nValue: 1", output);
 			Assert.Contains("Level: Level 1\nCorrect: 19\nIncorrect: 21\nScore: 38", output);
 			Assert.Contains("OverlayText: Level 2", output);
 			Assert.Contains("Level: Level 4\n", output);
@@ -217,6 +217,43 @@ public class RecallShappyTests
 				Assert.Equal(new[] { 1, 2, 3, 4 }, play.Server.Scores.Where(s => s.GameId == 4).Select(s => s.LevelId));
 				Assert.Equal(38, play.Server.Scores.First(s => s.GameId == 4).Score);
 			}
+		}
+	}
+
+	[Fact]
+	public void EachAnswerAddsAStepAndTheLevelScoreCountsTheRightOnes()
+	{
+		using (Play play = new Play())
+		{
+			List<string> lines = ShappyTutorial(play);
+			ShappyLevel(lines, "0101", "1020", "0021", "1101", "0021");
+			string output = play.Run("--seed 1", lines.ToArray());
+			lock (play.Server.Sync)
+			{
+				string steps = play.Server.StepScores.Single(s => s.GameId == 4 && s.LevelId == 1).Steps;
+				Assert.Contains("\n" + steps + "\n", output);
+				Assert.StartsWith("F,", steps);
+				Assert.All(steps.Split("$#$"), step => Assert.Matches(@"^[TF],\d+$", step));
+				int right = steps.Split("$#$").Count(step => step.StartsWith("T,"));
+				Assert.Contains("Level: Level 1\nCorrect: " + right + "\n", output);
+				Assert.Equal(2 * right, play.Server.Scores.Single(s => s.GameId == 4).Score);
+			}
+		}
+	}
+
+	[Fact]
+	public void RightWrongLevelUpTickAndMessageSoundsPlay()
+	{
+		using (Play play = new Play())
+		{
+			List<string> lines = ShappyTutorial(play);
+			ShappyLevel(lines, Enumerable.Repeat("0000", 14).ToArray());
+			string output = play.Run("--seed 1", lines.ToArray());
+			Assert.Contains("Indicator: Lets try some shapes!\nShowing Overlay\nSound: Correct", output);
+			Assert.Contains("Indicator: Incorrect! Lets try again!\nShowing Overlay\nSound: Wrong", output);
+			Assert.Contains("Indicator: Great Job!\nShowing Overlay\nSound: LevelUp", output);
+			Assert.Contains("Sound: ClockTick", output);
+			Assert.Contains("Message: Well tried! But you need to score atleast 10 to clear this level\nSound: Message", output);
 		}
 	}
 }
