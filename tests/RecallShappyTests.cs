@@ -41,7 +41,7 @@ public class RecallShappyTests
 		return lines;
 	}
 
-	/// <summary>A 60 s TotalRecall level: the right rounds given, then rounds with one wrong letter.</summary>
+	/// <summary>A 60 s TotalRecall level: the right rounds given, then rounds with only an A typed.</summary>
 	static void RecallLevel(List<string> lines, params string[] right)
 	{
 		lines.AddRange(new[] { "tap TotalRecallGame.OnContinuePressed", "wait 4.5" });
