@@ -11,12 +11,14 @@ using UnityEngine;
 public static class Program
 {
 	public const string ApiKey = "example-api-key";
+	static GameServer.Server server;
 
 	public static int Main(string[] args)
 	{
 		Dictionary<string, string> options = ReadOptions(args);
 		Engine.DataPath = Path.GetFullPath(Option(options, "data", "data"));
 		Directory.CreateDirectory(Engine.DataPath);
+		Engine.Seed = options.ContainsKey("seed") ? int.Parse(options["seed"]) : (int?)null;
 		string[] facebook = Option(options, "facebook", ",,").Split(',');
 		SignInStandIn.FacebookName = facebook[0];
 		SignInStandIn.FacebookEmail = facebook[1];
@@ -27,7 +29,6 @@ public static class Program
 		SignInStandIn.GoogleGender = google[2];
 		SignInStandIn.PhotoFile = Option(options, "photo", null);
 
-		GameServer.Server server = null;
 		string baseUrl = Option(options, "server", null);
 		if (baseUrl == null)
 		{
@@ -113,6 +114,16 @@ public static class Program
 				break;
 			case "quit":
 				Engine.Quit();
+				break;
+			case "server":
+				if (server != null && words[1] == "stop")
+				{
+					server.Stop();
+				}
+				else if (server != null)
+				{
+					server.Start();
+				}
 				break;
 			case "show":
 				Show();
