@@ -31,17 +31,7 @@ public class GameFlowTests
 
 		public Live(Play play, string extraOptions)
 		{
-			string example = Path.Combine(Path.GetDirectoryName(typeof(Play).Assembly.Location), "Example.dll");
-			ProcessStartInfo start = new ProcessStartInfo("dotnet")
-			{
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-				Arguments = "\"" + example + "\" --server http://127.0.0.1:" + play.Server.Port + "/ --apikey " + Play.ApiKey
-					+ " --data \"" + play.DataFolder + "\" " + extraOptions,
-			};
-			process = Process.Start(start);
+			process = play.Start(extraOptions);
 			process.ErrorDataReceived += (s, e) => { };
 			process.BeginErrorReadLine();
 		}

@@ -23,9 +23,9 @@ public sealed class Play : IDisposable
 	}
 
 	/// <summary>
-	/// Starts the game (again, on the same data folder) and plays the given lines; returns what it printed.
+	/// Starts the game (again, on the same data folder) with its input, output and errors in the caller's hands.
 	/// </summary>
-	public string Run(string extraOptions, params string[] lines)
+	public Process Start(string extraOptions)
 	{
 		string example = Path.Combine(Path.GetDirectoryName(typeof(Play).Assembly.Location), "Example.dll");
 		ProcessStartInfo start = new ProcessStartInfo("dotnet")
@@ -37,7 +37,15 @@ public sealed class Play : IDisposable
 		};
 		start.Arguments = "\"" + example + "\" --server http://127.0.0.1:" + Server.Port + "/ --apikey " + ApiKey
 			+ " --data \"" + DataFolder + "\" " + extraOptions;
-		using (Process process = Process.Start(start))
+		return Process.Start(start);
+	}
+
+	/// <summary>
+	/// Starts the game (again, on the same data folder) and plays the given lines; returns what it printed.
+	/// </summary>
+	public string Run(string extraOptions, params string[] lines)
+	{
+		using (Process process = Start(extraOptions))
 		{
 			System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
 			Output = string.Empty;
