@@ -124,6 +124,7 @@ public class SocialNetwork : MonoBehaviour
 						{
 							PopupManager.inst.ShowPopupWithoutOptions("User not found in google settings! " + "Please login there first!");
 							UIController.instance.currEmailSocial = string.Empty;
+							ActivityIndicator.SetLoader(false);
 							return;
 						}
 

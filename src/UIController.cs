@@ -408,6 +408,7 @@ public class UIController : MonoBehaviour
             Destroy(PreselectedGrid.transform.GetChild(i).gameObject);
         }
         currentSelectedGender = string.Empty;
+        IsSocialSignUp_fb = IsSocialSignUp_gp = IsSocialSignIn_fb = IsSocialSignIn_gp = false;
         // Ends any social session, so the next social login starts from a signed-out state.
         if (Facebook.Unity.FB.IsLoggedIn)
         {
@@ -2743,6 +2744,7 @@ public class UIController : MonoBehaviour
                             else
                             {
                                 ServiceCall.instance.SessionToken = response.Replace("\"", string.Empty);
+                                ProfileUIManager.instance.CurrentLoggedInUser.emailID = ParentEmail.value;
                                 ServiceCall.SendToken((mRes) =>
                                 {
                                     Debug.Log(mRes);
@@ -3046,6 +3048,7 @@ public class UIController : MonoBehaviour
                                      else
                                      {
                                          ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                         ProfileUIManager.instance.CurrentLoggedInUser.emailID = CurrentParentEmail;
                                          ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
 
                                          // The saved list is read before DeleteAll so the new
@@ -3144,6 +3147,7 @@ public class UIController : MonoBehaviour
                                         else
                                         {
                                             ServiceCall.instance.SessionToken = result.Replace("\"", string.Empty);
+                                            ProfileUIManager.instance.CurrentLoggedInUser.emailID = CurrentParentEmail;
                                             ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                                             TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                                             _b.style = UITweener.Style.Once;

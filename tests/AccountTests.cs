@@ -31,6 +31,14 @@ public class AccountTests
 			"type UIController.AddChildPassword secret1", "type UIController.AddChildConfirmPassword secret1", "tap UIController.OnAddChild", "wait 3" };
 	}
 
+	/// <summary>The home screen's add-child form, opened, filled in and sent.</summary>
+	static string[] HomeChildForm(string username)
+	{
+		return new[] { "wait 1", "type Home/AddChild/DOB/Year/Value 2015", "tap ProfileUIManager.OnSetDatePressed", "wait 1",
+			"type Home/AddChild/Form/Username " + username, "type Home/AddChild/Form/FirstName Cody", "type Home/AddChild/Form/LastName Parent",
+			"type Home/AddChild/Form/Password secret9", "type Home/AddChild/Form/ConfirmPassword secret9", "tap ProfileUIManager.OnAddChild", "wait 2" };
+	}
+
 	/// <summary>What was printed after the n-th (from 0) action line "> action", up to the next action.</summary>
 	static string After(string output, string action, int n = 0)
 	{
@@ -99,11 +107,14 @@ public class AccountTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run(SignUpBorn("1980").Concat(ParentForm("parent1", "Paula", "paula@example.com", "0")).ToArray());
+			string output = play.Run(SignUpBorn("1980").Concat(ParentForm("parent1", "Paula", "paula@example.com", "0"))
+				.Append("tap Popup/Window/YesNo/Yes").Concat(HomeChildForm("kidzero")).ToArray());
 			GameServer.User parent = UserNamed(play, "parent1");
 			Assert.Equal(("paula@example.com", "", new DateTime(1980, 1, 1)), (parent.Email, parent.ParentEmail, parent.DateOfBirth.Value));
 			Assert.Contains("Message: Do you want to add your child?", output);
 			Assert.Contains("WelcomeHeading: Welcome \nPaula", output);
+			// The child added from the home screen right after sign-up is the parent's.
+			Assert.Equal("paula@example.com", UserNamed(play, "kidzero").ParentEmail);
 		}
 	}
 
@@ -115,7 +126,7 @@ public class AccountTests
 			string output = play.Run(SignUpBorn("1980").Concat(ParentForm("parent2", "Peter", "peter@example.com", "2"))
 				.Concat(ChildForm("kidone", "Kim")).Concat(ChildForm("kidtwo", "Kim"))
 				.Concat(new[] { "tap Popup/Window/Ok", "wait 1", "type UIController.AddchildFirstName Kai", "tap UIController.OnAddChild", "wait 3",
-					"tap ProfileUIManager.OnMyProfilePressed", "wait 3", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
+					"tap Home/AddChildButton" }).Concat(HomeChildForm("kidthree")).Concat(new[] { "tap ProfileUIManager.OnMyProfilePressed", "wait 3", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
 			Assert.Contains("Message: Cannot add same child again", output);
 			Assert.Contains("WelcomeHeading: Welcome \nPeter", output);
 			// Signed in: the profile comes from the parent's session; and the first game starts.
@@ -123,9 +134,10 @@ public class AccountTests
 			Assert.Contains("Title: Spot Me", After(output, "wait 5"));
 			Assert.Equal("peter@example.com", UserNamed(play, "kidone").ParentEmail);
 			Assert.Equal(("peter@example.com", "Kai"), (UserNamed(play, "kidtwo").ParentEmail, UserNamed(play, "kidtwo").FirstName));
+			Assert.Equal("peter@example.com", UserNamed(play, "kidthree").ParentEmail);
 			lock (play.Server.Sync)
 			{
-				Assert.Equal(3, play.Server.Users.Count);
+				Assert.Equal(4, play.Server.Users.Count);
 				Assert.Contains(play.Server.Sessions.Values, u => u.Username == "parent2");
 			}
 		}

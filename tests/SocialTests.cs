@@ -128,6 +128,11 @@ public class SocialTests
 			output = play.Run(Bob, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 4" }));
 			Assert.Contains("Google Sign In Screen", output);
 			Assert.Contains("WelcomeHeading: Welcome \nBob", output);
+			// Signed in to Google as another account: the tile is refused and the screen answers keys again.
+			output = play.Run("--google \"Eve Lane,eve@example.com,female\"", Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 4",
+				"tap Popup/Window/Ok", "wait 1", "tap UI/BackButton", "wait 2", "key Escape" }));
+			Assert.Contains("User not found in google settings!", output);
+			Assert.Contains("Message: Do you really want to exit?", output);
 		}
 	}
 
@@ -151,9 +156,14 @@ public class SocialTests
 		{
 			string output = play.Run(Ann + " " + Bob, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2",
 				"tap UIController.OnBackPressed", "wait 2", "tap UIController.OnYesPressed", "wait 2",
-				"tap UIController.OnGoogleLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnBackPressed", "wait 2" }));
+				"tap UIController.OnGoogleLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnBackPressed", "wait 2" },
+				NewPlayer.Skip(2).ToArray(), new[] { "type UI/Welcome/DOB/Year/Value 1990", "tap UIController.OnSetDatePressed", "wait 2",
+				"tap UIController.OnIndividualPressed", "wait 4", "show" }));
 			Assert.Contains("Facebook: logged out", output);
 			Assert.Contains("Google Play Games: signed out", output);
+			// A password sign-up afterwards gets its form, not the old social account.
+			Assert.Contains("[UI/Welcome/SocialLogin/SignUp] Sign up", output);
+			Assert.Null(Stored(play, "bob@example.com"));
 		}
 	}
 }
