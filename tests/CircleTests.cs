@@ -217,7 +217,7 @@ public class CircleTests
 		{
 			Score(play, "alice", 40);
 			string output = play.Run("--facebook \"Alice Tester,alice@example.com,female\"",
-				As("alice", "tap Profile/Circles/MainCircle/Circle1", "wait 1", "tap ProfileUIManager.ShareonFB", "wait 1"));
+				As("alice", "tap Profile/Circles/MainCircle/Circle1", "wait 1", "tap ProfileUIManager.ShareonFB", "wait 4"));
 			Assert.Contains(" | Family : Our Team\nAlice - 40\nKiddo - 0\n", output);
 			Assert.Contains("Message: Posted Successfully", output);
 		}

@@ -366,7 +366,7 @@ public class GameFlowTests
 				Assert.Contains("[LevelEnd/Description/Heading] " + skill, live.Do("tap LevelEnd/Report/Skills/Skill0/Name", "wait 2", "show"));
 				Assert.Contains("[LevelEnd/BadgeDescription/Text] What the badges mean", live.Do("tap LevelEnd/Report/BadgeHelp", "wait 2", "show"));
 				Assert.Contains("[LevelEnd/Main/Score]", live.Do("tap LevelEnd/Report/Back", "wait 3", "show"));
-				Assert.Contains("Message: Posted Successfully", live.Do("tap LevelEnd/Main/Share", "wait 1"));
+				Assert.Contains("Message: Posted Successfully", live.Do("tap LevelEnd/Main/Share", "wait 4"));
 				Assert.Contains("Analytics: screen Game Selection Screen", live.Do("tap Popup/Window/Ok", "tap LevelEnd/Main/MainMenu", "wait 4"));
 				// The cleared level 2 opened level 3.
 				Assert.Contains("[LevelScreen/Level3/Number] 3", live.Do("tap UI/GameSelect/SpotMe", "wait 12", "show"));
@@ -432,7 +432,7 @@ public class GameFlowTests
 				string results = live.Do("tap Games/SpotMe/Reports/Back", "wait 2", "show");
 				Assert.Contains("[Games/SpotMe/GameOver/Correct]", results);
 
-				string shared = live.Do("tap Games/SpotMe/GameOver/Share", "wait 1");
+				string shared = live.Do("tap Games/SpotMe/GameOver/Share", "wait 4");
 				Assert.Contains("I scored " + Number(results, "Games/SpotMe/GameOver/Correct") + " in Spot Me", shared);
 				Assert.Contains("Message: Posted Successfully", shared);
 				// SpotMe is first in the run; Continue opens WhichWay.

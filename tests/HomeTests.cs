@@ -254,7 +254,7 @@ public class HomeTests
 			AddScore(play, "alice1", 4, 1, 60);
 			string output = play.Run("--facebook \"Alice Tester,alice@example.com,female\"", SignedIn("alice1", "secret1",
 				"tap ProfileUIManager.OnTopScorePressed", "wait 1", "tap Profile/TopScores/Games/Shappy", "wait 2",
-				"tap ProfileUIManager.ShareonFB", "wait 1"));
+				"tap ProfileUIManager.ShareonFB", "wait 4"));
 			Assert.Contains("Shappy : Top Scores \n1. 60", output);
 			Assert.Contains("Message: Posted Successfully", output);
 		}

@@ -16,8 +16,19 @@ public sealed class Play : IDisposable
 
 	public Play(int version = 1, bool forceUpdate = false)
 	{
-		Server = new GameServer.Server(GameServer.Server.FreePort(), ApiKey, version, forceUpdate);
-		Server.Start();
+		// Tests run side by side: a free port can be taken by another test before this one listens on it.
+		for (int tries = 0; ; tries++)
+		{
+			Server = new GameServer.Server(GameServer.Server.FreePort(), ApiKey, version, forceUpdate);
+			try
+			{
+				Server.Start();
+				break;
+			}
+			catch (System.Net.HttpListenerException) when (tries < 5)
+			{
+			}
+		}
 		DataFolder = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataFolder);
 	}

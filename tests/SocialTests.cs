@@ -12,7 +12,7 @@ public class SocialTests
 	static readonly string[] Start = { "tap UIController.OnKnockPressed", "wait 3", "tap UIController.OnYesPressed", "wait 2" };
 	static readonly string[] NewPlayer = { "tap UIController.OnKnockPressed", "wait 3", "tap UIController.OnNoPressed", "wait 2",
 		"tap UI/Welcome/Instructions/AgreeToTerms", "tap UIController.HideInstruction", "wait 1" };
-	static readonly string[] SignUpAsIndividual = { "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnSetDatePressed", "wait 2",
+	static readonly string[] SignUpAsIndividual = { "tap Popup/Window/YesNo/Yes", "wait 4", "tap UIController.OnSetDatePressed", "wait 2",
 		"tap UIController.OnIndividualPressed", "wait 4" };
 
 	static string[] Lines(params string[][] parts)
@@ -39,7 +39,7 @@ public class SocialTests
 		using (Play play = new Play())
 		{
 			play.AddUser("ann", "secret1", "Ann", "ann@example.com");
-			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 4" }));
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 6" }));
 			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
 			Assert.Contains("Ann:ann@example.com:fb", SavedProfiles(play));
 		}
@@ -50,7 +50,7 @@ public class SocialTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 2" }, SignUpAsIndividual, new[] {
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 3" }, SignUpAsIndividual, new[] {
 				"tap UIController.OnPlayPressed", "wait 8", "tap GameController.DisableSpotMeTutorial", "wait 3",
 				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlaySpotMePressed", "wait 10" }));
 			Assert.Contains("Would you like to sign up?", output);
@@ -62,6 +62,10 @@ public class SocialTests
 			Assert.Equal("Lee", ann.LastName);
 			Assert.NotEmpty(ann.FacebookId);
 			Assert.Equal(new DateTime(1995, 1, 1), ann.DateOfBirth);
+			// Without an email the sign-up stops with a message that stays on screen after the question closes.
+			output = play.Run("--facebook \"Dario Russo,,male\"", Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 3",
+				"tap Popup/Window/YesNo/Yes", "wait 3", "show" }));
+			Assert.Contains("[Popup/Window/Message] Facebook permission required", output);
 		}
 	}
 
@@ -70,7 +74,7 @@ public class SocialTests
 	{
 		using (Play play = new Play())
 		{
-			string[] google = { "tap UIController.OnGoogleLoginPressed", "wait 2" };
+			string[] google = { "tap UIController.OnGoogleLoginPressed", "wait 4" };
 			play.Run(Bob, Lines(Start, google, new[] { "tap Popup/Window/YesNo/No", "wait 1" }));
 			Assert.Null(Stored(play, "bob@example.com"));
 			Assert.Contains("WelcomeHeading: Welcome \nBob", play.Run(Bob, Lines(Start, google, SignUpAsIndividual)));
@@ -122,14 +126,14 @@ public class SocialTests
 			play.AddUser("bob", "secret1", "Bob", "bob@example.com");
 			File.WriteAllText(Path.Combine(play.DataFolder, "PlayerPrefs.json"),
 				"{\"LoginData\":\"[{\\\"Data\\\":\\\"Ann:ann@example.com:fb\\\"},{\\\"Data\\\":\\\"Bob:bob@example.com:google\\\"}]\"}");
-			string output = play.Run(Ann, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[0]", "wait 4" }));
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[0]", "wait 6" }));
 			Assert.Contains("Facebook Sign In Screen", output);
 			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
-			output = play.Run(Bob, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 4" }));
+			output = play.Run(Bob, Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 6" }));
 			Assert.Contains("Google Sign In Screen", output);
 			Assert.Contains("WelcomeHeading: Welcome \nBob", output);
 			// Signed in to Google as another account: the tile is refused and the screen answers keys again.
-			output = play.Run("--google \"Eve Lane,eve@example.com,female\"", Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 4",
+			output = play.Run("--google \"Eve Lane,eve@example.com,female\"", Lines(Start, new[] { "tap UI/Welcome/PreSelectedLogin/Grid/Profile[1]", "wait 6",
 				"tap Popup/Window/Ok", "wait 1", "tap UI/BackButton", "wait 2", "key Escape" }));
 			Assert.Contains("User not found in google settings!", output);
 			Assert.Contains("Message: Do you really want to exit?", output);
@@ -142,8 +146,8 @@ public class SocialTests
 		using (Play play = new Play())
 		{
 			play.AddUser("ann", "secret1", "Ann", "ann@example.com");
-			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 4",
-				"tap ProfileUIManager.OnLeaderboardPressed", "wait 2", "tap ProfileUIManager.ShareonFB", "wait 1" }));
+			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 6",
+				"tap ProfileUIManager.OnLeaderboardPressed", "wait 2", "tap ProfileUIManager.ShareonFB", "wait 3" }));
 			Assert.Matches("Facebook share: https://\\S+ \\| \\S+ \\| Top Circles", output);
 			Assert.Contains("Message: Posted Successfully", output);
 		}
@@ -154,9 +158,9 @@ public class SocialTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run(Ann + " " + Bob, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2",
+			string output = play.Run(Ann + " " + Bob, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 3", "tap Popup/Window/YesNo/Yes", "wait 3",
 				"tap UIController.OnBackPressed", "wait 2", "tap UIController.OnYesPressed", "wait 2",
-				"tap UIController.OnGoogleLoginPressed", "wait 1", "tap Popup/Window/YesNo/Yes", "wait 2", "tap UIController.OnBackPressed", "wait 2" },
+				"tap UIController.OnGoogleLoginPressed", "wait 4", "tap Popup/Window/YesNo/Yes", "wait 3", "tap UIController.OnBackPressed", "wait 2" },
 				NewPlayer.Skip(2).ToArray(), new[] { "type UI/Welcome/DOB/Year/Value 1990", "tap UIController.OnSetDatePressed", "wait 2",
 				"tap UIController.OnIndividualPressed", "wait 4", "show" }));
 			Assert.Contains("Facebook: logged out", output);

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): signs in without a dialog as the account SignInStandIn names.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): signs in without a dialog, a moment later, as the account SignInStandIn names.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,6 +30,9 @@ namespace EngineHost
 
         /// <summary>The picture file the photo picker (EtceteraAndroid) answers with; empty means the user cancels.</summary>
         public static string PhotoFile;
+
+        /// <summary>Game time (unscaled) a sign-in, share or profile request takes before it answers.</summary>
+        public const float DialogTime = 1.5f;
 
         public const string FacebookPrefix = "fb.";
         public const string GooglePrefix = "gp.";
@@ -181,7 +184,7 @@ namespace Facebook.Unity
         }
     }
 
-    /// <summary>Calls answer at once, on the caller's stack, from the account that SignInStandIn names.</summary>
+    /// <summary>Calls answer on a later frame, SignInStandIn.DialogTime after the call, from the account that SignInStandIn names.</summary>
     public static class FB
     {
         private static int callbackId;
@@ -207,6 +210,11 @@ namespace Facebook.Unity
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+        {
+            EngineHost.Engine.Later(EngineHost.SignInStandIn.DialogTime, () => LogIn(permissions, callback));
+        }
+
+        private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Dictionary<string, object> values = new Dictionary<string, object>();
             string name = EngineHost.SignInStandIn.FacebookName;
@@ -243,6 +251,11 @@ namespace Facebook.Unity
         /// only with the "email" permission) and "me/picture" (a blank 8x8 texture).
         /// </summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+        {
+            EngineHost.Engine.Later(EngineHost.SignInStandIn.DialogTime, () => Answer(query, callback));
+        }
+
+        private static void Answer(string query, FacebookDelegate<IGraphResult> callback)
         {
             StandInResult result;
             string path = query ?? string.Empty;
@@ -310,6 +323,11 @@ namespace Facebook.Unity
 
         /// <summary>Prints what would be posted and answers with a post id; with no account named the share is cancelled.</summary>
         public static void ShareLink(Uri contentURL, string contentTitle, string contentDescription, Uri photoURL, FacebookDelegate<IShareResult> callback)
+        {
+            EngineHost.Engine.Later(EngineHost.SignInStandIn.DialogTime, () => Share(contentURL, contentTitle, contentDescription, callback));
+        }
+
+        private static void Share(Uri contentURL, string contentTitle, string contentDescription, FacebookDelegate<IShareResult> callback)
         {
             Dictionary<string, object> values = new Dictionary<string, object>();
             string name = EngineHost.SignInStandIn.FacebookName;

@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Games plug-in (GooglePlayGames and .BasicApi, .BasicApi.Events, .Android): signs in without a dialog as the account SignInStandIn names.
+// Stand-in for the Google Play Games plug-in (GooglePlayGames and .BasicApi, .BasicApi.Events, .Android): signs in without a dialog, a moment later, as the account SignInStandIn names.
 using System;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
@@ -8,8 +8,8 @@ namespace GooglePlayGames
     using GooglePlayGames.BasicApi;
 
     /// <summary>
-    /// Sign-in answers at once, on the caller's stack: success when SignInStandIn.GoogleName is set,
-    /// failure otherwise.
+    /// Sign-in answers on a later frame, SignInStandIn.DialogTime after the call: success when
+    /// SignInStandIn.GoogleName is set, failure otherwise.
     /// </summary>
     public class PlayGamesPlatform : ISocialPlatform
     {
@@ -60,6 +60,11 @@ namespace GooglePlayGames
         }
 
         public void Authenticate(Action<bool> callback)
+        {
+            EngineHost.Engine.Later(EngineHost.SignInStandIn.DialogTime, () => SignIn(callback));
+        }
+
+        private void SignIn(Action<bool> callback)
         {
             string name = EngineHost.SignInStandIn.GoogleName;
             bool success = !string.IsNullOrEmpty(name);
@@ -188,10 +193,15 @@ namespace GooglePlayGames.Android
         private const int SignInRequired = 4;
 
         /// <summary>
-        /// Answers at once with (0, access token, id token, email) for the signed-in account, or
+        /// Answers on a later frame with (0, access token, id token, email) for the signed-in account, or
         /// (SignInRequired, null, null, null) when nobody is signed in.
         /// </summary>
         public static void FetchToken(string scope, string rationale, bool fetchEmail, bool fetchAccessToken, bool fetchIdToken, Action<int, string, string, string> callback)
+        {
+            EngineHost.Engine.Later(EngineHost.SignInStandIn.DialogTime, () => Fetch(fetchEmail, fetchAccessToken, fetchIdToken, callback));
+        }
+
+        private static void Fetch(bool fetchEmail, bool fetchAccessToken, bool fetchIdToken, Action<int, string, string, string> callback)
         {
             PlayGamesPlatform platform = PlayGamesPlatform.Instance;
             if (callback == null)

@@ -35,6 +35,7 @@ namespace EngineHost
         static readonly List<Coroutine> routines = new List<Coroutine>();
         static readonly List<Timer> invokes = new List<Timer>();
         static readonly List<Timer> destroys = new List<Timer>();
+        static readonly List<(double due, Action answer)> answers = new List<(double, Action)>();
         static readonly Dictionary<Type, ScriptMessages> lifecycle = new Dictionary<Type, ScriptMessages>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methodCache = new Dictionary<(Type, string, int), MethodInfo>();
         static HashSet<KeyCode> keysPending = new HashSet<KeyCode>();
@@ -106,6 +107,7 @@ namespace EngineHost
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.messages.update != null && mb.started && mb.running && !mb.destroyed) Call(mb, mb.messages.update, null);
             RunInvokes();
+            RunAnswers();
             RunCoroutines();
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.messages.lateUpdate != null && mb.started && mb.running && !mb.destroyed) Call(mb, mb.messages.lateUpdate, null);
@@ -587,6 +589,16 @@ namespace EngineHost
             invokes.RemoveAll(fired.Contains);
             foreach (Timer t in due)
                 if (!t.canceled && !t.target.destroyed) Call(t.target, t.method, null);
+        }
+
+        /// <summary>A plug-in's answer, given on the first frame once that much unscaled game time has passed, as a dialog's would.</summary>
+        internal static void Later(float delay, Action answer) => answers.Add((unscaledTime + delay, answer));
+
+        static void RunAnswers()
+        {
+            var due = answers.Where(a => unscaledTime >= a.due - Eps).ToList();
+            answers.RemoveAll(due.Contains);
+            foreach (var a in due) Call(a.answer.Target, a.answer.Method, null);
         }
 
         // ------------------------------------------------------------------ coroutines
