@@ -522,7 +522,7 @@ public class ProfileUIManager : MonoBehaviour
     public void UpdateLevelDetailsForNewUser()
     {
         CurrentLoggedInUser.LevelData = new Dictionary<int, bool[]>();
-        // A new user starts with only level 1 of game 1 open. Games 2 to 4 start fully locked.
+        // A new user starts with level 1 of every game open, as a sign-in with no level played gives.
         for (int i = 0; i < 4; i++)
         {
             if (i == 0)
@@ -531,7 +531,7 @@ public class ProfileUIManager : MonoBehaviour
             }
             else
             {
-                CurrentLoggedInUser.LevelData.Add(i + 1, new bool[] { false, false, false, false });
+                CurrentLoggedInUser.LevelData.Add(i + 1, new bool[] { true, false, false, false });
             }
         }
         if (GameController.instance.IsDummy)
@@ -2281,13 +2281,14 @@ public class ProfileUIManager : MonoBehaviour
     void photoChooserSucceededEvent(string imagePath, Texture2D tex)
     {
         Debug.Log("photoChooserSucceededEvent: " + imagePath);
-        // Copies a square of side tex.width from the bottom-left corner. For example, a 600x800
+        // Copies a square of the shorter side from the bottom-left corner. For example, a 600x800
         // photo gives a 600x600 texture. The copy goes into a new texture, so the source is never
         // changed.
-        Color[] temp1 = tex.GetPixels(0, 0, tex.width, tex.width);
-        Debug.Log("size " + temp1.Length + " req size " + (tex.width * tex.width));
-        Texture2D tx = new Texture2D(tex.width, tex.width);
-        tx.SetPixels(0, 0, tex.width, tex.width, temp1);
+        int side = Mathf.Min(tex.width, tex.height);
+        Color[] temp1 = tex.GetPixels(0, 0, side, side);
+        Debug.Log("size " + temp1.Length + " req size " + (side * side));
+        Texture2D tx = new Texture2D(side, side);
+        tx.SetPixels(0, 0, side, side, temp1);
 
         tx.Apply();
 
@@ -2300,9 +2301,9 @@ public class ProfileUIManager : MonoBehaviour
         // number. For example, y = 200 with a 600x800 source gives x = (int)(200 * 0.75) = 150.
         temp.x = (int)(temp.y * ((float)tex.width / (float)tex.height));
         UserImage.transform.localScale = temp;
-        // The square crop is saved. The file is named after the
+        // The full source texture is saved here, not the square crop. The file is named after the
         // first name, so two profiles with the same first name write to the same file.
-        string path = SaveImageInSystem(tx, CurrentLoggedInUser.firstName);
+        string path = SaveImageInSystem(tex, CurrentLoggedInUser.firstName);
         ClosePanelOnly(PhotoOptions);
         // LoginUserImage is a JSON object that maps a first name to its saved image path. It is
         // created on first use and extended after that.

@@ -1166,8 +1166,7 @@ public class ServiceCall: MonoBehaviour
 		_mTime = Mathf.RoundToInt(_mTime * 1000);
 		if(instance.IsCreatingData)
 		{
-			// The first step after CreateStepData is written without a separator. If
-			// CreateStepData was not called first, the string begins with "$#$".
+			// The first step after CreateStepData or ClearStepData is written without a separator.
 			instance.mData += status.ToString()[0] + "," + _mTime.ToString() ;
 			Debug.Log(instance.mData);
 			instance.IsCreatingData = false;
@@ -1232,6 +1231,7 @@ public class ServiceCall: MonoBehaviour
 	public static void ClearStepData()
 	{
 		instance.mData = string.Empty;
+		instance.IsCreatingData = true;
 	}
 
 	/// <summary>

@@ -100,18 +100,22 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void PhotoSavesTheSquareCropUnderTheFirstName()
+	public void PhotoSavesThePickedPictureUnderTheFirstName()
 	{
 		using (Play play = new Play())
 		{
 			play.AddUser("alice1", "secret1", "Alice", "alice@example.com");
 			string photo = Path.Combine(play.DataFolder, "picked.png");
-			File.WriteAllBytes(photo, new Texture2D(4, 6).EncodeToPNG());
-			play.Run("--photo \"" + photo + "\"", SignedIn("alice1", "secret1", "tap ProfileUIManager.OnMyProfilePressed", "wait 2",
-				"tap ProfileUIManager.OnAddPhotoPressed", "wait 1", "tap ProfileUIManager.OnUseCameraPressed", "wait 1"));
 			string saved = Path.Combine(play.DataFolder, "Alice.png");
-			Texture2D crop = Texture2D.FromBytes(File.ReadAllBytes(saved));
-			Assert.Equal(new[] { 4, 4 }, new[] { crop.width, crop.height });
+			// Upright and landscape pictures alike: the shown square is cut from the shorter side.
+			foreach (int[] size in new[] { new[] { 4, 6 }, new[] { 9, 6 } })
+			{
+				File.WriteAllBytes(photo, new Texture2D(size[0], size[1]).EncodeToPNG());
+				play.Run("--photo \"" + photo + "\"", SignedIn("alice1", "secret1", "tap ProfileUIManager.OnMyProfilePressed", "wait 2",
+					"tap ProfileUIManager.OnAddPhotoPressed", "wait 1", "tap ProfileUIManager.OnUseCameraPressed", "wait 1"));
+				Texture2D picture = Texture2D.FromBytes(File.ReadAllBytes(saved));
+				Assert.Equal(size, new[] { picture.width, picture.height });
+			}
 			Assert.Contains("LoginUserImage", File.ReadAllText(Path.Combine(play.DataFolder, "PlayerPrefs.json")));
 			string output = play.Run(SignedIn("alice1", "secret1", "tap ProfileUIManager.OnMyProfilePressed", "wait 2",
 				"tap ProfileUIManager.OnAddPhotoPressed", "wait 1", "tap ProfileUIManager.OnUseGalleryPressed", "wait 1"));

@@ -118,6 +118,8 @@ public class RecallShappyTests
 				Assert.Equal(new[] { 1, 2, 3, 4 }, play.Server.Scores.Where(s => s.GameId == 3).Select(s => s.LevelId));
 				Assert.Equal(26, play.Server.Scores.First(s => s.GameId == 3).Score);
 				Assert.Equal(4, play.Server.StepScores.Count(s => s.GameId == 3));
+				// Each level's step record starts afresh, with no empty first step.
+				Assert.All(play.Server.StepScores.Where(s => s.GameId == 3), s => Assert.Matches(@"^[TF],\d+(\$#\$[TF],\d+)*$", s.Steps));
 			}
 		}
 	}

@@ -23,8 +23,7 @@ public class RuleTests
 		Assert.Equal(2, ServiceCall.GetCorrectStepDataScore());
 		Dictionary<string, int> score = ServiceCall.GetStepDataScore();
 		Assert.Equal(2, score["Correct"]);
-		// Without CreateStepData the record starts with a separator: its empty first entry counts as wrong.
-		Assert.Equal(2, score["Incorrect"]);
+		Assert.Equal(1, score["Incorrect"]);
 	}
 
 	[Fact]

@@ -52,11 +52,13 @@ public class SocialTests
 		{
 			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 3" }, SignUpAsIndividual, new[] {
 				"tap UIController.OnPlayPressed", "wait 8", "tap GameController.DisableSpotMeTutorial", "wait 3",
-				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlaySpotMePressed", "wait 10" }));
+				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlaySpotMePressed", "wait 10",
+				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlayWhichWayPressed", "wait 12", "tap GameController.DisableWhichWayTutorial", "wait 5",
+				"tap LevelManager.OnBackPressed", "wait 3", "tap UIController.OnPlayWhichWayPressed", "wait 12" }));
 			Assert.Contains("Would you like to sign up?", output);
 			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
-			// The level screen lists SpotMe's levels from the new user's level data: only level 1 open.
-			Assert.Contains("Error: True\nError: False", output);
+			// The level screens list SpotMe's and then, after its tutorial, WhichWay's levels from the new user's level data: level 1 open.
+			Assert.Equal(2, output.Split("Error: True\nError: False").Length - 1);
 			Assert.DoesNotContain("Exception", output);
 			User ann = Stored(play, "ann@example.com");
 			Assert.Equal("Lee", ann.LastName);

@@ -79,6 +79,7 @@ namespace UnityEngine
     {
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static int Min(int a, int b) => Math.Min(a, b);
         public static int RoundToInt(float f) => (int)Math.Round(f);  // halves go to the even number, as Unity's
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
     }
