@@ -25,8 +25,6 @@ namespace EngineHost
         public static string GoogleName;
         public static string GoogleEmail;
         public static string GoogleGender;
-        /// <summary>What PlayGamesPlatform.GetUserImageUrl answers for the signed-in account (for example a file:// URL).</summary>
-        public static string GoogleImageUrl;
 
         /// <summary>The picture file the photo picker (EtceteraAndroid) answers with; empty means the user cancels.</summary>
         public static string PhotoFile;
@@ -126,8 +124,6 @@ namespace Facebook.Unity
     public enum HttpMethod
     {
         GET,
-        POST,
-        DELETE,
     }
 
     public interface IResult

@@ -44,12 +44,8 @@ namespace GooglePlayGames
             get { return user; }
         }
 
-        /// <summary>The configuration registered by InitializeInstance.</summary>
-        internal static PlayGamesClientConfiguration Configuration { get; private set; }
-
         public static void InitializeInstance(PlayGamesClientConfiguration config)
         {
-            Configuration = config;
         }
 
         /// <summary>Makes Play Games the active social platform (UnityEngine.Social.Active).</summary>
@@ -102,14 +98,14 @@ namespace GooglePlayGames
             return signedInName ?? string.Empty;
         }
 
-        /// <summary>SignInStandIn.GoogleImageUrl while signed in (empty when it is not set); null when nobody is signed in.</summary>
+        /// <summary>Empty while signed in (the stand-in has no picture); null when nobody is signed in.</summary>
         public string GetUserImageUrl()
         {
             if (!IsAuthenticated())
             {
                 return null;
             }
-            return EngineHost.SignInStandIn.GoogleImageUrl ?? string.Empty;
+            return string.Empty;
         }
 
         /// <summary>Ends the session; prints the sign-out when someone was signed in.</summary>
@@ -154,18 +150,12 @@ namespace GooglePlayGames.BasicApi
     {
         private PlayGamesClientConfiguration(Builder builder)
         {
-            PermissionRationale = builder.Rationale;
         }
-
-        internal string PermissionRationale { get; private set; }
 
         public class Builder
         {
-            internal string Rationale { get; private set; }
-
             public Builder WithPermissionRationale(string rationale)
             {
-                Rationale = rationale;
                 return this;
             }
 

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 
 namespace GameServer
 {
@@ -45,7 +44,7 @@ namespace GameServer
                 { "user/authenticate/facebook", (p, f) => SocialSignUp("facebook", f) },
                 { "user/authenticate/google", (p, f) => SocialSignUp("google", f) },
                 { "circle/GetAllInvitesSendByMe", ListSentInvites },
-                { "user/GetLatestMessage", (p, f) => Json(new JsonObject { ["message"] = LatestMessage ?? string.Empty }) },
+                { "user/GetLatestMessage", (p, f) => Json(new JsonObject { ["message"] = string.Empty }) },
                 { "user/checkversion", (p, f) => Json(new JsonObject { ["version"] = Version, ["isForceUpdate"] = ForceUpdate }) },
                 { "Score/GamePercentage", GamePercentage },
                 { "Score/LevelPercentage", OverallPercentage },
@@ -63,35 +62,20 @@ namespace GameServer
             };
         }
 
-        /// <summary>
-        /// Finds the route for a request path (already without the query). Matched without regard to case; when the
-        /// whole path is no route, leading segments are dropped one by one, so a BaseUrl with a base path also works.
-        /// </summary>
+        /// <summary>Finds the route for a request path (already without the query), matched without regard to case.</summary>
         bool MatchRoute(string path, out Route route, out string param)
         {
-            route = null;
-            param = null;
-            string trimmed = path.Trim('/');
-            if (trimmed.Length == 0)
+            param = string.Empty;
+            string[] segments = path.Trim('/').Split('/');
+            if (exactRoutes.TryGetValue(string.Join("/", segments), out route))
             {
-                return false;
+                return true;
             }
-            string[] segments = trimmed.Split('/');
-            for (int start = 0; start < segments.Length; start++)
+            if ((segments.Length == 2 || segments.Length == 3) && paramRoutes.TryGetValue(segments[0] + "/" + segments[1], out route))
             {
-                string[] rest = segments.Skip(start).ToArray();
-                if (exactRoutes.TryGetValue(string.Join("/", rest), out route))
-                {
-                    param = string.Empty;
-                    return true;
-                }
-                if ((rest.Length == 2 || rest.Length == 3) && paramRoutes.TryGetValue(rest[0] + "/" + rest[1], out route))
-                {
-                    param = rest.Length == 3 ? rest[2] : string.Empty;
-                    return true;
-                }
+                param = segments.Length == 3 ? segments[2] : string.Empty;
+                return true;
             }
-            route = null;
             return false;
         }
 
@@ -371,7 +355,7 @@ namespace GameServer
             return d.TryGetValue(key, out v) && v != null ? v : string.Empty;
         }
 
-        /// <summary>{"user":{...},"child":[{...},...]} — as JSON, or leniently field by field when its values were not escaped.</summary>
+        /// <summary>{"user":{...},"child":[{...},...]} as JSON.</summary>
         static bool ReadParentChild(string text, out Dictionary<string, string> parent, out List<Dictionary<string, string>> children)
         {
             parent = null;
@@ -406,21 +390,8 @@ namespace GameServer
             }
             catch (JsonException)
             {
+                return false;
             }
-            int at = text.IndexOf("\"child\"", StringComparison.Ordinal);
-            parent = Pairs(at < 0 ? text : text.Substring(0, at));
-            if (at >= 0)
-            {
-                foreach (string chunk in text.Substring(at).Split('}'))
-                {
-                    Dictionary<string, string> c = Pairs(chunk);
-                    if (c.Count > 0)
-                    {
-                        children.Add(c);
-                    }
-                }
-            }
-            return parent.Count > 0;
         }
 
         static Dictionary<string, string> Flat(JsonObject o)
@@ -432,16 +403,6 @@ namespace GameServer
                 {
                     d[kv.Key] = kv.Value.GetValueKind() == JsonValueKind.String ? kv.Value.GetValue<string>() : kv.Value.ToJsonString();
                 }
-            }
-            return d;
-        }
-
-        static Dictionary<string, string> Pairs(string chunk)
-        {
-            Dictionary<string, string> d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (Match m in Regex.Matches(chunk, "\"(\\w+)\"\\s*:\\s*\"(.*?)\"(?=\\s*[,}\\]]|\\s*$)"))
-            {
-                d[m.Groups[1].Value] = m.Groups[2].Value;
             }
             return d;
         }

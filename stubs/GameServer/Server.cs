@@ -29,8 +29,6 @@ namespace GameServer
         public bool ForceUpdate;
         /// <summary>Print each request and answer on the console (the program sets it; in-process use leaves it off).</summary>
         public bool Verbose;
-        /// <summary>What user/GetLatestMessage answers; empty means no message.</summary>
-        public string LatestMessage = string.Empty;
 
         public readonly List<User> Users = new List<User>();
         /// <summary>Session token → user.</summary>

@@ -16,16 +16,7 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
 
-        // Approximate equality, as Unity's.
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            Vector3 d = a - b;
-            return d.x * d.x + d.y * d.y + d.z * d.z < 9.99999944E-11f;
-        }
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object other) => other is Vector3 v && x == v.x && y == v.y && z == v.z;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
 
@@ -38,7 +29,6 @@ namespace UnityEngine
         public float r, g, b, a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
@@ -106,8 +96,5 @@ namespace UnityEngine
 
         /// <summary>An int from min (included) to max (excluded); min when max is not above it.</summary>
         public static int Range(int min, int max) => max <= min ? min : Rng.Next(min, max);
-
-        /// <summary>A float from min to max, both included.</summary>
-        public static float Range(float min, float max) => min + (float)Rng.NextDouble() * (max - min);
     }
 }

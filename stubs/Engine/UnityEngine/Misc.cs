@@ -15,7 +15,6 @@ namespace UnityEngine
         static string Text(object message) => message == null ? "Null" : message.ToString();
 
         public static void Log(object message) => Engine.Print(Text(message));
-        public static void LogWarning(object message) => Engine.Print("Warning: " + Text(message));
         public static void LogError(object message) => Engine.Print("Error: " + Text(message));
     }
 
@@ -58,9 +57,7 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Values[key] = value; Write(); }
         public static void SetString(string key, string value) { Values[key] = value ?? ""; Write(); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Write(); }
         public static void DeleteAll() { Values.Clear(); Write(); }
-        public static void Save() => Write();
     }
 
     public class Application
@@ -88,7 +85,6 @@ namespace UnityEngine
     public class Input
     {
         public static bool GetKey(KeyCode key) => Engine.keysThisFrame.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => Engine.keysThisFrame.Contains(key);
         public static bool GetKeyUp(KeyCode key) => Engine.keysThisFrame.Contains(key);
     }
 
@@ -176,8 +172,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -186,8 +181,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type requiredType;
-        public RequireComponent(Type requiredComponent) { requiredType = requiredComponent; }
+        public RequireComponent(Type requiredComponent) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

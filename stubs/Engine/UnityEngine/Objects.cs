@@ -67,8 +67,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public Transform transform => transformRef;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -77,8 +75,6 @@ namespace UnityEngine
             components.Add(transformRef);
             Engine.Register(this);
         }
-
-        public bool activeSelf => activeSelfFlag;
 
         public bool activeInHierarchy
         {
@@ -163,8 +159,6 @@ namespace UnityEngine
                 CollectInChildren(child.go, list);
         }
 
-        public void SendMessage(string methodName) => Engine.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => Engine.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, SendMessageOptions options) => Engine.Send(this, methodName, null, false, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => Engine.Send(this, methodName, value, true, options);
 
@@ -180,18 +174,11 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go?.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
-        public void SendMessage(string methodName, SendMessageOptions options) => go.SendMessage(methodName, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
     }
 
     /// <summary>Parent, children and local placement. Positions add up along parents (no rotation or scale).</summary>

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's art assets: Texture, Texture2D (PNG through BigGustave), Material, Font, AudioClip.
 using System;
-using System.Collections.Generic;
 using BigGustave;
 
 namespace UnityEngine
@@ -29,8 +28,6 @@ namespace UnityEngine
             texHeight = h;
             pixels = new Color[w * h];
         }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -104,9 +101,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-
-        public void SetTexture(string propertyName, Texture texture) => textures[propertyName] = texture;
+        public void SetTexture(string propertyName, Texture texture) { }
     }
 
     public class Font : Object { }

@@ -10,10 +10,8 @@ namespace UnityEngine
     {
         internal static float scale = 1f;
 
-        public static float time => (float)Engine.scaledTime;
         public static float deltaTime => Engine.frameDelta;
         public static float unscaledDeltaTime => Engine.frameUnscaledDelta;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
         public static float fixedDeltaTime => 0.02f;
 
         public static float timeScale

@@ -13,7 +13,6 @@ namespace UnityEngine
 
         Texture2D decoded;
 
-        public bool isDone => true;
         /// <summary>Null on a 2xx answer; else "&lt;code&gt; &lt;reason&gt;" or the connection failure's message.</summary>
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
