@@ -2,6 +2,7 @@
 // player's actions from standard input, one a line (see README.md).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -41,6 +42,15 @@ public static class Program
 
 		Engine.EchoLabels = true;
 		Engine.Load(Scene.Build(baseUrl, Option(options, "apikey", ApiKey), address.Host, address.Port));
+		if (options.ContainsKey("decimal-comma"))
+		{
+			// A phone set to a language that writes 0,5 (after Load, which sets the invariant culture).
+			CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			culture.NumberFormat.NumberDecimalSeparator = ",";
+			culture.NumberFormat.NumberGroupSeparator = ".";
+			CultureInfo.DefaultThreadCurrentCulture = culture;
+			CultureInfo.CurrentCulture = culture;
+		}
 		Engine.Frame();
 		string line;
 		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
