@@ -828,7 +828,7 @@ public class GameController : MonoBehaviour
 			for (int i = 0; i < json.Count; i++) {
 				// Dictionary.Add throws when two keys map to the same dimension name, and
 				// float.Parse throws on a value that is not a number.
-				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString ()) * 100);
+				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString (), System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
 			List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>> ();
 
@@ -945,7 +945,7 @@ public class GameController : MonoBehaviour
 						// A parse failure is only logged. The row then shows its score with an
 						// empty date.
 						try {
-							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2]));
+							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2], System.Globalization.CultureInfo.InvariantCulture));
 							System.DateTime curTime = System.DateTime.Now;
 							System.TimeSpan ts = System.DateTime.UtcNow.Subtract (createdDateTime);
 

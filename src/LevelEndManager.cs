@@ -185,7 +185,7 @@ public class LevelEndManager : MonoBehaviour
 			for (int i = 0; i < jsonObj.Count; i++)
 			{
 				// Fractions become percentages, for example 0.65 becomes 65.
-				_dictionary.Add(Dimension.GetDimension(jsonObj.keys[i]), float.Parse(jsonObj[i].ToString()) * 100);
+				_dictionary.Add(Dimension.GetDimension(jsonObj.keys[i]), float.Parse(jsonObj[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
 
 			List<KeyValuePair<string,float>> _list = new List<KeyValuePair<string, float>> ();

@@ -205,7 +205,7 @@ public class ProfileUIManager : MonoBehaviour
                         {
                             // Averages arrive as numeric strings and are cut to whole numbers. For
                             // example, "45.8" becomes 45.
-                            temp.Add((int)float.Parse(j1[i][j].str));
+                            temp.Add((int)float.Parse(j1[i][j].str, System.Globalization.CultureInfo.InvariantCulture));
                         }
                         GameController.GameAverage.Add(temp);
                     }
@@ -296,7 +296,7 @@ public class ProfileUIManager : MonoBehaviour
                 // The server sends fractions, which are turned into percentages here. For example,
                 // 0.75 becomes 75, which falls in the Level4 band. If two keys map to the same
                 // dimension name, Dictionary.Add throws.
-                temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString()) * 100f);
+                temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
             List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
             sortedList = temp.OrderByDescending((x) => x.Value).ToList();
@@ -392,7 +392,7 @@ public class ProfileUIManager : MonoBehaviour
             {
                 // Same conversion and duplicate-key rule as the overall report: fraction × 100,
                 // and a repeated dimension name throws.
-                temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString()) * 100f);
+                temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
             List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
             sortedList = temp.OrderByDescending((x) => x.Value).ToList();
@@ -557,7 +557,7 @@ public class ProfileUIManager : MonoBehaviour
                     List<int> temp = new List<int>();
                     for (int j = 0; j < j1[i].Count; j++)
                     {
-                        temp.Add((int)float.Parse(j1[i][j].str));
+                        temp.Add((int)float.Parse(j1[i][j].str, System.Globalization.CultureInfo.InvariantCulture));
                     }
                     GameController.GameAverage.Add(temp);
                 }
@@ -1341,7 +1341,7 @@ public class ProfileUIManager : MonoBehaviour
 
                     // Leaderboard keys are circle names and values are scores. A repeated key
                     // makes Dictionary.Add throw.
-                    temp.Add(j1.keys[i], float.Parse(j1[i].ToString()));
+                    temp.Add(j1.keys[i], float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
@@ -1592,7 +1592,7 @@ public class ProfileUIManager : MonoBehaviour
                                 string[] time = timeData[1].Split(new string[]{":"},System.StringSplitOptions.None);
                                 try
                                 {
-                                    DateTime Today = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2]));
+                                    DateTime Today = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2], System.Globalization.CultureInfo.InvariantCulture));
 
                                     string scoreTime = string.Empty;
                                     DateTime currTime = DateTime.Now;

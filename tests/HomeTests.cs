@@ -179,6 +179,10 @@ public class HomeTests
 			// WhichWay has no scores: dashes and no badges.
 			Assert.Contains("[Profile/Reports/Skills/Skill0/Dash] -", shows[3]);
 			Assert.DoesNotContain("Badge", shows[3]);
+			// A phone that writes decimals with a comma reads the server's fractions alike.
+			Assert.Contains("[Profile/Reports/Skills/Skill4/Badge] picture Level4", Shows(play.Run("--decimal-comma", SignedIn("alice1", "secret1",
+				"tap ProfileUIManager.OnReportsPressed", "wait 1", "tap Profile/Reports/Options/GameWise", "wait 1",
+				"tap Profile/Reports/GameWise/SpotMe", "wait 2", "show")))[0]);
 		}
 	}
 
