@@ -497,8 +497,7 @@ public class ServiceCall: MonoBehaviour
 			}
 		}
 		ActivityIndicator.SetLoader (false);
-		// Always cleared at the end. But if Update's timeout stops this coroutine, the flag stays
-		// set.
+		// Always cleared at the end, and by Update's timeout when that stops this coroutine.
 		IsExecutingCalls = false;
 	}
 
@@ -1139,6 +1138,7 @@ public class ServiceCall: MonoBehaviour
 				ActivityIndicator.SetLoader(false);
 				PopupManager.inst.ShowPopupWithoutOptions("Time out");
 				this.StopAllCoroutines();
+				IsExecutingCalls = false;
 				mTime = 0f;
 			}
 		}
