@@ -649,8 +649,9 @@ public class GameController : MonoBehaviour
 			if (!ServiceCall.instance.checkConnection ()) {
 				PopupManager.inst.ShowPopupWithoutOptions ("Please check your internet connection!");
 				// Returning here skips the index increment and the clearing of the share text, so
-				// the same press can be tried again after the connection returns. The results
-				// screen has already started fading out.
+				// the same press can be tried again after the connection returns. The fade-out just
+				// started now ends where it began, so the results screen stays shown.
+				tweenAlpha.to = 1;
 				return;
 			}
 			UIController.instance.SwitchGame (currentGameSequence);
