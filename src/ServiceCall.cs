@@ -961,7 +961,7 @@ public class ServiceCall: MonoBehaviour
 			{ "deviceToken", deviceToken }
 		};
 		if (instance != null) {
-			instance.call (instance.BaseUrl + "circle/UpdateCircle?", args, Callback);
+			instance.call (instance.BaseUrl + "user/savedevicetoken?", args, Callback);
 		}
 	}
 
