@@ -1055,6 +1055,8 @@ public class ServiceCall: MonoBehaviour
 			{ "token",instance.SessionToken},
 			{ "apikey",	instance.ApiKey },
 			{ "GameId", GameID },
+			{ "LevelId", LevelID },
+			{ "Scores", Scores },
 		};
 		if (instance != null) {
 			instance.call (instance.BaseUrl + "Score/GamePercentage?", args, Callback);
@@ -1070,6 +1072,7 @@ public class ServiceCall: MonoBehaviour
 		Dictionary<string, string> args = new Dictionary<string, string> () {
 			{ "token",instance.SessionToken},
 			{ "apikey",	instance.ApiKey },
+			{ "GameId", GameID },
 		};
 		if (instance != null) {
 			instance.call (instance.BaseUrl + "Score/LevelPercentage?", args, Callback);
