@@ -950,12 +950,12 @@ public class GameController : MonoBehaviour
 							System.DateTime curTime = System.DateTime.Now;
 							System.TimeSpan ts = System.DateTime.UtcNow.Subtract (createdDateTime);
 
-                            // Age is worked out from calendar fields of local time, not from ts. A
-                            // score from the same day of the month in another month reads "Today".
-                            if (curTime.Day != createdDateTime.Day) {
-                                // DayOfYear differences cross year ends badly: Jan 2 minus Dec 30
-                                // gives a negative count.
-                                int DayOfYear = (curTime.DayOfYear - createdDateTime.DayOfYear);
+                            // Age is worked out from calendar dates of local time, not from ts.
+                            // Only a score from today's date reads "Today".
+                            if (curTime.Date != createdDateTime.Date) {
+                                // Whole calendar days, also across a year end: Jan 2 minus Dec 30
+                                // gives 3.
+                                int DayOfYear = (curTime.Date - createdDateTime.Date).Days;
                                 // Months are reported only when the day gap is over 30. For
                                 // example, Mar 5 against Jan 20 gives 2 months, and Feb 3 against
                                 // Jan 28 gives "6 days ago".

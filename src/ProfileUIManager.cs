@@ -1597,14 +1597,14 @@ public class ProfileUIManager : MonoBehaviour
                                     string scoreTime = string.Empty;
                                     DateTime currTime = DateTime.Now;
                                     TimeSpan timeSpent = (System.DateTime.UtcNow).Subtract(Today);
-                                    // Scores from the same day of the month show "Today".
-                                    if (currTime.Day != Today.Day)
+                                    // Only scores from today's date show "Today".
+                                    if (currTime.Date != Today.Date)
                                     {
-                                        // The age is counted in days of the year. For example, a
+                                        // The age is counted in calendar days. For example, a
                                         // score from 10 March seen on 15 March shows "5 days ago".
                                         // "Month(s) ago" is used only when more than 30 days have
                                         // passed and the month number has gone up.
-                                        int days = (currTime.DayOfYear - Today.DayOfYear);
+                                        int days = (currTime.Date - Today.Date).Days;
                                         if (currTime.Month - Today.Month == 1 && days > 30)
                                         {
                                             scoreTime = (currTime.Month - Today.Month).ToString() + " month ago";
