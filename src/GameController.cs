@@ -523,15 +523,15 @@ public class GameController : MonoBehaviour
 
 	/// <summary>
 	/// Below one minute only whole seconds are shown, rounded up: 42.3 gives "43". Above that,
-	/// 125.3 gives 2 minutes and ceil(5.3) = 6, so "2min 6sec".
+	/// the time is rounded up first: 125.3 gives 126, so "2min 6sec", and 119.7 gives "2min 0sec".
 	/// </summary>
 	string StringifyTime (float mTime) {
 		if (mTime < 60) {
 			return Mathf.CeilToInt (mTime).ToString ();
 		}
 
-		int min = Mathf.FloorToInt (mTime / 60);
-		int sec = Mathf.CeilToInt ((mTime) - min * 60);
+		int min = Mathf.CeilToInt (mTime) / 60;
+		int sec = Mathf.CeilToInt (mTime) - min * 60;
 		return min.ToString () + "min " + sec.ToString () + "sec";
 	}
 
