@@ -312,6 +312,7 @@ public class ServiceCall: MonoBehaviour
 			Callback (www.text);
 			if(pendingCalls.Count > 0)
 			{
+				IsExecutingCalls = true;
 				StartCoroutine(ExecutePendingCalls ());
 			}
 		}
