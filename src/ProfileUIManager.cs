@@ -125,7 +125,7 @@ public class ProfileUIManager : MonoBehaviour
                         // LoginData is a JSON array of {"Data":"firstName:username"} items. A pair
                         // is added only if it is not already present, so repeat logins don't
                         // create duplicates.
-                        if (!j2.ToString().Contains(j1.GetField("firstName").str.Split(new string[] { " " },System.StringSplitOptions.None)[0] + ":" + j1.GetField("username").str))
+                        if (!j2.ToString().Contains("\"" + j1.GetField("firstName").str.Split(new string[] { " " },System.StringSplitOptions.None)[0] + ":" + j1.GetField("username").str + "\""))
                         {
                             JSONObject temp1 = new JSONObject();
                             temp1.AddField("Data", j1.GetField("firstName").str.Split(new string[] { " " },System.StringSplitOptions.None)[0] + ":" + j1.GetField("username").str);
