@@ -2311,7 +2311,10 @@ public class ProfileUIManager : MonoBehaviour
         {
             string userImage = PlayerPrefs.GetString("LoginUserImage");
             JSONObject json = new JSONObject(userImage);
-            json.AddField(CurrentLoggedInUser.firstName, path);
+            if (json.GetField(CurrentLoggedInUser.firstName) == null)
+            {
+                json.AddField(CurrentLoggedInUser.firstName, path);
+            }
             PlayerPrefs.SetString("LoginUserImage", json.ToString());
         }
         else
