@@ -523,15 +523,15 @@ public class GameController : MonoBehaviour
 
 	/// <summary>
 	/// Below one minute only whole seconds are shown, rounded up: 42.3 gives "43". Above that,
-	/// 125.3 gives 2 minutes and ceil(5.3) = 6, so "2min 6sec".
+	/// the time is rounded up first: 125.3 gives 126, so "2min 6sec", and 119.7 gives "2min 0sec".
 	/// </summary>
 	string StringifyTime (float mTime) {
 		if (mTime < 60) {
 			return Mathf.CeilToInt (mTime).ToString ();
 		}
 
-		int min = Mathf.FloorToInt (mTime / 60);
-		int sec = Mathf.CeilToInt ((mTime) - min * 60);
+		int min = Mathf.CeilToInt (mTime) / 60;
+		int sec = Mathf.CeilToInt (mTime) - min * 60;
 		return min.ToString () + "min " + sec.ToString () + "sec";
 	}
 
@@ -649,8 +649,9 @@ public class GameController : MonoBehaviour
 			if (!ServiceCall.instance.checkConnection ()) {
 				PopupManager.inst.ShowPopupWithoutOptions ("Please check your internet connection!");
 				// Returning here skips the index increment and the clearing of the share text, so
-				// the same press can be tried again after the connection returns. The results
-				// screen has already started fading out.
+				// the same press can be tried again after the connection returns. The fade-out just
+				// started now ends where it began, so the results screen stays shown.
+				tweenAlpha.to = 1;
 				return;
 			}
 			UIController.instance.SwitchGame (currentGameSequence);
@@ -828,7 +829,7 @@ public class GameController : MonoBehaviour
 			for (int i = 0; i < json.Count; i++) {
 				// Dictionary.Add throws when two keys map to the same dimension name, and
 				// float.Parse throws on a value that is not a number.
-				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString ()) * 100);
+				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString (), System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
 			List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>> ();
 
@@ -945,16 +946,16 @@ public class GameController : MonoBehaviour
 						// A parse failure is only logged. The row then shows its score with an
 						// empty date.
 						try {
-							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2]));
+							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2], System.Globalization.CultureInfo.InvariantCulture));
 							System.DateTime curTime = System.DateTime.Now;
 							System.TimeSpan ts = System.DateTime.UtcNow.Subtract (createdDateTime);
 
-                            // Age is worked out from calendar fields of local time, not from ts. A
-                            // score from the same day of the month in another month reads "Today".
-                            if (curTime.Day != createdDateTime.Day) {
-                                // DayOfYear differences cross year ends badly: Jan 2 minus Dec 30
-                                // gives a negative count.
-                                int DayOfYear = (curTime.DayOfYear - createdDateTime.DayOfYear);
+                            // Age is worked out from calendar dates of local time, not from ts.
+                            // Only a score from today's date reads "Today".
+                            if (curTime.Date != createdDateTime.Date) {
+                                // Whole calendar days, also across a year end: Jan 2 minus Dec 30
+                                // gives 3.
+                                int DayOfYear = (curTime.Date - createdDateTime.Date).Days;
                                 // Months are reported only when the day gap is over 30. For
                                 // example, Mar 5 against Jan 20 gives 2 months, and Feb 3 against
                                 // Jan 28 gives "6 days ago".

@@ -312,6 +312,7 @@ public class ServiceCall: MonoBehaviour
 			Callback (www.text);
 			if(pendingCalls.Count > 0)
 			{
+				IsExecutingCalls = true;
 				StartCoroutine(ExecutePendingCalls ());
 			}
 		}
@@ -497,8 +498,7 @@ public class ServiceCall: MonoBehaviour
 			}
 		}
 		ActivityIndicator.SetLoader (false);
-		// Always cleared at the end. But if Update's timeout stops this coroutine, the flag stays
-		// set.
+		// Always cleared at the end, and by Update's timeout when that stops this coroutine.
 		IsExecutingCalls = false;
 	}
 
@@ -962,7 +962,7 @@ public class ServiceCall: MonoBehaviour
 			{ "deviceToken", deviceToken }
 		};
 		if (instance != null) {
-			instance.call (instance.BaseUrl + "circle/UpdateCircle?", args, Callback);
+			instance.call (instance.BaseUrl + "user/savedevicetoken?", args, Callback);
 		}
 	}
 
@@ -1056,6 +1056,8 @@ public class ServiceCall: MonoBehaviour
 			{ "token",instance.SessionToken},
 			{ "apikey",	instance.ApiKey },
 			{ "GameId", GameID },
+			{ "LevelId", LevelID },
+			{ "Scores", Scores },
 		};
 		if (instance != null) {
 			instance.call (instance.BaseUrl + "Score/GamePercentage?", args, Callback);
@@ -1071,6 +1073,7 @@ public class ServiceCall: MonoBehaviour
 		Dictionary<string, string> args = new Dictionary<string, string> () {
 			{ "token",instance.SessionToken},
 			{ "apikey",	instance.ApiKey },
+			{ "GameId", GameID },
 		};
 		if (instance != null) {
 			instance.call (instance.BaseUrl + "Score/LevelPercentage?", args, Callback);
@@ -1139,6 +1142,7 @@ public class ServiceCall: MonoBehaviour
 				ActivityIndicator.SetLoader(false);
 				PopupManager.inst.ShowPopupWithoutOptions("Time out");
 				this.StopAllCoroutines();
+				IsExecutingCalls = false;
 				mTime = 0f;
 			}
 		}
