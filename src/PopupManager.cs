@@ -32,11 +32,11 @@ public class PopupManager : MonoBehaviour {
 	/// <param name="NoCallback">No callback.</param>
 	public void ShowPopupWithOptions (string Message, System.Action Callback, System.Action NoCallback = null)
 	{
+		CancelInvoke ("DisablePopup");
+		isPressed = false;
 		MessageLabel.text = Message;
 		YesLabel.text = "Yes";
 		NoLabel.text = "No";
-		// Does not reset isPressed or cancel pending invokes, unlike the custom-button version, so
-		// a close still pending can hide this popup.
 		AudioHandler.instance.PlayAudio(AudioHandler.instance.Message);
 		YesNo.SetActive (true);
 		Ok.SetActive (false);
@@ -79,6 +79,8 @@ public class PopupManager : MonoBehaviour {
 	}
 	public void ShowPopupWithoutOptions (string Message)
 	{
+		CancelInvoke ("DisablePopup");
+		isPressed = false;
 		MessageLabel.text = Message;
 		// Clears any earlier callback so OK only closes the popup.
 		OnSingleYesPressed = null;
@@ -101,6 +103,8 @@ public class PopupManager : MonoBehaviour {
 	/// <param name="CallBack">Call back.</param>
 	public void ShowPopupWithSingleOption (string Message, System.Action CallBack)
 	{
+		CancelInvoke ("DisablePopup");
+		isPressed = false;
 		MessageLabel.text = Message;
 
 		AudioHandler.instance.PlayAudio (AudioHandler.instance.Message);
@@ -150,8 +154,9 @@ public class PopupManager : MonoBehaviour {
 		PopupObject.ResetToBeginning ();
 		PopupObject.Play ();
 		if(toDeactivate) {
-			// Closes itself through the No path after 3 seconds, which also runs any OnNoPressed
-			// left set.
+			// Closes itself through the No path after 3 seconds, with no No callback of an earlier
+			// popup left to run.
+			OnNoPressed = null;
 			Invoke("OnmNoPressed",3f);
 		}
 	}
@@ -166,9 +171,6 @@ public class PopupManager : MonoBehaviour {
 			return;
 		
 		isPressed = true;
-		// Runs the callback before the fade-out starts, so it may open another popup at once.
-		if(OnYesPressed != null)
-			OnYesPressed();
 		UIController.instance.IsButtonPressed = false;
 		PopupObject.from = 1;
 		PopupObject.to = 0;
@@ -176,6 +178,9 @@ public class PopupManager : MonoBehaviour {
 		PopupObject.Play ();
 
 		Invoke ("DisablePopup", PopupObject.duration);
+		// Runs the callback after the fade-out starts, so a popup it opens replaces this one.
+		if(OnYesPressed != null)
+			OnYesPressed();
 	}
 
 	void DisablePopup()
@@ -200,8 +205,7 @@ public class PopupManager : MonoBehaviour {
 		PopupObject.Play ();
 		
 		Invoke ("DisablePopup", PopupObject.duration);
-		// This callback runs after DisablePopup is scheduled; a popup opened here without
-		// resetting isPressed is hidden when it fires.
+		// This callback runs after DisablePopup is scheduled; a popup opened here cancels it.
 		if(OnSingleYesPressed != null)
 			OnSingleYesPressed();
 	}

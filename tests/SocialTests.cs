@@ -79,7 +79,13 @@ public class SocialTests
 			string[] google = { "tap UIController.OnGoogleLoginPressed", "wait 4" };
 			play.Run(Bob, Lines(Start, google, new[] { "tap Popup/Window/YesNo/No", "wait 1" }));
 			Assert.Null(Stored(play, "bob@example.com"));
-			Assert.Contains("WelcomeHeading: Welcome \nBob", play.Run(Bob, Lines(Start, google, SignUpAsIndividual)));
+			// Then TotalRecall's tutorial (seeded) fails: its message closes itself without the question's No (sign-out).
+			string[] keys = { "tap UIController.OnPlayTotalRecallPressed", "wait 18", "G", "C", "M", "Submit", "wait 7", "Submit", "wait 4.5", "Submit", "wait 4.5",
+				"Submit", "wait 4.5", "Submit", "wait 4.5", "Submit", "wait 8" };
+			string output = play.Run(Bob + " --seed 1", Lines(Start, google, SignUpAsIndividual, keys.Select(k => k.Contains(' ') ? k : "tap Games/TotalRecall/Tutorial/Keyboard/" + k).ToArray()));
+			Assert.Contains("WelcomeHeading: Welcome \nBob", output);
+			Assert.Contains("Message: 5 correct answers required", output);
+			Assert.DoesNotContain("signed out", output.Substring(output.IndexOf("Message: 5 correct answers required")));
 			Assert.NotEmpty(Stored(play, "bob@example.com").GoogleId);
 			Assert.Contains("WelcomeHeading: Welcome \nBob", play.Run(Bob, Lines(Start, google, new[] { "wait 4" })));
 			Assert.Contains("Bob:bob@example.com:google", SavedProfiles(play));

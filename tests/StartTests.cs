@@ -106,11 +106,14 @@ public class StartTests
 				"type UIController.SignInEmail alice01", "tap UIController.OnSignInPressed", "wait 1",
 				"tap Popup/Window/Ok", "wait 1",
 				"type UIController.SignInPassword wrong99", "tap UIController.OnSignInPressed", "wait 2",
+				"tap Popup/Window/Ok", "tap UIController.OnSignInPressed", "wait 2", "show",
 				"tap Popup/Window/Ok", "wait 1",
 				"type UIController.SignInPassword secret1", "tap UIController.OnSignInPressed", "wait 3", "show",
 			}).ToArray());
 			Assert.Contains("Message: Please fill the details!", output);
 			Assert.Contains("Message: Invalid username or password", output);
+			// A popup that opens while the last one is closing stays on screen.
+			Assert.Contains("> show\n[Popup/Window/Message] Invalid username or password", output);
 			Assert.Contains("[Home/WelcomeHeading] Welcome \nAlice", output);
 			Assert.Contains("\"userGameStatus\":[[false", output);
 
