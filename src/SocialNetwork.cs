@@ -183,6 +183,7 @@ public class SocialNetwork : MonoBehaviour
 						{
 							// In this branch the UI is told about the login before the entry is
 							// stored. In the sign-in branch it is stored first.
+							ActivityIndicator.SetLoader(false);
 							UIController.instance.OnSuccessfulGoogleLogin(values);
 							if (PlayerPrefs.HasKey("LoginData"))
 							{
@@ -256,6 +257,7 @@ public class SocialNetwork : MonoBehaviour
 	/// </summary>
 	public void OnFacebookLogin(bool isSigningIn)
 	{
+		IsFbSigningUp = false;
 		try
 		{
 					FB.LogInWithReadPermissions(new List<string>() { "public_profile", "email", "user_friends" }, mResult =>
@@ -265,6 +267,12 @@ public class SocialNetwork : MonoBehaviour
 				if (mResult.ResultDictionary.ContainsKey("cancelled") && mResult.ResultDictionary["cancelled"].ToString().ToLower() == "true")
 				{
 					PopupManager.inst.ShowPopupWithoutOptions("Operation cancelled by user!");
+					ActivityIndicator.SetLoader(false);
+					return;
+				}
+				if (mResult.Error != null)
+				{
+					PopupManager.inst.ShowPopupWithoutOptions("Some error occred while facebook login!");
 					ActivityIndicator.SetLoader(false);
 					return;
 				}
@@ -282,8 +290,7 @@ public class SocialNetwork : MonoBehaviour
 							{
 								PopupManager.inst.ShowPopupWithOptions("Would you like to sign up?", () =>
 								{
-									// This flag is never reset here. Later Facebook results keep
-									// taking the sign-up path until the component is reloaded.
+									// OnFacebookLogin clears this flag when the next login starts.
 									IsFbSigningUp = true;
 									FB.API("/me?fields=first_name,last_name,email,birthday,gender", HttpMethod.GET, OnNameReceived);
 								}, null);
@@ -355,8 +362,7 @@ public class SocialNetwork : MonoBehaviour
 				values.Add("lastName", _res.ResultDictionary["last_name"].ToString());
 				values.Add("email", _res.ResultDictionary["email"].ToString());
 				// Any value other than "male", including a missing or custom gender, becomes "F".
-				// A missing gender key throws on lookup.
-				values.Add("gender", _res.ResultDictionary["gender"].ToString() == "male" ? "M" : "F");
+				values.Add("gender", _res.ResultDictionary.ContainsKey("gender") && _res.ResultDictionary["gender"].ToString() == "male" ? "M" : "F");
 				values.Add("id", _res.ResultDictionary["id"].ToString());
 				if (UIController.instance.currEmailSocial != string.Empty && UIController.instance.currEmailSocial != _res.ResultDictionary["email"].ToString())
 				{

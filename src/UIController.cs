@@ -263,7 +263,7 @@ public class UIController : MonoBehaviour
                         IsAddingChild = false;
                         ResetValues();
                     }
-                    else if (currPanel != null && currPanel == ChildSignUp)
+                    else if (currPanel != null && (currPanel == ChildSignUp || currPanel == AfterFbChildSignup))
                     {
                         IsEscapePressed = true;
                         TweenAlpha _a = currPanel.GetComponent<TweenAlpha>();
@@ -531,7 +531,7 @@ public class UIController : MonoBehaviour
                 IsAddingChild = false;
                 ResetValues();
             }
-            else if (currPanel != null && currPanel == ChildSignUp)
+            else if (currPanel != null && (currPanel == ChildSignUp || currPanel == AfterFbChildSignup))
             {
                 IsEscapePressed = true;
                 TweenAlpha _a = currPanel.GetComponent<TweenAlpha>();
@@ -2325,6 +2325,7 @@ public class UIController : MonoBehaviour
     {
         ChildSignUp.SetActive(false);
         AfterFbChildSignup.SetActive(true);
+        currPanel = AfterFbChildSignup;
         TweenAlpha _a = AfterFbChildSignup.GetComponent<TweenAlpha>();
         _a.from = 0f;
         _a.to = 1f;

@@ -42,6 +42,8 @@ public class SocialTests
 			string output = play.Run(Ann, Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 6" }));
 			Assert.Contains("WelcomeHeading: Welcome \nAnn", output);
 			Assert.Contains("Ann:ann@example.com:fb", SavedProfiles(play));
+			// A profile without a gender signs in too.
+			Assert.Contains("WelcomeHeading: Welcome \nAnn", play.Run("--facebook \"Ann Lee,ann@example.com,\"", Lines(Start, new[] { "tap UIController.OnFacebookLoginPressed", "wait 6" })));
 		}
 	}
 
@@ -112,10 +114,17 @@ public class SocialTests
 	{
 		using (Play play = new Play())
 		{
-			string output = play.Run("--google \"Eli,eli@example.com,male\"", Lines(NewPlayer, new[] {
-				"type UI/Welcome/DOB/Year/Value 2014", "tap UIController.OnSetDatePressed", "wait 2",
-				"tap UIController.OnGoogleSignUpPressed", "wait 2", "tap UIController.OnAfterFbChildSignUpPressed", "tap Popup/Window/Ok", "wait 1",
+			string[] google = { "type UI/Welcome/DOB/Date/Value 1", "tap UIController.OnSetDatePressed", "wait 2", "tap UIController.OnGoogleSignUpPressed", "wait 4" };
+			string output = play.Run("--google \"Eli,eli@example.com,male\"", Lines(NewPlayer, new[] { "type UI/Welcome/DOB/Year/Value 2014" },
+				google, new[] { "key Escape", "wait 2", "show" }, google, new[] { "tap UI/BackButton", "wait 2", "show" }, google, new[] {
+				"tap UIController.OnAfterFbChildSignUpPressed", "tap Popup/Window/Ok", "wait 1",
 				"type UIController.AfterFbChildPatentEmail mum@example.com", "tap UIController.OnAfterFbChildSignUpPressed", "wait 4" }));
+			// Escape and Back on the parent's email screen both step back to the date screen alone.
+			foreach (string screen in output.Split("> show\n").Skip(1).Select(s => s.Substring(0, s.IndexOf("\n> "))))
+			{
+				Assert.Contains("[UI/Welcome/DOB/Year/Value] 2014", screen);
+				Assert.DoesNotContain("AfterFbChildSignup", screen);
+			}
 			Assert.Contains("Please enter parent's email id!", output);
 			Assert.Contains("WelcomeHeading: Welcome \nEli", output);
 			User eli = Stored(play, "eli@example.com");
@@ -170,12 +179,14 @@ public class SocialTests
 				"tap UIController.OnBackPressed", "wait 2", "tap UIController.OnYesPressed", "wait 2",
 				"tap UIController.OnGoogleLoginPressed", "wait 4", "tap Popup/Window/YesNo/Yes", "wait 3", "tap UIController.OnBackPressed", "wait 2" },
 				NewPlayer.Skip(2).ToArray(), new[] { "type UI/Welcome/DOB/Year/Value 1990", "tap UIController.OnSetDatePressed", "wait 2",
-				"tap UIController.OnIndividualPressed", "wait 4", "show" }));
+				"tap UIController.OnIndividualPressed", "wait 4", "show", "tap UIController.OnFacebookSignUpPressed", "wait 4" }));
 			Assert.Contains("Facebook: logged out", output);
 			Assert.Contains("Google Play Games: signed out", output);
 			// A password sign-up afterwards gets its form, not the old social account.
 			Assert.Contains("[UI/Welcome/SocialLogin/SignUp] Sign up", output);
 			Assert.Null(Stored(play, "bob@example.com"));
+			// Facebook's sign-up button there signs up at once, with the date chosen.
+			Assert.Equal(new DateTime(1990, 1, 1), Stored(play, "ann@example.com")?.DateOfBirth);
 		}
 	}
 }
