@@ -1097,7 +1097,7 @@ public class UIController : MonoBehaviour
 
         TweenAlpha _b = OnlyPassword.GetComponent<TweenAlpha>();
         _b.style = UITweener.Style.Once;
-        _b.from = _a.GetComponent<UIWidget>().alpha;
+        _b.from = _b.GetComponent<UIWidget>().alpha;
         _b.to = 0f;
         _b.ResetToBeginning();
         _b.Play();
@@ -1550,15 +1550,18 @@ public class UIController : MonoBehaviour
                 if (response.Contains("UsernameAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Username already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("EmailAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Email already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("exception"))
                 {
                     JSONObject data = new JSONObject(response);
                     PopupManager.inst.ShowPopupWithoutOptions(data["message"].str);
+                    OpenIndiSelection();
                 }
                 else
                 {
@@ -1624,15 +1627,18 @@ public class UIController : MonoBehaviour
                 if (response.Contains("UsernameAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Username already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("EmailAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Email already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("exception"))
                 {
                     JSONObject data = new JSONObject(response);
                     PopupManager.inst.ShowPopupWithoutOptions(data["message"].str);
+                    OpenIndiSelection();
                 }
                 else
                 {
@@ -1735,15 +1741,18 @@ public class UIController : MonoBehaviour
                 if (response.Contains("UsernameAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Username already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("EmailAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Email already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("exception"))
                 {
                     JSONObject data = new JSONObject(response);
                     PopupManager.inst.ShowPopupWithoutOptions(data["message"].str);
+                    OpenIndiSelection();
                 }
                 else
                 {
@@ -1808,15 +1817,18 @@ public class UIController : MonoBehaviour
                 if (response.Contains("UsernameAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Username already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("EmailAlreadyRegisteredException"))
                 {
                     PopupManager.inst.ShowPopupWithoutOptions("Email already exists!");
+                    OpenIndiSelection();
                 }
                 else if (response.Contains("exception"))
                 {
                     JSONObject data = new JSONObject(response);
                     PopupManager.inst.ShowPopupWithoutOptions(data["message"].str);
+                    OpenIndiSelection();
                 }
                 else
                 {
@@ -3563,6 +3575,7 @@ public class UIController : MonoBehaviour
             if (!ServiceCall.instance.checkConnection())
             {
                 PopupManager.inst.ShowPopupWithoutOptions("Please check your internet connection!");
+                Invoke("OpenHomeMenu", _a.duration);
                 return;
             }
             Invoke("ShowStartGameText", _a.duration);

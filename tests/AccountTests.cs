@@ -126,12 +126,15 @@ public class AccountTests
 			string output = play.Run(SignUpBorn("1980").Concat(ParentForm("parent2", "Peter", "peter@example.com", "2"))
 				.Concat(ChildForm("kidone", "Kim")).Concat(ChildForm("kidtwo", "Kim"))
 				.Concat(new[] { "tap Popup/Window/Ok", "wait 1", "type UIController.AddchildFirstName Kai", "tap UIController.OnAddChild", "wait 3",
-					"tap Home/AddChildButton" }).Concat(HomeChildForm("kidthree")).Concat(new[] { "tap ProfileUIManager.OnMyProfilePressed", "wait 3", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
+					"tap Home/AddChildButton" }).Concat(HomeChildForm("kidthree")).Concat(new[] { "tap ProfileUIManager.OnMyProfilePressed", "wait 3",
+					"server stop", "tap UIController.OnPlayPressed", "wait 1", "tap Popup/Window/Ok", "wait 1", "show", "server start", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
 			Assert.Contains("Message: Cannot add same child again", output);
 			Assert.Contains("WelcomeHeading: Welcome \nPeter", output);
 			// Signed in: the profile comes from the parent's session; and the first game starts.
 			Assert.Contains("ProfileName: Peter Parent", output);
 			Assert.Contains("Title: Spot Me", After(output, "wait 5"));
+			// Play without a connection leaves the home screen shown.
+			Assert.Contains("[Home/WelcomeHeading] Welcome \nPeter", After(output, "show"));
 			Assert.Equal("peter@example.com", UserNamed(play, "kidone").ParentEmail);
 			Assert.Equal(("peter@example.com", "Kai"), (UserNamed(play, "kidtwo").ParentEmail, UserNamed(play, "kidtwo").FirstName));
 			Assert.Equal("peter@example.com", UserNamed(play, "kidthree").ParentEmail);
