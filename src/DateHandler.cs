@@ -56,7 +56,7 @@ public class DateHandler : MonoBehaviour
             YearLabel.text = "1995";
 
         currMonthIndex = 1;
-        currYearIndex = MinYear;
+        currYearIndex = int.Parse(YearLabel.text);
 
         YearInputCaret = GameObject.Find("Year/InputCaret").GetComponent<UILabel>();
     }
@@ -206,6 +206,8 @@ public class DateHandler : MonoBehaviour
                 MaxDate = MaxDatesLeap[currMonthIndex - 1];
             else
                 MaxDate = MaxDatesNonLeap[currMonthIndex - 1];
+            if (currDateIndex > MaxDate)
+                dateValue.value = MaxDate.ToString();
         }
     }
 
@@ -275,6 +277,8 @@ public class DateHandler : MonoBehaviour
                 MaxDate = MaxDatesLeap[currMonthIndex - 1];
             else
                 MaxDate = MaxDatesNonLeap[currMonthIndex - 1];
+            if (currDateIndex > MaxDate)
+                dateValue.value = MaxDate.ToString();
         }
     }
 
@@ -328,6 +332,10 @@ public class DateHandler : MonoBehaviour
         MonthLabel.text = "Jan";
         DateLabel.text = "1";
         YearLabel.text = "2010";
+        currDateIndex = 1;
+        currMonthIndex = 1;
+        currYearIndex = 2010;
+        MaxDate = 31;
         if (dateValue.onChange.Count == 0)
             dateValue.onChange.Add(new EventDelegate(OnDateInputChanged));
 

@@ -26,7 +26,7 @@ public class AccountTests
 
 	static string[] ChildForm(string username, string first)
 	{
-		return new[] { "type UI/Welcome/DOB/Year/Value 2012", "tap UIController.OnSetDatePressed", "wait 2",
+		return new[] { "type UI/Welcome/DOB/Year/Value 2012", "tap UI/Welcome/DOB/Month/Plus", "tap UIController.OnSetDatePressed", "wait 2",
 			"type UIController.AddChildUsername " + username, "type UIController.AddchildFirstName " + first, "type UIController.AddchildLastName Parent",
 			"type UIController.AddChildPassword secret1", "type UIController.AddChildConfirmPassword secret1", "tap UIController.OnAddChild", "wait 3" };
 	}
@@ -34,7 +34,7 @@ public class AccountTests
 	/// <summary>The home screen's add-child form, opened, filled in and sent.</summary>
 	static string[] HomeChildForm(string username)
 	{
-		return new[] { "wait 1", "type Home/AddChild/DOB/Year/Value 2015", "tap ProfileUIManager.OnSetDatePressed", "wait 1",
+		return new[] { "wait 1", "type Home/AddChild/DOB/Year/Value 2015", "type Home/AddChild/DOB/Date/Value 31", "tap ProfileUIManager.OnSetDatePressed", "wait 1",
 			"type Home/AddChild/Form/Username " + username, "type Home/AddChild/Form/FirstName Cody", "type Home/AddChild/Form/LastName Parent",
 			"type Home/AddChild/Form/Password secret9", "type Home/AddChild/Form/ConfirmPassword secret9", "tap ProfileUIManager.OnAddChild", "wait 2" };
 	}
@@ -135,6 +135,8 @@ public class AccountTests
 			Assert.Contains("Title: Spot Me", After(output, "wait 5"));
 			// Play without a connection leaves the home screen shown.
 			Assert.Contains("[Home/WelcomeHeading] Welcome \nPeter", After(output, "show"));
+			// The home date picker takes 31 January, though the sign-up's picker was left at February.
+			Assert.Equal(new DateTime(2015, 1, 31), UserNamed(play, "kidthree").DateOfBirth);
 			Assert.Equal("peter@example.com", UserNamed(play, "kidone").ParentEmail);
 			Assert.Equal(("peter@example.com", "Kai"), (UserNamed(play, "kidtwo").ParentEmail, UserNamed(play, "kidtwo").FirstName));
 			Assert.Equal("peter@example.com", UserNamed(play, "kidthree").ParentEmail);
