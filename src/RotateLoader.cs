@@ -7,7 +7,7 @@ public class RotateLoader : MonoBehaviour {
     }
     private void Update()
     {
-        // Negative z spins clockwise; a 0.02 step turns 10 degrees per frame.
-        transform.Rotate(new Vector3(0, 0, -Time.fixedDeltaTime * 500));
+        // Negative z spins clockwise at 500 degrees per second, also while Time.timeScale is 0.
+        transform.Rotate(new Vector3(0, 0, -Time.unscaledDeltaTime * 500));
     }
 }
