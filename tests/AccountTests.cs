@@ -26,7 +26,7 @@ public class AccountTests
 
 	static string[] ChildForm(string username, string first)
 	{
-		return new[] { "type UI/Welcome/DOB/Year/Value 2012", "tap UIController.OnSetDatePressed", "wait 2",
+		return new[] { "type UI/Welcome/DOB/Year/Value 2012", "tap UI/Welcome/DOB/Month/Plus", "tap UIController.OnSetDatePressed", "wait 2",
 			"type UIController.AddChildUsername " + username, "type UIController.AddchildFirstName " + first, "type UIController.AddchildLastName Parent",
 			"type UIController.AddChildPassword secret1", "type UIController.AddChildConfirmPassword secret1", "tap UIController.OnAddChild", "wait 3" };
 	}
@@ -34,7 +34,7 @@ public class AccountTests
 	/// <summary>The home screen's add-child form, opened, filled in and sent.</summary>
 	static string[] HomeChildForm(string username)
 	{
-		return new[] { "wait 1", "type Home/AddChild/DOB/Year/Value 2015", "tap ProfileUIManager.OnSetDatePressed", "wait 1",
+		return new[] { "wait 1", "type Home/AddChild/DOB/Year/Value 2015", "type Home/AddChild/DOB/Date/Value 31", "tap ProfileUIManager.OnSetDatePressed", "wait 1",
 			"type Home/AddChild/Form/Username " + username, "type Home/AddChild/Form/FirstName Cody", "type Home/AddChild/Form/LastName Parent",
 			"type Home/AddChild/Form/Password secret9", "type Home/AddChild/Form/ConfirmPassword secret9", "tap ProfileUIManager.OnAddChild", "wait 2" };
 	}
@@ -126,12 +126,17 @@ public class AccountTests
 			string output = play.Run(SignUpBorn("1980").Concat(ParentForm("parent2", "Peter", "peter@example.com", "2"))
 				.Concat(ChildForm("kidone", "Kim")).Concat(ChildForm("kidtwo", "Kim"))
 				.Concat(new[] { "tap Popup/Window/Ok", "wait 1", "type UIController.AddchildFirstName Kai", "tap UIController.OnAddChild", "wait 3",
-					"tap Home/AddChildButton" }).Concat(HomeChildForm("kidthree")).Concat(new[] { "tap ProfileUIManager.OnMyProfilePressed", "wait 3", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
+					"tap Home/AddChildButton" }).Concat(HomeChildForm("kidthree")).Concat(new[] { "tap ProfileUIManager.OnMyProfilePressed", "wait 3",
+					"server stop", "tap UIController.OnPlayPressed", "wait 1", "tap Popup/Window/Ok", "wait 1", "show", "server start", "tap UIController.OnPlayPressed", "wait 5" }).ToArray());
 			Assert.Contains("Message: Cannot add same child again", output);
 			Assert.Contains("WelcomeHeading: Welcome \nPeter", output);
 			// Signed in: the profile comes from the parent's session; and the first game starts.
 			Assert.Contains("ProfileName: Peter Parent", output);
 			Assert.Contains("Title: Spot Me", After(output, "wait 5"));
+			// Play without a connection leaves the home screen shown.
+			Assert.Contains("[Home/WelcomeHeading] Welcome \nPeter", After(output, "show"));
+			// The home date picker takes 31 January, though the sign-up's picker was left at February.
+			Assert.Equal(new DateTime(2015, 1, 31), UserNamed(play, "kidthree").DateOfBirth);
 			Assert.Equal("peter@example.com", UserNamed(play, "kidone").ParentEmail);
 			Assert.Equal(("peter@example.com", "Kai"), (UserNamed(play, "kidtwo").ParentEmail, UserNamed(play, "kidtwo").FirstName));
 			Assert.Equal("peter@example.com", UserNamed(play, "kidthree").ParentEmail);
