@@ -63,6 +63,7 @@ public class LevelEndManager : MonoBehaviour
 		alpha.duration=0.5f;
 		alpha.delay=1f;
 		alpha.Play();
+		canPress = false;
 
 		currLevelNo = LevelNumber;
 		currCorrCount = correct;
@@ -130,6 +131,7 @@ public class LevelEndManager : MonoBehaviour
 	{
 		if (!canPress)
 			return;
+		canPress = false;
 
 		TweenAlpha alpha = GetComponent<TweenAlpha>();
 		alpha.from=1;

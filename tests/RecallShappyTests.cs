@@ -96,7 +96,8 @@ public class RecallShappyTests
 		{
 			List<string> lines = RecallTutorial(play);
 			RecallLevel(lines, "RHP", "SRY", "CFL", "UEV");
-			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
+			// A second press of Continue during the fade-out moves on one level only.
+			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "tap LevelEnd/Main/Continue", "wait 5" });
 			RecallLevel(lines, "CZMQ", "BEHC", "CIOZ");
 			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
 			RecallLevel(lines, "WZHYP", "PRYMQ");
