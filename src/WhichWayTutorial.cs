@@ -72,6 +72,7 @@ public class WhichWayTutorial : MonoBehaviour
 
     public void OnUpPressed()
     {
+        Up.onPress.Clear();
         StartCenterLabelAnimation();
         StartCoroutine(OnUp());
         CenterLabel.color = Color.green;
@@ -104,6 +105,7 @@ public class WhichWayTutorial : MonoBehaviour
 
     public void OnDownPressed()
     {
+        Down.onPress.Clear();
         StartCenterLabelAnimation();
         StartCoroutine(OnDown());
         CenterLabel.color = Color.green;
@@ -135,6 +137,7 @@ public class WhichWayTutorial : MonoBehaviour
 
     public void OnLeftPressed()
     {
+        Left.onPress.Clear();
         StartCenterLabelAnimation();
         StartCoroutine(OnLeft());
         CenterLabel.color = Color.green;
@@ -166,6 +169,7 @@ public class WhichWayTutorial : MonoBehaviour
 
     public void OnRightPressed()
     {
+        Right.onPress.Clear();
         StartCenterLabelAnimation();
         StartCoroutine(OnRight());
         CenterLabel.color = Color.green;

@@ -234,6 +234,8 @@ public class GameFlowTests
 			{
 				// WhichWay: five wrong answers leave to game selection (ExitGame); the next visit runs it again.
 				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/WhichWay", "wait 12");
+				// A second tap on the shown arrow within its 0.6 s step moves the tutorial on once.
+				Assert.Single(Regex.Matches(live.Do("tap Games/WhichWay/Tutorial/Arrows/Up", "tap Games/WhichWay/Tutorial/Arrows/Up", "wait 1"), "Sound: Correct"));
 				PlayWhichWayTutorial(live, 0, 5);
 				Assert.Contains("Message: 5 correct answers required to complete the tutorial.", live.All.ToString());
 				Assert.Contains("\"WhichWayTutorial\": 0", Prefs(play));
