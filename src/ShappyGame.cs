@@ -1759,14 +1759,15 @@ public class ShappyGame : MonoBehaviour
                  DeactivateTimer = 0f;
                  return;
              });
+            DeactivateTimer = 0f;
             Time.timeScale = 0f;
             return;
         }
         if (InactivityTimer > InactivityThreshold)
         {
-            // fixedDeltaTime is used because deltaTime is 0 while timeScale is 0. Without it the
+            // unscaledDeltaTime is used because deltaTime is 0 while timeScale is 0. Without it the
             // countdown would never advance while the inactivity popup is open.
-            DeactivateTimer += Time.fixedDeltaTime;
+            DeactivateTimer += Time.unscaledDeltaTime;
             if (DeactivateTimer >= DeactivateThreshold)
             {
                 // Auto-restart or exit happens only when the popup is still open (timeScale 0). If

@@ -252,14 +252,15 @@ public class SpotMeGame : MonoBehaviour
                 });
             // Pausing the time scale freezes Time.deltaTime, so the session clock and tweens stop
             // while the popup is open. The Resume callback is what restores a scale of 1.
+            DeactivateTimer = 0.0f;
             Time.timeScale = 0.0f;
             return;
         }
         if (InactivityTimer > InactivityThreshold)
         {
-            // fixedDeltaTime is used because deltaTime is 0 while timeScale is 0, and
+            // unscaledDeltaTime is used because deltaTime is 0 while timeScale is 0, and
             // DeactivateTimer must keep advancing while the game is paused under the popup.
-            DeactivateTimer += Time.fixedDeltaTime;
+            DeactivateTimer += Time.unscaledDeltaTime;
             // An unanswered popup auto-resolves after DeactivateThreshold seconds. The first two
             // times (inactiveCount 0 and 1) the level restarts. The third time, with inactiveCount
             // at 2, the game exits.

@@ -249,14 +249,15 @@ public class TotalRecallGame : MonoBehaviour
 			);
 			// Pausing timeScale stops counterTimer and tweens while the popup is open; the
 			// deactivate branch below relies on timeScale being 0.
+			DeactivateTimer = 0;
 			Time.timeScale = 0;
 			return;
 		}
 		else if (InactivityTimer > InactivityThreshold)
 		{
-			// fixedDeltaTime is used because deltaTime is zero while timeScale is 0, so this keeps
+			// unscaledDeltaTime is used because deltaTime is zero while timeScale is 0, so this keeps
 			// counting during the pause.
-			DeactivateTimer += Time.fixedDeltaTime;
+			DeactivateTimer += Time.unscaledDeltaTime;
 			if(DeactivateTimer >= DeactivateThreshold && Time.timeScale == 0)
 			{
 				// The first two unanswered prompts restart the level and bump inactiveCount; the
@@ -1010,6 +1011,7 @@ public class TotalRecallGame : MonoBehaviour
 		TA.Play();
 
 		UIController.IsPlayingGame = false;
+		IsGameStarted = false;
 
 		ServiceCall.ClearStepData();
 

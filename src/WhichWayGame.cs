@@ -179,15 +179,16 @@ public class WhichWayGame : MonoBehaviour
 
             // Freezes the game until the player answers the popup; the branch below then counts
             // down to an automatic restart or exit.
+            DeactivateTimer = 0;
             Time.timeScale = 0;
             return;
         }
 
         if (InactivityTimer > InactivityThreshold)
         {
-            // fixedDeltaTime is used because deltaTime becomes zero while timeScale is 0, which
+            // unscaledDeltaTime is used because deltaTime becomes zero while timeScale is 0, which
             // would stop this countdown.
-            DeactivateTimer += Time.fixedDeltaTime;
+            DeactivateTimer += Time.unscaledDeltaTime;
             if (DeactivateTimer >= DeactivateThreshold && Time.timeScale == 0)
             {
                 // The third time the player stays inactive the game exits; before that the level

@@ -454,12 +454,15 @@ public class GameFlowTests
 				live.Do("tap Home/Play", "wait 3", "tap UI/GameSelect/WhichWay", "wait 12");
 				Assert.DoesNotContain("[LevelScreen/", live.Do("tap LevelScreen/Back", "wait 3", "show"));
 				Assert.Contains("[LevelScreen/Level1/Number] 1", live.Do("tap UI/GameSelect/WhichWay", "wait 12", "show"));
-				string playing = live.Do("tap LevelScreen/Level1", "wait 5", "tap WhichWayGame.OnContinue1Pressed", "wait 1",
+				// 40 s idle on the level overlay first; the popup's countdown starts when it opens.
+				string playing = live.Do("tap LevelScreen/Level1", "wait 45", "tap WhichWayGame.OnContinue1Pressed", "wait 1",
 					"tap WhichWayGame.OnContinuePressed", "wait 0.5", "tap Popup/Window/YesNo/Yes", "wait 1.5", "show");
 				// The SpotMe flag is 1, so the in-game menu button shows.
 				Assert.Contains("[Games/WhichWay/Game/Design/MainMenuButton/Caption] Main menu", playing);
 
-				Assert.Contains("Message: Inactivity Detected, Resume?", live.Do("wait 16"));
+				string idle = live.Do("wait 16");
+				Assert.Contains("Message: Inactivity Detected, Resume?", idle);
+				Assert.DoesNotContain("Showing Overlay", idle);
 				Assert.Contains("Timer: 00:4", live.Do("tap Popup/Window/YesNo/Yes", "wait 2"));
 
 				for (int i = 0; i < 9; i++)
@@ -476,6 +479,10 @@ public class GameFlowTests
 				Assert.DoesNotContain("[Games/WhichWay/", live.Do("tap Popup/Window/YesNo/No", "wait 3", "show"));
 				// Game selection again; the level starts anew with no right answers counted.
 				Assert.Matches("(?m)^Label: 0$", live.Do("tap UI/GameSelect/WhichWay", "wait 12", "tap LevelScreen/Level1", "wait 5"));
+				// A popup left unanswered restarts the level 10 s after it opens.
+				Assert.Contains("Message: Inactivity Detected, Resume?", live.Do("tap WhichWayGame.OnContinue1Pressed", "wait 1", "tap WhichWayGame.OnContinuePressed", "wait 0.5",
+					"tap Popup/Window/YesNo/Yes", "wait 17.5"));
+				Assert.Contains("Showing Overlay", live.Do("wait 10.5"));
 			}
 		}
 	}

@@ -126,6 +126,27 @@ public class RecallShappyTests
 	}
 
 	[Fact]
+	public void AnUnansweredInactivityPromptRestartsTheLevelTenSecondsAfterItOpens()
+	{
+		foreach (string game in new[] { "TotalRecall", "Shappy" })
+		{
+			using (Play play = new Play())
+			{
+				// 40 s idle on the level overlay first; the countdown starts when the prompt opens.
+				List<string> lines = game == "Shappy" ? ShappyTutorial(play) : RecallTutorial(play);
+				lines.AddRange(new[] { "wait 40", "tap " + game + "Game.OnContinuePressed", "wait 18", "show", "wait 11", "show", "wait 50" });
+				string output = play.Run("--seed 1", lines.ToArray());
+				string[] shown = output.Split("> show");
+				Assert.Contains("[Popup/Window/Message] Inactivity Detected", shown[1]);
+				Assert.DoesNotContain("[Popup/Window/Message] Inactivity Detected", shown[2]);
+				Assert.Contains("[Games/" + game + "/Game/InGameOverlay/OverlayText] Level 1", shown[2]);
+				// The restarted level waits for Continue: its clock does not run out behind the overlay.
+				Assert.DoesNotContain("Well tried!", output);
+			}
+		}
+	}
+
+	[Fact]
 	public void ScoresOfALevelPlayedWhileTheServerIsAwayAreSentOnceItIsBack()
 	{
 		using (Play play = new Play())
