@@ -631,7 +631,7 @@ public class ShappyGame : MonoBehaviour
     {
         InactivityTimer = 0f;
         // Submits in the last 0.2 seconds are ignored. The end-of-session path scores the current
-        // inputs through OnSubmitExplicitly, so a late tap would count the same answer twice.
+        // inputs through OnSubmitExplicitly instead.
         if (counterTimer >= GameSessionTime - 0.2f)
         {
             return;
@@ -1187,8 +1187,10 @@ public class ShappyGame : MonoBehaviour
 
     void HandleGameEnd()
     {
-        // Scores the answer still on screen before the level result is decided.
-        OnSubmitExplicitly();
+        // Scores the answer still on screen before the level result is decided, unless it was
+        // submitted already or the answer box is not open yet.
+        if (!IsSubmitPressed && Answerbox.gameObject.activeInHierarchy)
+            OnSubmitExplicitly();
         UIController.IsPlayingGame = false;
         Debug.Log("Current Score " + currentLevelScore + " Min to clear " + MinimumScoreToClear);
         if (currentLevelScore >= MinimumScoreToClear)

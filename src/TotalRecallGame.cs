@@ -847,8 +847,11 @@ public class TotalRecallGame : MonoBehaviour
 	{
 		CancelInvoke();
 		// This must come before the clear check so the unfinished round counts toward
-		// currentLevelScore.
-		VerifyResultExplicitly();
+		// currentLevelScore. A round already submitted has been scored.
+		if(!isSubmitPressed)
+		{
+			VerifyResultExplicitly();
+		}
 
 		if(currentLevelScore >= MinimumScoreToClear)
 		{

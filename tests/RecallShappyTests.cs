@@ -126,6 +126,24 @@ public class RecallShappyTests
 	}
 
 	[Fact]
+	public void TotalRecallScoresARoundSubmittedInTheLastSecondOnce()
+	{
+		using (Play play = new Play())
+		{
+			List<string> lines = RecallTutorial(play);
+			RecallLevel(lines, "RHP", "SRY", "CFL", "UEV");
+			// The thirteenth round is submitted 3.5 s later, about a second before the end.
+			lines.Insert(lines.Count - 6, "wait 3.5");
+			string output = play.Run("--seed 1", lines.ToArray());
+			Assert.Contains("Level: Level 1\nCorrect: 13\nIncorrect: 26\n", output);
+			lock (play.Server.Sync)
+			{
+				Assert.Equal(13 * 3, play.Server.StepScores.Single(s => s.GameId == 3).Steps.Split("$#$").Length);
+			}
+		}
+	}
+
+	[Fact]
 	public void AnUnansweredInactivityPromptRestartsTheLevelTenSecondsAfterItOpens()
 	{
 		foreach (string game in new[] { "TotalRecall", "Shappy" })
@@ -232,14 +250,15 @@ public class RecallShappyTests
 			string output = play.Run("--seed 1", lines.ToArray());
 			Assert.DoesNotContain("Value: -1", output);
 			Assert.Contains("Value: 2\n> " + circle + "Minus\nValue: 1", output);
-			Assert.Contains("Level: Level 1\nCorrect: 19\nIncorrect: 21\nScore: 38", output);
+			// Each level ends while the next pictures show: the answer submitted before them is not scored again.
+			Assert.Contains("Level: Level 1\nCorrect: 18\nIncorrect: 19\nScore: 36", output);
 			Assert.Contains("OverlayText: Level 2", output);
 			Assert.Contains("Level: Level 4\n", output);
-			Assert.Contains("Correct: 70\nIncorrect: 147\nAverage: Avg Correct Response: ", output);
+			Assert.Contains("Correct: 69\nIncorrect: 133\nAverage: Avg Correct Response: ", output);
 			lock (play.Server.Sync)
 			{
 				Assert.Equal(new[] { 1, 2, 3, 4 }, play.Server.Scores.Where(s => s.GameId == 4).Select(s => s.LevelId));
-				Assert.Equal(38, play.Server.Scores.First(s => s.GameId == 4).Score);
+				Assert.Equal(36, play.Server.Scores.First(s => s.GameId == 4).Score);
 			}
 		}
 	}
