@@ -360,6 +360,7 @@ public class ShappyGame : MonoBehaviour
 
         CancelInvoke("PlayTickSound");
         currentScore = 0;
+        currentLevelScore = 0;
         incorrectScore = 0;
         stepTimeCorrect.Clear();
         inactiveCount = 0;
@@ -1888,9 +1889,7 @@ public class ShappyGame : MonoBehaviour
         {
             TimeSpan ts = DateTime.UtcNow.Subtract(currTime);
             Debug.Log("Was offline for " + ts);
-            // TimeSpan.Minutes is only the minutes part (0 to 59), so a pause of 1 hour 5 minutes
-            // reads as 5 and does not trigger the exit.
-            if (ts.Minutes >= 10)
+            if (ts.TotalMinutes >= 10)
             {
                 CancelInvoke();
                 ResetElements();

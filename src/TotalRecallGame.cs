@@ -88,6 +88,7 @@ public class TotalRecallGame : MonoBehaviour
 		CancelInvoke("PlayTickSound");
 
 		currentScore = 0;
+		currentLevelScore = 0;
 		incorrectScore = 0;
 
 		inactiveCount = 0;
