@@ -171,6 +171,11 @@ public class ShappyTutorial : MonoBehaviour
 		else if(currentImage.name.ToLower() == "truck"){ item = Truck; }
 		else if(currentImage.name.ToLower() == "lamp"){ item = Lamp; }
 		else if(currentImage.name.ToLower() == "pencil"){ item = Pencil; }
+		else if(currentImage.name.ToLower() == "helicopter"){ item = Helicopter; }
+		else if(currentImage.name.ToLower() == "led"){ item = Led; }
+		else if(currentImage.name.ToLower() == "ship"){ item = Ship; }
+		else if(currentImage.name.ToLower() == "sun"){ item = Sun; }
+		else if(currentImage.name.ToLower() == "train"){ item = Train; }
 
 		int mCircle = item["Circle"];
 		int mSquare = item["Square"];
