@@ -135,8 +135,8 @@ public class SpotMeTutorial : MonoBehaviour {
 		ques.ResetToBeginning ();
 		ques.Play ();
 
-		// AddOnFinished stacks delegates; each call to AskQuestion adds another one rather than
-		// replacing the old one.
+		// AddOnFinished stacks delegates, so OnRightPressed clears them before it fades the
+		// question out.
 		ques.AddOnFinished (delegate {
 			TweenAlpha ans = Answers.GetComponent<TweenAlpha> ();
 			ans.from = 0;
@@ -145,6 +145,7 @@ public class SpotMeTutorial : MonoBehaviour {
 			ans.Play ();
 
 
+			ans.onFinished.Clear ();
 			ans.AddOnFinished (delegate {
 				TweenPosition pos = Hand.GetComponent<TweenPosition> ();
 				pos.from = AnsUpPosition;
@@ -202,6 +203,7 @@ public class SpotMeTutorial : MonoBehaviour {
 			c.from = 1;
 			c.to = 0;
 			c.ResetToBeginning ();
+			c.onFinished.Clear ();
 			c.Play ();
 
 			Invoke ("DisableOverlay", 2);

@@ -92,6 +92,7 @@ public class TotalRecallTutorial : MonoBehaviour
         }
 
         // Hides the letters after a fixed five seconds of memorizing time.
+        CancelInvoke("HideText");
         Invoke("HideText", 5);
     }
 
