@@ -360,6 +360,7 @@ public class ShappyGame : MonoBehaviour
 
         CancelInvoke("PlayTickSound");
         currentScore = 0;
+        currentLevelScore = 0;
         incorrectScore = 0;
         stepTimeCorrect.Clear();
         inactiveCount = 0;
@@ -631,7 +632,7 @@ public class ShappyGame : MonoBehaviour
     {
         InactivityTimer = 0f;
         // Submits in the last 0.2 seconds are ignored. The end-of-session path scores the current
-        // inputs through OnSubmitExplicitly, so a late tap would count the same answer twice.
+        // inputs through OnSubmitExplicitly instead.
         if (counterTimer >= GameSessionTime - 0.2f)
         {
             return;
@@ -1187,8 +1188,10 @@ public class ShappyGame : MonoBehaviour
 
     void HandleGameEnd()
     {
-        // Scores the answer still on screen before the level result is decided.
-        OnSubmitExplicitly();
+        // Scores the answer still on screen before the level result is decided, unless it was
+        // submitted already or the answer box is not open yet.
+        if (!IsSubmitPressed && Answerbox.gameObject.activeInHierarchy)
+            OnSubmitExplicitly();
         UIController.IsPlayingGame = false;
         Debug.Log("Current Score " + currentLevelScore + " Min to clear " + MinimumScoreToClear);
         if (currentLevelScore >= MinimumScoreToClear)
@@ -1759,14 +1762,15 @@ public class ShappyGame : MonoBehaviour
                  DeactivateTimer = 0f;
                  return;
              });
+            DeactivateTimer = 0f;
             Time.timeScale = 0f;
             return;
         }
         if (InactivityTimer > InactivityThreshold)
         {
-            // fixedDeltaTime is used because deltaTime is 0 while timeScale is 0. Without it the
+            // unscaledDeltaTime is used because deltaTime is 0 while timeScale is 0. Without it the
             // countdown would never advance while the inactivity popup is open.
-            DeactivateTimer += Time.fixedDeltaTime;
+            DeactivateTimer += Time.unscaledDeltaTime;
             if (DeactivateTimer >= DeactivateThreshold)
             {
                 // Auto-restart or exit happens only when the popup is still open (timeScale 0). If
@@ -1885,9 +1889,7 @@ public class ShappyGame : MonoBehaviour
         {
             TimeSpan ts = DateTime.UtcNow.Subtract(currTime);
             Debug.Log("Was offline for " + ts);
-            // TimeSpan.Minutes is only the minutes part (0 to 59), so a pause of 1 hour 5 minutes
-            // reads as 5 and does not trigger the exit.
-            if (ts.Minutes >= 10)
+            if (ts.TotalMinutes >= 10)
             {
                 CancelInvoke();
                 ResetElements();

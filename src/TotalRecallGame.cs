@@ -88,6 +88,7 @@ public class TotalRecallGame : MonoBehaviour
 		CancelInvoke("PlayTickSound");
 
 		currentScore = 0;
+		currentLevelScore = 0;
 		incorrectScore = 0;
 
 		inactiveCount = 0;
@@ -249,14 +250,15 @@ public class TotalRecallGame : MonoBehaviour
 			);
 			// Pausing timeScale stops counterTimer and tweens while the popup is open; the
 			// deactivate branch below relies on timeScale being 0.
+			DeactivateTimer = 0;
 			Time.timeScale = 0;
 			return;
 		}
 		else if (InactivityTimer > InactivityThreshold)
 		{
-			// fixedDeltaTime is used because deltaTime is zero while timeScale is 0, so this keeps
+			// unscaledDeltaTime is used because deltaTime is zero while timeScale is 0, so this keeps
 			// counting during the pause.
-			DeactivateTimer += Time.fixedDeltaTime;
+			DeactivateTimer += Time.unscaledDeltaTime;
 			if(DeactivateTimer >= DeactivateThreshold && Time.timeScale == 0)
 			{
 				// The first two unanswered prompts restart the level and bump inactiveCount; the
@@ -846,8 +848,11 @@ public class TotalRecallGame : MonoBehaviour
 	{
 		CancelInvoke();
 		// This must come before the clear check so the unfinished round counts toward
-		// currentLevelScore.
-		VerifyResultExplicitly();
+		// currentLevelScore. A round already submitted has been scored.
+		if(!isSubmitPressed)
+		{
+			VerifyResultExplicitly();
+		}
 
 		if(currentLevelScore >= MinimumScoreToClear)
 		{
@@ -1010,6 +1015,7 @@ public class TotalRecallGame : MonoBehaviour
 		TA.Play();
 
 		UIController.IsPlayingGame = false;
+		IsGameStarted = false;
 
 		ServiceCall.ClearStepData();
 

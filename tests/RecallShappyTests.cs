@@ -96,7 +96,8 @@ public class RecallShappyTests
 		{
 			List<string> lines = RecallTutorial(play);
 			RecallLevel(lines, "RHP", "SRY", "CFL", "UEV");
-			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
+			// A second press of Continue during the fade-out moves on one level only.
+			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "tap LevelEnd/Main/Continue", "wait 5" });
 			RecallLevel(lines, "CZMQ", "BEHC", "CIOZ");
 			lines.AddRange(new[] { "tap LevelEnd/Main/Continue", "wait 5" });
 			RecallLevel(lines, "WZHYP", "PRYMQ");
@@ -120,6 +121,45 @@ public class RecallShappyTests
 				Assert.Equal(4, play.Server.StepScores.Count(s => s.GameId == 3));
 				// Each level's step record starts afresh, with no empty first step.
 				Assert.All(play.Server.StepScores.Where(s => s.GameId == 3), s => Assert.Matches(@"^[TF],\d+(\$#\$[TF],\d+)*$", s.Steps));
+			}
+		}
+	}
+
+	[Fact]
+	public void TotalRecallScoresARoundSubmittedInTheLastSecondOnce()
+	{
+		using (Play play = new Play())
+		{
+			List<string> lines = RecallTutorial(play);
+			RecallLevel(lines, "RHP", "SRY", "CFL", "UEV");
+			// The thirteenth round is submitted 3.5 s later, about a second before the end.
+			lines.Insert(lines.Count - 6, "wait 3.5");
+			string output = play.Run("--seed 1", lines.ToArray());
+			Assert.Contains("Level: Level 1\nCorrect: 13\nIncorrect: 26\n", output);
+			lock (play.Server.Sync)
+			{
+				Assert.Equal(13 * 3, play.Server.StepScores.Single(s => s.GameId == 3).Steps.Split("$#$").Length);
+			}
+		}
+	}
+
+	[Fact]
+	public void AnUnansweredInactivityPromptRestartsTheLevelTenSecondsAfterItOpens()
+	{
+		foreach (string game in new[] { "TotalRecall", "Shappy" })
+		{
+			using (Play play = new Play())
+			{
+				// 40 s idle on the level overlay first; the countdown starts when the prompt opens.
+				List<string> lines = game == "Shappy" ? ShappyTutorial(play) : RecallTutorial(play);
+				lines.AddRange(new[] { "wait 40", "tap " + game + "Game.OnContinuePressed", "wait 18", "show", "wait 11", "show", "wait 50" });
+				string output = play.Run("--seed 1", lines.ToArray());
+				string[] shown = output.Split("> show");
+				Assert.Contains("[Popup/Window/Message] Inactivity Detected", shown[1]);
+				Assert.DoesNotContain("[Popup/Window/Message] Inactivity Detected", shown[2]);
+				Assert.Contains("[Games/" + game + "/Game/InGameOverlay/OverlayText] Level 1", shown[2]);
+				// The restarted level waits for Continue: its clock does not run out behind the overlay.
+				Assert.DoesNotContain("Well tried!", output);
 			}
 		}
 	}
@@ -210,14 +250,15 @@ public class RecallShappyTests
 			string output = play.Run("--seed 1", lines.ToArray());
 			Assert.DoesNotContain("Value: -1", output);
 			Assert.Contains("Value: 2\n> " + circle + "Minus\nValue: 1", output);
-			Assert.Contains("Level: Level 1\nCorrect: 19\nIncorrect: 21\nScore: 38", output);
+			// Each level ends while the next pictures show: the answer submitted before them is not scored again.
+			Assert.Contains("Level: Level 1\nCorrect: 18\nIncorrect: 19\nScore: 36", output);
 			Assert.Contains("OverlayText: Level 2", output);
 			Assert.Contains("Level: Level 4\n", output);
-			Assert.Contains("Correct: 70\nIncorrect: 147\nAverage: Avg Correct Response: ", output);
+			Assert.Contains("Correct: 69\nIncorrect: 133\nAverage: Avg Correct Response: ", output);
 			lock (play.Server.Sync)
 			{
 				Assert.Equal(new[] { 1, 2, 3, 4 }, play.Server.Scores.Where(s => s.GameId == 4).Select(s => s.LevelId));
-				Assert.Equal(38, play.Server.Scores.First(s => s.GameId == 4).Score);
+				Assert.Equal(36, play.Server.Scores.First(s => s.GameId == 4).Score);
 			}
 		}
 	}
