@@ -437,8 +437,12 @@ public class GameFlowTests
 				string shared = live.Do("tap Games/SpotMe/GameOver/Share", "wait 4");
 				Assert.Contains("I scored " + Number(results, "Games/SpotMe/GameOver/Correct") + " in Spot Me", shared);
 				Assert.Contains("Message: Posted Successfully", shared);
+				// Continue with the server away keeps the results shown.
+				play.Server.Stop();
+				Assert.Contains("[Games/SpotMe/GameOver/Correct]", live.Do("tap Popup/Window/Ok", "tap Games/SpotMe/GameOver/Continue", "wait 3", "show"));
+				play.Server.Start();
 				// SpotMe is first in the run; Continue opens WhichWay.
-				Assert.Contains("Title: Which Way", live.Do("tap Popup/Window/Ok", "tap Games/SpotMe/GameOver/Continue", "wait 15"));
+				Assert.Contains("Title: Which Way", live.Do("tap Popup/Window/Ok", "wait 2", "tap Games/SpotMe/GameOver/Continue", "wait 15"));
 			}
 		}
 	}
