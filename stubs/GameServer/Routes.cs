@@ -442,7 +442,7 @@ namespace GameServer
             return JsonString(NewSession(u));
         }
 
-        /// <summary>user/savedevicetoken, and circle/UpdateCircle when it carries deviceToken.</summary>
+        /// <summary>user/savedevicetoken</summary>
         Reply SaveDeviceToken(string param, Dictionary<string, string> form)
         {
             User u = SessionUser(form);
@@ -960,8 +960,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// circle/UpdateCircle — three client calls share it: CircleId/CircleName renames a circle, deviceToken saves
-        /// the device token, and only Token (a provider's access token) signs in with that account.
+        /// circle/UpdateCircle — two client calls share it: CircleId/CircleName renames a circle, and only Token (a
+        /// provider's access token) signs in with that account.
         /// </summary>
         Reply UpdateCircle(string param, Dictionary<string, string> form)
         {
@@ -984,10 +984,6 @@ namespace GameServer
                 }
                 c.Name = name;
                 return Bare(true);
-            }
-            if (form.ContainsKey("deviceToken"))
-            {
-                return SaveDeviceToken(param, form);
             }
             Dictionary<string, string> info = ReadAccount(Field(form, "Token"));
             if (info == null)
