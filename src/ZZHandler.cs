@@ -7,7 +7,6 @@ public class ZZHandler : MonoBehaviour {
 	public GameObject[] ZZ;
 
 	private IEnumerator Start () {
-		var initTimer = 0.0f;
 		foreach(var G in ZZ) {
 			InitZZ(G);
 			// Waits in scaled time, so a zero time scale stalls remaining objects.
