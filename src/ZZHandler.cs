@@ -7,8 +7,8 @@ public class ZZHandler : MonoBehaviour {
 	public GameObject[] ZZ;
 
 	private IEnumerator Start () {
-		foreach(var G in ZZ) {
-			InitZZ(G);
+		foreach(var z in ZZ) {
+			InitZZ(z);
 			// Waits in scaled time, so a zero time scale stalls remaining objects.
 			yield return new WaitForSeconds(0.2f);
 		}
