@@ -109,7 +109,7 @@ public class SocialNetwork : MonoBehaviour
 							// "lastName" is then left empty.
 							values.Add("lastName", localUserName.Split(new string[] { " " }, StringSplitOptions.None)[1]);
 						}
-						catch (Exception e)
+						catch (Exception)
 						{
 							Debug.LogError("Last name not found");
 							values.Add("lastName", string.Empty);
@@ -214,7 +214,7 @@ public class SocialNetwork : MonoBehaviour
 				}
 			});
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
 			// This only catches exceptions thrown while the calls start. Exceptions inside the
 			// asynchronous callbacks do not reach here.
@@ -304,7 +304,7 @@ public class SocialNetwork : MonoBehaviour
 					}
 				});
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
 			StopAllCoroutines();
 			CancelInvoke();
