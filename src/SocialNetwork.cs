@@ -91,14 +91,14 @@ public class SocialNetwork : MonoBehaviour
 					ActivityIndicator.SetLoader(true);
 					// The callback's second argument is used as the access token and the fourth as
 					// the email. The server check and the email comparison both depend on them.
-					GooglePlayGames.Android.AndroidTokenClient.FetchToken("plus.profile.emails.read", "", true, true, true, (int arg1, string arg2, string arg3, string arg4) =>
+					GooglePlayGames.Android.AndroidTokenClient.FetchToken("plus.profile.emails.read", "", true, true, true, (int status, string accessToken, string idToken, string email) =>
 					{
-						Debug.Log("Arg 1 " + arg1);
-						Debug.Log("Arg 4 " + arg4);
+						Debug.Log("Arg 1 " + status);
+						Debug.Log("Arg 4 " + email);
 
 						
 						Dictionary<string, string> values = new Dictionary<string, string>();
-						values.Add("AccessToken", arg2);
+						values.Add("AccessToken", accessToken);
 						// The display name is split on single spaces. Only the first word becomes
 						// firstName and only the second becomes lastName, so "Ann Marie Lee" gives
 						// lastName "Marie".
@@ -114,13 +114,13 @@ public class SocialNetwork : MonoBehaviour
 							Debug.LogError("Last name not found");
 							values.Add("lastName", string.Empty);
 						}
-						values.Add("email", arg4);
+						values.Add("email", email);
 						values.Add("id", PlayGamesPlatform.Instance.GetUserId());
 
 						// An empty currEmailSocial means no account was preselected. Otherwise the
 						// Google email must match it, or the flow stops and the preselection is
 						// cleared.
-						if (UIController.instance.currEmailSocial != string.Empty && UIController.instance.currEmailSocial != arg4)
+						if (UIController.instance.currEmailSocial != string.Empty && UIController.instance.currEmailSocial != email)
 						{
 							PopupManager.inst.ShowPopupWithoutOptions("User not found in google settings! " + "Please login there first!");
 							UIController.instance.currEmailSocial = string.Empty;
@@ -130,7 +130,7 @@ public class SocialNetwork : MonoBehaviour
 
 						if (IsSigningIn)
 						{
-							ServiceCall.CheckGoogleAccountAdded(arg2, result =>
+							ServiceCall.CheckGoogleAccountAdded(accessToken, result =>
 							{
 								Debug.Log(result);
 								// bool.Parse throws FormatException unless the server replies
@@ -140,26 +140,26 @@ public class SocialNetwork : MonoBehaviour
 									UIController.instance.IsSocialSignIn_gp = true;					
 									if (PlayerPrefs.HasKey("LoginData"))
 									{
-										var str = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
+										var loginData = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
 										// LoginData holds a JSON array of
 										// {"Data":"first:email:provider"} entries. A substring
 										// search of the whole text stops the same entry from being
 										// added twice.
-										if (!str.ToString().Contains(values["firstName"] + ":" + values["email"] + ":google"))
+										if (!loginData.ToString().Contains(values["firstName"] + ":" + values["email"] + ":google"))
 										{
 											var socialdata = new JSONObject();
 											socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":google");
-											str.Add(socialdata);											
-											PlayerPrefs.SetString("LoginData", str.ToString());
+											loginData.Add(socialdata);											
+											PlayerPrefs.SetString("LoginData", loginData.ToString());
 										}
 									}
 									else
 									{
-										var str = new JSONObject();
+										var loginData = new JSONObject();
 										var socialdata = new JSONObject();
 										socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":google");
-										str.Add(socialdata);
-										PlayerPrefs.SetString("LoginData", str.ToString());
+										loginData.Add(socialdata);
+										PlayerPrefs.SetString("LoginData", loginData.ToString());
 									}
 
 									UIController.instance.OnSuccessfulGoogleLogin(values);
@@ -187,22 +187,22 @@ public class SocialNetwork : MonoBehaviour
 							UIController.instance.OnSuccessfulGoogleLogin(values);
 							if (PlayerPrefs.HasKey("LoginData"))
 							{
-								var str = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
-								if (!str.ToString().Contains(values["firstName"] + ":" + values["email"] + ":google"))
+								var loginData = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
+								if (!loginData.ToString().Contains(values["firstName"] + ":" + values["email"] + ":google"))
 								{
 									var socialdata = new JSONObject();
 									socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":google");
-									str.Add(socialdata);
-									PlayerPrefs.SetString("LoginData", str.ToString());
+									loginData.Add(socialdata);
+									PlayerPrefs.SetString("LoginData", loginData.ToString());
 								}
 							}
 							else
 							{
-								var str = new JSONObject();
+								var loginData = new JSONObject();
 								var socialdata = new JSONObject();
 								socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":google");
-								str.Add(socialdata);
-								PlayerPrefs.SetString("LoginData", str.ToString());
+								loginData.Add(socialdata);
+								PlayerPrefs.SetString("LoginData", loginData.ToString());
 							}
 						}
 					});
@@ -229,8 +229,8 @@ public class SocialNetwork : MonoBehaviour
 
 	public void GetGoogleUserData(string accessToken)
 	{
-		string strHandler = "https://www.googleapis.com/auth/plus.profile.emails.read";
-		HttpWebRequest httpWebrequest = WebRequest.Create(strHandler) as HttpWebRequest;
+		string url = "https://www.googleapis.com/auth/plus.profile.emails.read";
+		HttpWebRequest httpWebrequest = WebRequest.Create(url) as HttpWebRequest;
 		httpWebrequest.Method = "GET";
 		httpWebrequest.Headers.Add("Authorization", "Bearer " + accessToken);
 
@@ -379,22 +379,22 @@ public class SocialNetwork : MonoBehaviour
 					UIController.instance.OpenSocialDOB(values);
 					if (PlayerPrefs.HasKey("LoginData"))
 					{
-						var str = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
-						if (!str.ToString().Contains(values["firstName"] + ":" + values["email"] + ":fb"))
+						var loginData = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
+						if (!loginData.ToString().Contains(values["firstName"] + ":" + values["email"] + ":fb"))
 						{
 							var socialdata = new JSONObject();
 							socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":fb");
-							str.Add(socialdata);
-							PlayerPrefs.SetString("LoginData", str.ToString());
+							loginData.Add(socialdata);
+							PlayerPrefs.SetString("LoginData", loginData.ToString());
 						}
 					}
 					else
 					{
-						var str = new JSONObject();
+						var loginData = new JSONObject();
 						var socialdata = new JSONObject();
 						socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":fb");
-						str.Add(socialdata);
-						PlayerPrefs.SetString("LoginData", str.ToString());
+						loginData.Add(socialdata);
+						PlayerPrefs.SetString("LoginData", loginData.ToString());
 					}
 				}
 				else
@@ -402,22 +402,22 @@ public class SocialNetwork : MonoBehaviour
 					UIController.instance.IsSocialSignIn_fb = true;
 					if (PlayerPrefs.HasKey("LoginData"))
 					{
-						var str = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
-						if (!str.ToString().Contains(values["firstName"] + ":" + values["email"] + ":fb"))
+						var loginData = new JSONObject(PlayerPrefs.GetString("LoginData"), -2, false, false);
+						if (!loginData.ToString().Contains(values["firstName"] + ":" + values["email"] + ":fb"))
 						{
 							var socialdata = new JSONObject();
 							socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":fb");
-							str.Add(socialdata);
-							PlayerPrefs.SetString("LoginData", str.ToString());
+							loginData.Add(socialdata);
+							PlayerPrefs.SetString("LoginData", loginData.ToString());
 						}
 					}
 					else
 					{
-						var str = new JSONObject();
+						var loginData = new JSONObject();
 						var socialdata = new JSONObject();
 						socialdata.AddField("Data", values["firstName"] + ":" + values["email"] + ":fb");
-						str.Add(socialdata);
-						PlayerPrefs.SetString("LoginData", str.ToString());
+						loginData.Add(socialdata);
+						PlayerPrefs.SetString("LoginData", loginData.ToString());
 					}
 					UIController.instance.OnSuccessfulFacebookLogin(values);
 				}
