@@ -26,10 +26,10 @@ public class LoadingIndicator : MonoBehaviour
     }
 
     public void __setLoader(bool IsVisible) {
-        float tFloat = IsVisible?1:0;
+        float alpha = IsVisible?1:0;
 
         IsLoaderActive = IsVisible ? true : false;
-        if ( tFloat == 1)
+        if ( alpha == 1)
         {
             // Activated before fading in so the fade is visible; on hide it is deactivated only
             // when the fade ends.
@@ -38,11 +38,11 @@ public class LoadingIndicator : MonoBehaviour
         // Starting from the last target lets a new call take over a fade still running without a
         // jump.
         TweenComponent.from = TweenComponent.to;
-        TweenComponent.to = tFloat;
+        TweenComponent.to = alpha;
         // Clearing drops a pending deactivation from an earlier hide, so a quick show after hide
         // keeps the loader active.
         TweenComponent.onFinished.Clear();
-        if(tFloat == 0)
+        if(alpha == 0)
         TweenComponent.AddOnFinished(new EventDelegate(()=>{
             MainLoader.SetActive(IsVisible);
         }));
@@ -50,17 +50,17 @@ public class LoadingIndicator : MonoBehaviour
         TweenComponent.Play();
     }
     public void __setLoader(bool IsVisible, EventDelegate mDel) {
-        float tFloat = IsVisible ? 1 : 0;
+        float alpha = IsVisible ? 1 : 0;
 
         IsLoaderActive = IsVisible ? true : false;
-        if (tFloat == 1)
+        if (alpha == 1)
         {
             MainLoader.SetActive(true);
         }
         TweenComponent.from = TweenComponent.to;
-        TweenComponent.to = tFloat;
+        TweenComponent.to = alpha;
         TweenComponent.onFinished.Clear();
-        if (tFloat == 0)
+        if (alpha == 0)
             TweenComponent.AddOnFinished(new EventDelegate(() =>
             {
                 MainLoader.SetActive(IsVisible);
