@@ -317,14 +317,14 @@ public class DateHandler : MonoBehaviour
         return 0;
     }
 
-    public void UpdateObjects(UILabel _date, UILabel _month, UILabel _year, UIInput __date, UIInput __year)
+    public void UpdateObjects(UILabel _date, UILabel _month, UILabel _year, UIInput _dateInput, UIInput _yearInput)
     {
         DateLabel = _date;
         MonthLabel = _month;
         YearLabel = _year;
 
-        dateValue = __date;
-        yearValue = __year;
+        dateValue = _dateInput;
+        yearValue = _yearInput;
 
         dateValue.value = "1";
         yearValue.value = "2010";
