@@ -968,7 +968,6 @@ public class UIController : MonoBehaviour
         // password account, or "first:email:fb" or "first:email:" plus another tag for a social
         // account.
         JSONObject LoggedInProfiles = new JSONObject(PlayerPrefs.GetString("LoginData"));
-        JSONObject LoggedInProfilesImages = new JSONObject(PlayerPrefs.GetString("LoginUserImage"));
         Debug.LogError(LoggedInProfiles.ToString());
         // Runs Count + 1 times; the extra last pass creates the "Other" tile for a different
         // account.
@@ -1322,7 +1321,6 @@ public class UIController : MonoBehaviour
         IsButtonPressed = true;
         if (currentUsername != string.Empty && OnlyPassSignInPassword.value != string.Empty)
         {
-            string username = string.Empty;
             string email = string.Empty;
             ServiceCall.SignIn(email, OnlyPassSignInPassword.value, currentUsername, (response) =>
             {
@@ -2728,7 +2726,6 @@ public class UIController : MonoBehaviour
             }
             else
             {
-                string parentDateOfBirth = ParentDOBDate.value + "-" + ParentDOBMonth.value + "-" + ParentDOBYear.value;
                 // TryParse leaves CurrentChildCount at 0 when the text is not a number.
                 int.TryParse(ParentChildCount.value, out CurrentChildCount);
                 if (ParentPassword.value == ParentConfirmPassword.value)
@@ -2904,7 +2901,6 @@ public class UIController : MonoBehaviour
         DOB.SetActive(true);
         currPanel = DOB;
         int _d = int.Parse(year.text);
-        int _y = DateTime.Now.Year-18;
         date.GetComponent<UIInput>().value = "1";
         date.text = "1";
         month.text = "Jan";
@@ -3762,21 +3758,18 @@ public class UIController : MonoBehaviour
     /// </summary>
     public void SwitchGame(int currentGameNo)
     {
-        GameObject _currenntGameObject = null, _newGameObject = null;
+        GameObject _currenntGameObject = null;
         if (currentGameNo == 0)
         {
             _currenntGameObject = GameController.instance.SpotMeParent;
-            _newGameObject = GameController.instance.WhichWayParent;
         }
         else if (currentGameNo == 1)
         {
             _currenntGameObject = GameController.instance.WhichWayParent;
-            _newGameObject = GameController.instance.TotalRecallParent;
         }
         else if (currentGameNo == 2)
         {
             _currenntGameObject = GameController.instance.TotalRecallParent;
-            _newGameObject = GameController.instance.ShappyParent;
         }
         LoadingIndicator.SetLoader(true);
         StartCoroutine(ChangeComponents(_currenntGameObject, currentGameNo));
