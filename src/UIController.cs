@@ -2449,7 +2449,7 @@ public class UIController : MonoBehaviour
             _y = DateHandler.instance.MinYear;
         }
         Debug.Log(_d + "  " + DateHandler.instance.MaxDate);
-        DateTime dateOfBirth2 = new DateTime(_y, DateHandler.instance.getMonthIndex(month.text), _d);
+        DateTime birthDate = new DateTime(_y, DateHandler.instance.getMonthIndex(month.text), _d);
         DateTime currentDate = DateTime.Today;
         dateOfBirth = date.text + "-" + DateHandler.instance.getMonthIndex(month.text).ToString() + "-" + year.text;
         // Stored as month-day-year. Day 7 of month 3 gives "3-7-" followed by the year.
@@ -2473,7 +2473,7 @@ public class UIController : MonoBehaviour
             GoogleTracking.LogScreen("Individual Selection Screen");
 
         }
-        else if (currentDate.Year - dateOfBirth2.Year > 18)
+        else if (currentDate.Year - birthDate.Year > 18)
         {
             Invoke("OpenIndiSelection", _a.duration);
             GoogleTracking.LogScreen("Individual Selection Screen");
@@ -2514,7 +2514,7 @@ public class UIController : MonoBehaviour
         {
             _d = DateHandler.instance.MaxDate;
         }
-        DateTime dateOfBirth2 = new DateTime(int.Parse(year.text), DateHandler.instance.getMonthIndex(month.text), _d);
+        DateTime birthDate = new DateTime(int.Parse(year.text), DateHandler.instance.getMonthIndex(month.text), _d);
         DateTime currentDate = DateTime.Today;
         dateOfBirth = date.text + "-" + DateHandler.instance.getMonthIndex(month.text).ToString() + "-" + year.text;
         dateOfBirth = DateHandler.instance.getMonthIndex(month.text).ToString() + "-" + date.text + "-" + year.text;
@@ -2534,7 +2534,7 @@ public class UIController : MonoBehaviour
             GoogleTracking.LogScreen("Individual Selection Screen");
 
         }
-       else if (currentDate.Year - dateOfBirth2.Year > 18)
+       else if (currentDate.Year - birthDate.Year > 18)
         {
             Invoke("OpenIndiSelection", _a.duration);
             GoogleTracking.LogScreen("Individual Selection Screen");
@@ -2642,7 +2642,7 @@ public class UIController : MonoBehaviour
         {
             _d = DateHandler.instance.MaxDate;
         }
-        DateTime dateOfBirth2 = new DateTime(int.Parse(year.text), DateHandler.instance.getMonthIndex(month.text), _d);
+        DateTime birthDate = new DateTime(int.Parse(year.text), DateHandler.instance.getMonthIndex(month.text), _d);
         DateTime currentDate = DateTime.Today;
         dateOfBirth = date.text + "-" + DateHandler.instance.getMonthIndex(month.text).ToString() + "-" + year.text;
         dateOfBirth = DateHandler.instance.getMonthIndex(month.text).ToString() + "-" + date.text + "-" + year.text;
@@ -2668,7 +2668,7 @@ public class UIController : MonoBehaviour
             Invoke("OpenParentSignUp", _a.duration);
             GoogleTracking.LogScreen("Parent Sign Up Screen");
         }
-        else if (currentDate.Year - dateOfBirth2.Year > 18)
+        else if (currentDate.Year - birthDate.Year > 18)
         {
             Invoke("OpenIndiSelection", _a.duration);
             GoogleTracking.LogScreen("Individual Sign Up Screen");
@@ -3066,21 +3066,21 @@ public class UIController : MonoBehaviour
                                          // CurrentDateTime, before LoginData is written back.
                                          if (PlayerPrefs.HasKey("LoginData"))
                                          {
-                                             JSONObject _oldString = new JSONObject(PlayerPrefs.GetString("LoginData"));
+                                             JSONObject _loginData = new JSONObject(PlayerPrefs.GetString("LoginData"));
                                              PlayerPrefs.DeleteAll();
-                                             JSONObject _old =new JSONObject();
-                                             _old.AddField("Data", (ParentFirstName.value+":"+ParentUsername.value));
-                                             _oldString.Add(_old);
-                                             PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                                             JSONObject _entry =new JSONObject();
+                                             _entry.AddField("Data", (ParentFirstName.value+":"+ParentUsername.value));
+                                             _loginData.Add(_entry);
+                                             PlayerPrefs.SetString("LoginData", _loginData.ToString());
                                          }
                                          else
                                          {
                                              PlayerPrefs.DeleteAll();
-                                             JSONObject _oldString = new JSONObject();
-                                             JSONObject _old = new JSONObject();
-                                             _old.AddField("Data", (ParentFirstName.value + ":" + ParentUsername.value));
-                                             _oldString.Add(_old);
-                                             PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                                             JSONObject _loginData = new JSONObject();
+                                             JSONObject _entry = new JSONObject();
+                                             _entry.AddField("Data", (ParentFirstName.value + ":" + ParentUsername.value));
+                                             _loginData.Add(_entry);
+                                             PlayerPrefs.SetString("LoginData", _loginData.ToString());
                                          }
                                          TweenAlpha _b = Genie.GetComponent<TweenAlpha>();
                                          _b.style = UITweener.Style.Once;
@@ -3301,21 +3301,21 @@ public class UIController : MonoBehaviour
                         ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
                         if (PlayerPrefs.HasKey("LoginData"))
                         {
-                            JSONObject _oldString = new JSONObject(PlayerPrefs.GetString("LoginData"));
+                            JSONObject _loginData = new JSONObject(PlayerPrefs.GetString("LoginData"));
                             PlayerPrefs.DeleteAll();
-                            JSONObject _old = new JSONObject();
-                            _old.AddField("Data", (NormalFirstName.value + ":" + NormalUsername.value));
-                            _oldString.Add(_old);
-                            PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                            JSONObject _entry = new JSONObject();
+                            _entry.AddField("Data", (NormalFirstName.value + ":" + NormalUsername.value));
+                            _loginData.Add(_entry);
+                            PlayerPrefs.SetString("LoginData", _loginData.ToString());
                         }
                         else
                         {
                             PlayerPrefs.DeleteAll();
-                            JSONObject _oldString = new JSONObject();
-                            JSONObject _old = new JSONObject();
-                            _old.AddField("Data", (NormalFirstName.value + ":" + NormalUsername.value));
-                            _oldString.Add(_old);
-                            PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                            JSONObject _loginData = new JSONObject();
+                            JSONObject _entry = new JSONObject();
+                            _entry.AddField("Data", (NormalFirstName.value + ":" + NormalUsername.value));
+                            _loginData.Add(_entry);
+                            PlayerPrefs.SetString("LoginData", _loginData.ToString());
                         }
                         TweenAlpha _a = Genie.GetComponent<TweenAlpha>();
                         _a.style = UITweener.Style.Once;
@@ -3474,21 +3474,21 @@ public class UIController : MonoBehaviour
                         // all keys, then append "first:username".
                         if (PlayerPrefs.HasKey("LoginData"))
                         {
-                            JSONObject _oldString = new JSONObject(PlayerPrefs.GetString("LoginData"));
+                            JSONObject _loginData = new JSONObject(PlayerPrefs.GetString("LoginData"));
                             PlayerPrefs.DeleteAll();
-                            JSONObject _old = new JSONObject();
-                            _old.AddField("Data", (ChildFirstName.value + ":" + ChildUsername.value));
-                            _oldString.Add(_old);
-                            PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                            JSONObject _entry = new JSONObject();
+                            _entry.AddField("Data", (ChildFirstName.value + ":" + ChildUsername.value));
+                            _loginData.Add(_entry);
+                            PlayerPrefs.SetString("LoginData", _loginData.ToString());
                         }
                         else
                         {
                             PlayerPrefs.DeleteAll();
-                            JSONObject _oldString = new JSONObject();
-                            JSONObject _old = new JSONObject();
-                            _old.AddField("Data", (ChildFirstName.value + ":" + ChildUsername.value));
-                            _oldString.Add(_old);
-                            PlayerPrefs.SetString("LoginData", _oldString.ToString());
+                            JSONObject _loginData = new JSONObject();
+                            JSONObject _entry = new JSONObject();
+                            _entry.AddField("Data", (ChildFirstName.value + ":" + ChildUsername.value));
+                            _loginData.Add(_entry);
+                            PlayerPrefs.SetString("LoginData", _loginData.ToString());
                         }
                         CheckLoginTime();
                         ProfileUIManager.instance.UpdateLevelDetailsForNewUser();
@@ -3758,21 +3758,21 @@ public class UIController : MonoBehaviour
     /// </summary>
     public void SwitchGame(int currentGameNo)
     {
-        GameObject _currenntGameObject = null;
+        GameObject _currentGameObject = null;
         if (currentGameNo == 0)
         {
-            _currenntGameObject = GameController.instance.SpotMeParent;
+            _currentGameObject = GameController.instance.SpotMeParent;
         }
         else if (currentGameNo == 1)
         {
-            _currenntGameObject = GameController.instance.WhichWayParent;
+            _currentGameObject = GameController.instance.WhichWayParent;
         }
         else if (currentGameNo == 2)
         {
-            _currenntGameObject = GameController.instance.TotalRecallParent;
+            _currentGameObject = GameController.instance.TotalRecallParent;
         }
         LoadingIndicator.SetLoader(true);
-        StartCoroutine(ChangeComponents(_currenntGameObject, currentGameNo));
+        StartCoroutine(ChangeComponents(_currentGameObject, currentGameNo));
     }
 
     IEnumerator ChangeComponents(GameObject currentGame, int currentGameNo)
@@ -3840,12 +3840,12 @@ public class UIController : MonoBehaviour
         _a.Play();
         if (isLastOne)
         {
-            StartCoroutine(AddMdel(_a.duration, mdel));
+            StartCoroutine(ExecuteAfter(_a.duration, mdel));
         }
 
     }
 
-    IEnumerator AddMdel(float mTime, EventDelegate mdel)
+    IEnumerator ExecuteAfter(float mTime, EventDelegate mdel)
     {
         yield return new WaitForSeconds(mTime);
         Debug.Log("executing callback");
