@@ -453,12 +453,10 @@ public class SocialNetwork : MonoBehaviour
 
 	private void OnInitComplete()
 	{
-		string logMessage = string.Format(
+		Debug.Log(string.Format(
 			"OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'",
 			FB.IsLoggedIn,
-			FB.IsInitialized);
-
-		Debug.Log(logMessage);
+			FB.IsInitialized));
 		if (FB.IsLoggedIn)
 		{
 			FB.LogOut();
