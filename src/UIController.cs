@@ -4032,8 +4032,7 @@ public class UIController : MonoBehaviour
     {
         if (PlayerPrefs.HasKey("CurrentDateTime"))
         {
-            string _data = PlayerPrefs.GetString("CurrentDateTime");
-            string[] _dateTime = _data.Split(new string[] { "-" }, StringSplitOptions.None);
+            string[] _dateTime = PlayerPrefs.GetString("CurrentDateTime").Split(new string[] { "-" }, StringSplitOptions.None);
 
             if (DateTime.Now.Day == int.Parse(_dateTime[2]))
             {
