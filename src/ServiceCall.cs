@@ -168,12 +168,12 @@ public class ServiceCall: MonoBehaviour
 	/// </summary>
 	public void call(string Url, Dictionary<string, string> args, System.Action<string> Callback)
 	{
-		KeyValuePair<string, string>[] paramsss = new KeyValuePair<string, string>[args.Count];
+		KeyValuePair<string, string>[] parameters = new KeyValuePair<string, string>[args.Count];
 		for(int i = 0; i < args.Count; i++)
 		{
-			paramsss [i] = new KeyValuePair<string, string> (args.Keys.ElementAt (i), args.Values.ElementAt (i));
+			parameters [i] = new KeyValuePair<string, string> (args.Keys.ElementAt (i), args.Values.ElementAt (i));
 		}
-		WWWForm form = GetForm (paramsss);
+		WWWForm form = GetForm (parameters);
 		StartCoroutine (__call (Url, Callback, form));
 	}
 
@@ -184,12 +184,12 @@ public class ServiceCall: MonoBehaviour
 	/// </summary>
 	public void callSilent(string Url, Dictionary<string, string> args, System.Action<string> Callback, float mtime = 0f)
 	{
-		KeyValuePair<string, string>[] paramsss = new KeyValuePair<string, string>[args.Count];
+		KeyValuePair<string, string>[] parameters = new KeyValuePair<string, string>[args.Count];
 		for(int i = 0; i < args.Count; i++)
 		{
-			paramsss [i] = new KeyValuePair<string, string> (args.Keys.ElementAt (i), args.Values.ElementAt (i));
+			parameters [i] = new KeyValuePair<string, string> (args.Keys.ElementAt (i), args.Values.ElementAt (i));
 		}
-		WWWForm form = GetForm (paramsss);
+		WWWForm form = GetForm (parameters);
 		if(!IsAddingParent)
 		{
 			if(mtime > 0)
@@ -450,12 +450,12 @@ public class ServiceCall: MonoBehaviour
 
 	public bool IsExecutingCalls;
 	/// <summary>
-	/// Resends every queued call one at a time. Failed calls are gathered in _reConst, the queue is
+	/// Resends every queued call one at a time. Failed calls are gathered in failedCalls, the queue is
 	/// cleared, and the failures are put back. This keeps one failure from stopping the rest.
 	/// </summary>
 	IEnumerator ExecutePendingCalls()
 	{
-		Dictionary<Dictionary<string, string>, string> _reConst = new Dictionary<Dictionary<string, string>, string>();
+		Dictionary<Dictionary<string, string>, string> failedCalls = new Dictionary<Dictionary<string, string>, string>();
 		// Count is read again on every pass, so entries added during a yield can still be reached
 		// by this loop.
 		for(int i = 0; i < pendingCalls.Count; i++)
@@ -480,20 +480,20 @@ public class ServiceCall: MonoBehaviour
 			yield return www;
 			if (www.error != null) {
 				Debug.LogError("Error occured at " + pendingCalls.Values.ElementAt(i));
-				_reConst.Add(pendingCalls.Keys.ElementAt(i), pendingCalls.Values.ElementAt(i));
+				failedCalls.Add(pendingCalls.Keys.ElementAt(i), pendingCalls.Values.ElementAt(i));
 			}
 		}
 		// Anything that went into pendingCalls during the loop but was not reached is dropped
-		// here, unless it also failed and was kept in _reConst.
+		// here, unless it also failed and was kept in failedCalls.
 		pendingCalls.Clear ();
 
-		if(_reConst.Count > 0)
+		if(failedCalls.Count > 0)
 		{
-			for(int i = 0; i < _reConst.Count; i++)
+			for(int i = 0; i < failedCalls.Count; i++)
 			{
-				if(!pendingCalls.ContainsKey(_reConst.Keys.ElementAt(i)))
+				if(!pendingCalls.ContainsKey(failedCalls.Keys.ElementAt(i)))
 				{
-					pendingCalls.Add(_reConst.Keys.ElementAt(i), _reConst.Values.ElementAt(i));
+					pendingCalls.Add(failedCalls.Keys.ElementAt(i), failedCalls.Values.ElementAt(i));
 				}
 			}
 		}
