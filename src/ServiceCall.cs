@@ -461,8 +461,7 @@ public class ServiceCall: MonoBehaviour
 		for(int i = 0; i < pendingCalls.Count; i++)
 		{
 			Debug.Log("Executing call : " + i);
-			Dictionary<string, string> args = new Dictionary<string, string>();
-			args = pendingCalls.Keys.ElementAt(i);
+			Dictionary<string, string> args = pendingCalls.Keys.ElementAt(i);
 
 			for(int j = 0; j < args.Count; j++)
 			{
@@ -653,12 +652,10 @@ public class ServiceCall: MonoBehaviour
 	/// </summary>
 	public static void SendToken(System.Action<string> Callback)
 	{
-		string mType = string.Empty;
-		mType = "1";
 		Dictionary<string, string> args = new Dictionary<string, string> () {
 				{ "apikey",	instance.ApiKey },
 				{ "token", instance.SessionToken},
-				{ "deviceType", mType },
+				{ "deviceType", "1" },
 				{ "deviceToken", SystemInfo.deviceUniqueIdentifier },
 		};
 		if (instance != null) {
