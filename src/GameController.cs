@@ -784,7 +784,6 @@ public class GameController : MonoBehaviour
 	}
 
 	public void OnReportsPressed () {
-		int gameID = 0;
 		// The request uses currentGameID, while the screen to show is taken from whichever results
 		// parent is active in the hierarchy when the reply arrives.
 		ServiceCall.GetLevelPercentage (currentGameID.ToString (), "1", "0", (text) => {
@@ -793,19 +792,15 @@ public class GameController : MonoBehaviour
 			if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = SpotMeGameOver;
 				reportsObj = SpotMeReports;
-				gameID = 1;
 			} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = WhichWayGameOver;
 				reportsObj = WhichWayReports;
-				gameID = 2;
 			} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = TotalRecallGameOver;
 				reportsObj = TotalRecallReports;
-				gameID = 3;
 			} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = ShappyGameOver;
 				reportsObj = ShappyReports;
-				gameID = 4;
 			}
 
 			TweenAlpha tweenAlpha = gameOverObject.GetComponent<TweenAlpha> ();
@@ -831,10 +826,8 @@ public class GameController : MonoBehaviour
 				// float.Parse throws on a value that is not a number.
 				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString (), System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
-			List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>> ();
-
 			// Strongest skills come first, so label i shows the i-th best dimension.
-			list = dict.OrderByDescending (x => x.Value).ToList ();
+			List<KeyValuePair<string, float>> list = dict.OrderByDescending (x => x.Value).ToList ();
 
 			UILabel[] reportEntryScore = reportsObj.transform.FindChild ("Scores").GetComponentsInChildren<UILabel> ();
 			UITexture[] reportEntryTime = reportsObj.transform.FindChild ("Time").GetComponentsInChildren<UITexture> ();
@@ -885,26 +878,21 @@ public class GameController : MonoBehaviour
 	}
 
 	public void OnTopScoresPressed () {
-		int gameID = 0;
 		ServiceCall.GetTopScore (currentGameID.ToString (), (text) => {
 			GameObject gameOverObject = null;
 			GameObject topScoreObj = null;
 			if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = SpotMeGameOver;
 				topScoreObj = SpotMeTopScore;
-				gameID = 1;
 			} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = WhichWayGameOver;
 				topScoreObj = WhichWayTopScore;
-				gameID = 2;
 			} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = TotalRecallGameOver;
 				topScoreObj = TotalRecallTopScore;
-				gameID = 3;
 			} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = ShappyGameOver;
 				topScoreObj = ShappyTopScore;
-				gameID = 4;
 			}
 
 			TweenAlpha tweenAlpha = gameOverObject.GetComponent<TweenAlpha> ();
@@ -948,9 +936,8 @@ public class GameController : MonoBehaviour
 						try {
 							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2], System.Globalization.CultureInfo.InvariantCulture));
 							System.DateTime curTime = System.DateTime.Now;
-							System.TimeSpan ts = System.DateTime.UtcNow.Subtract (createdDateTime);
 
-                            // Age is worked out from calendar dates of local time, not from ts.
+                            // Age is worked out from calendar dates of local time.
                             // Only a score from today's date reads "Today".
                             if (curTime.Date != createdDateTime.Date) {
                                 // Whole calendar days, also across a year end: Jan 2 minus Dec 30
@@ -995,23 +982,18 @@ public class GameController : MonoBehaviour
 	{
 		GameObject gameOverObject = null;
 		GameObject topScoreObj = null;
-		int _gameID = 0;
 		if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = SpotMeGameOver;
 			topScoreObj = SpotMeTopScore;
-			_gameID = 1;
 		} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = WhichWayGameOver;
 			topScoreObj = WhichWayTopScore;
-			_gameID = 2;
 		} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = TotalRecallGameOver;
 			topScoreObj = TotalRecallTopScore;
-			_gameID = 3;
 		} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = ShappyGameOver;
 			topScoreObj = ShappyTopScore;
-			_gameID = 4;
 		}
 
 		TweenAlpha tweenAlpha = topScoreObj.GetComponent<TweenAlpha> ();
@@ -1029,23 +1011,18 @@ public class GameController : MonoBehaviour
 	{
 		GameObject gameOverObject = null;
 		GameObject topScoreObj = null;
-		int _gameID = 0;
 		if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = SpotMeGameOver;
 			topScoreObj = SpotMeReports;
-			_gameID = 1;
 		} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = WhichWayGameOver;
 			topScoreObj = WhichWayReports;
-			_gameID = 2;
 		} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = TotalRecallGameOver;
 			topScoreObj = TotalRecallReports;
-			_gameID = 3;
 		} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = ShappyGameOver;
 			topScoreObj = ShappyReports;
-			_gameID = 4;
 		}
 
 		TweenAlpha tweenAlpha = topScoreObj.GetComponent<TweenAlpha> ();
