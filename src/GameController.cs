@@ -735,15 +735,15 @@ public class GameController : MonoBehaviour
 
 		LoadingIndicator.SetLoader (true);
 
-		GameObject gameOverObject = null;
+		GameObject gamePlayObject = null;
 		if (SpotMeGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = SpotMeGameObject;
+			gamePlayObject = SpotMeGameObject;
 		} else if (WhichWayGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = WhichWayGameObject;
+			gamePlayObject = WhichWayGameObject;
 		} else if (TotalRecallGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = TotalRecallGameObject;
+			gamePlayObject = TotalRecallGameObject;
 		} else if (ShappyGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = ShappyGameObject;
+			gamePlayObject = ShappyGameObject;
 		}
 		TweenAlpha tweenAlpha = LevelEndManager.instance.GetComponent<TweenAlpha> ();
 		tweenAlpha.from = 1;
@@ -752,13 +752,13 @@ public class GameController : MonoBehaviour
 		tweenAlpha.ResetToBeginning ();
 		tweenAlpha.Play ();
 
-		// The game object is re-activated first so that it can receive the EndGame message in foo
-		// after the fade.
-		if (!gameOverObject.activeInHierarchy) {
-			gameOverObject.SetActive (true);
+		// The game object is re-activated first so that it can receive the EndGame message in
+		// EndGameAfterFade after the fade.
+		if (!gamePlayObject.activeInHierarchy) {
+			gamePlayObject.SetActive (true);
 		}
 
-		StartCoroutine (foo (gameOverObject, tweenAlpha.duration));
+		StartCoroutine (EndGameAfterFade (gamePlayObject, tweenAlpha.duration));
 
 	}
 
@@ -766,9 +766,9 @@ public class GameController : MonoBehaviour
 	/// This waits for the end-level panel to fade out before telling the game to end and opening
 	/// game selection a second later.
 	/// </summary>
-	IEnumerator foo (GameObject gameOverObject, float mtime) {
+	IEnumerator EndGameAfterFade (GameObject gamePlayObject, float mtime) {
 		yield return new WaitForSeconds (mtime);
-		gameOverObject.SendMessage ("EndGame", SendMessageOptions.DontRequireReceiver);
+		gamePlayObject.SendMessage ("EndGame", SendMessageOptions.DontRequireReceiver);
 		UIController.instance.Invoke ("OpenGameSelection", 1);
 		post = string.Empty;
 	}
@@ -942,19 +942,19 @@ public class GameController : MonoBehaviour
                             if (curTime.Date != createdDateTime.Date) {
                                 // Whole calendar days, also across a year end: Jan 2 minus Dec 30
                                 // gives 3.
-                                int DayOfYear = (curTime.Date - createdDateTime.Date).Days;
+                                int days = (curTime.Date - createdDateTime.Date).Days;
                                 // Months are reported only when the day gap is over 30. For
                                 // example, Mar 5 against Jan 20 gives 2 months, and Feb 3 against
                                 // Jan 28 gives "6 days ago".
-                                if ((curTime.Month - createdDateTime.Month) == 1 && DayOfYear > 30) {
+                                if ((curTime.Month - createdDateTime.Month) == 1 && days > 30) {
                                     date_string = (curTime.Month - createdDateTime.Month).ToString() + " month ago";
-                                } else if ((curTime.Month - createdDateTime.Month) > 1 && DayOfYear > 30) {
+                                } else if ((curTime.Month - createdDateTime.Month) > 1 && days > 30) {
                                     date_string = (curTime.Month - createdDateTime.Month).ToString() + " months ago";
 
-                                } else if (DayOfYear == 1) {
-                                    date_string = DayOfYear.ToString() + " day ago";
+                                } else if (days == 1) {
+                                    date_string = days.ToString() + " day ago";
                                 } else {
-                                    date_string = DayOfYear.ToString() + " days ago";
+                                    date_string = days.ToString() + " days ago";
                                 }
                             } else {
                                 date_string = "Today";
@@ -1010,28 +1010,28 @@ public class GameController : MonoBehaviour
 	public void OnReportsBackPressed ()
 	{
 		GameObject gameOverObject = null;
-		GameObject topScoreObj = null;
+		GameObject reportsObj = null;
 		if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = SpotMeGameOver;
-			topScoreObj = SpotMeReports;
+			reportsObj = SpotMeReports;
 		} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = WhichWayGameOver;
-			topScoreObj = WhichWayReports;
+			reportsObj = WhichWayReports;
 		} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = TotalRecallGameOver;
-			topScoreObj = TotalRecallReports;
+			reportsObj = TotalRecallReports;
 		} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = ShappyGameOver;
-			topScoreObj = ShappyReports;
+			reportsObj = ShappyReports;
 		}
 
-		TweenAlpha tweenAlpha = topScoreObj.GetComponent<TweenAlpha> ();
+		TweenAlpha tweenAlpha = reportsObj.GetComponent<TweenAlpha> ();
 		tweenAlpha.from = 1;
 		tweenAlpha.to = 0;
 		tweenAlpha.ResetToBeginning ();
 		tweenAlpha.Play ();
 
-		StartCoroutine (OpenGameOverAfterBackPressed (topScoreObj, gameOverObject, tweenAlpha.duration));
+		StartCoroutine (OpenGameOverAfterBackPressed (reportsObj, gameOverObject, tweenAlpha.duration));
 	}
 
 	/// <summary>
