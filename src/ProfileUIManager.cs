@@ -298,8 +298,7 @@ public class ProfileUIManager : MonoBehaviour
                 // dimension name, Dictionary.Add throws.
                 temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
-            List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
-            sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+            List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
             post = "My Top Skills\n";
             // Each SkillName slot reads sortedList[i], so the response needs at least as many
             // dimensions as there are skill labels.
@@ -394,8 +393,7 @@ public class ProfileUIManager : MonoBehaviour
                 // and a repeated dimension name throws.
                 temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
-            List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
-            sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+            List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
             string gamename = string.Empty;
             switch (gameId)
             {
@@ -1344,10 +1342,9 @@ public class ProfileUIManager : MonoBehaviour
                     temp.Add(j1.keys[i], float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture));
                 }
 
-                List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
                 // The leaderboard share text lists circles ranked from the highest score down.
                 post = "Top Circles\n";
-                sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+                List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
                 for (int i = 0; i < sortedList.Count; i++)
                 {
                     GameObject mObject = NGUITools.AddChild(LeaderboardGrid, LeaderboardPrefab);
@@ -1596,7 +1593,6 @@ public class ProfileUIManager : MonoBehaviour
 
                                     string scoreTime = string.Empty;
                                     DateTime currTime = DateTime.Now;
-                                    TimeSpan timeSpent = (System.DateTime.UtcNow).Subtract(Today);
                                     // Only scores from today's date show "Today".
                                     if (currTime.Date != Today.Date)
                                     {
@@ -1659,7 +1655,6 @@ public class ProfileUIManager : MonoBehaviour
                         return;
                     }
             
-                    JSONObject j2 = new JSONObject(response);
                     Destroy(mInvite.gameObject);
                     PopupManager.inst.ShowPopupWithoutOptions("Added to " + mInvite.actualCircleName + " circle");
                     // Non-family invites take the first free slot. Family invites always go to
@@ -1702,8 +1697,6 @@ public class ProfileUIManager : MonoBehaviour
             Debug.Log(response);
             try
             {
-                JSONObject j1 = new JSONObject(response);
-                
                     Destroy(mInvite.gameObject);
                     PopupManager.inst.ShowPopupWithoutOptions("Request Declined");
                 // Delayed for the same reason as in AcceptInvite: the destroyed row must be gone
