@@ -1589,25 +1589,25 @@ public class ProfileUIManager : MonoBehaviour
                                 string[] time = timeData[1].Split(new string[]{":"},System.StringSplitOptions.None);
                                 try
                                 {
-                                    DateTime Today = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2], System.Globalization.CultureInfo.InvariantCulture));
+                                    DateTime createdDateTime = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2], System.Globalization.CultureInfo.InvariantCulture));
 
                                     string scoreTime = string.Empty;
                                     DateTime currTime = DateTime.Now;
                                     // Only scores from today's date show "Today".
-                                    if (currTime.Date != Today.Date)
+                                    if (currTime.Date != createdDateTime.Date)
                                     {
                                         // The age is counted in calendar days. For example, a
                                         // score from 10 March seen on 15 March shows "5 days ago".
                                         // "Month(s) ago" is used only when more than 30 days have
                                         // passed and the month number has gone up.
-                                        int days = (currTime.Date - Today.Date).Days;
-                                        if (currTime.Month - Today.Month == 1 && days > 30)
+                                        int days = (currTime.Date - createdDateTime.Date).Days;
+                                        if (currTime.Month - createdDateTime.Month == 1 && days > 30)
                                         {
-                                            scoreTime = (currTime.Month - Today.Month).ToString() + " month ago";
+                                            scoreTime = (currTime.Month - createdDateTime.Month).ToString() + " month ago";
                                         }
-                                        else if (currTime.Month - Today.Month > 1 && days > 30)
+                                        else if (currTime.Month - createdDateTime.Month > 1 && days > 30)
                                         {
-                                            scoreTime = (currTime.Month - Today.Month).ToString() + " months ago";
+                                            scoreTime = (currTime.Month - createdDateTime.Month).ToString() + " months ago";
                                         }
                                         else if (days == 1)
                                         {
