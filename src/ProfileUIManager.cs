@@ -1819,7 +1819,7 @@ public class ProfileUIManager : MonoBehaviour
        
         // The date of birth sent to the server is written month-day-year with the month as a
         // number, for example "1-15-2010". It uses the day text exactly as typed.
-        dateOfBirth = ((int)DateHandler.instance.getMonthIndex(monthVal)).ToString() + "-" + dateVal + "-" + yearVal;
+        dateOfBirth = DateHandler.instance.getMonthIndex(monthVal).ToString() + "-" + dateVal + "-" + yearVal;
         int dateV = int.Parse(dateVal);
         // The day is capped at DateHandler's MaxDate for the chosen month, so that new DateTime
         // does not throw for a day such as 31 in a 30-day month.
@@ -1827,7 +1827,7 @@ public class ProfileUIManager : MonoBehaviour
         {
             dateV = DateHandler.instance.MaxDate;
         }
-        DateTime dobDate = new DateTime(int.Parse(yearVal), (int)DateHandler.instance.getMonthIndex(monthVal), dateV);
+        DateTime dobDate = new DateTime(int.Parse(yearVal), DateHandler.instance.getMonthIndex(monthVal), dateV);
         // Like the profile check, this compares calendar years only. A year difference of exactly
         // 18 is still accepted.
         if (DateTime.Today.Year - dobDate.Year > 18)
@@ -2292,7 +2292,7 @@ public class ProfileUIManager : MonoBehaviour
         Vector3 temp = UserImage.transform.localScale;
         // Sets the x scale from the y scale and the source aspect ratio, cut down to a whole
         // number. For example, y = 200 with a 600x800 source gives x = (int)(200 * 0.75) = 150.
-        temp.x = (int)(temp.y * ((float)tex.width / (float)tex.height));
+        temp.x = (int)(temp.y * ((float)tex.width / tex.height));
         UserImage.transform.localScale = temp;
         // The full source texture is saved here, not the square crop. The file is named after the
         // first name, so two profiles with the same first name write to the same file.
