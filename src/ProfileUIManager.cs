@@ -2125,7 +2125,7 @@ public class ProfileUIManager : MonoBehaviour
             t1.duration = 0.4f;
             t1.Play();
             // Waits for the 0.4-second fade-out before showing the report options again.
-            Invoke ("OpenOptionReports",0.4f);
+            Invoke ("OpenOptionReports",t1.duration);
         }
     }
 
