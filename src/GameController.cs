@@ -735,15 +735,15 @@ public class GameController : MonoBehaviour
 
 		LoadingIndicator.SetLoader (true);
 
-		GameObject gameOverObject = null;
+		GameObject gamePlayObject = null;
 		if (SpotMeGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = SpotMeGameObject;
+			gamePlayObject = SpotMeGameObject;
 		} else if (WhichWayGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = WhichWayGameObject;
+			gamePlayObject = WhichWayGameObject;
 		} else if (TotalRecallGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = TotalRecallGameObject;
+			gamePlayObject = TotalRecallGameObject;
 		} else if (ShappyGameObject.transform.parent.gameObject.activeInHierarchy) {
-			gameOverObject = ShappyGameObject;
+			gamePlayObject = ShappyGameObject;
 		}
 		TweenAlpha tweenAlpha = LevelEndManager.instance.GetComponent<TweenAlpha> ();
 		tweenAlpha.from = 1;
@@ -752,13 +752,13 @@ public class GameController : MonoBehaviour
 		tweenAlpha.ResetToBeginning ();
 		tweenAlpha.Play ();
 
-		// The game object is re-activated first so that it can receive the EndGame message in foo
-		// after the fade.
-		if (!gameOverObject.activeInHierarchy) {
-			gameOverObject.SetActive (true);
+		// The game object is re-activated first so that it can receive the EndGame message in
+		// EndGameAfterFade after the fade.
+		if (!gamePlayObject.activeInHierarchy) {
+			gamePlayObject.SetActive (true);
 		}
 
-		StartCoroutine (foo (gameOverObject, tweenAlpha.duration));
+		StartCoroutine (EndGameAfterFade (gamePlayObject, tweenAlpha.duration));
 
 	}
 
@@ -766,9 +766,9 @@ public class GameController : MonoBehaviour
 	/// This waits for the end-level panel to fade out before telling the game to end and opening
 	/// game selection a second later.
 	/// </summary>
-	IEnumerator foo (GameObject gameOverObject, float mtime) {
+	IEnumerator EndGameAfterFade (GameObject gamePlayObject, float mtime) {
 		yield return new WaitForSeconds (mtime);
-		gameOverObject.SendMessage ("EndGame", SendMessageOptions.DontRequireReceiver);
+		gamePlayObject.SendMessage ("EndGame", SendMessageOptions.DontRequireReceiver);
 		UIController.instance.Invoke ("OpenGameSelection", 1);
 		post = string.Empty;
 	}
@@ -784,7 +784,6 @@ public class GameController : MonoBehaviour
 	}
 
 	public void OnReportsPressed () {
-		int gameID = 0;
 		// The request uses currentGameID, while the screen to show is taken from whichever results
 		// parent is active in the hierarchy when the reply arrives.
 		ServiceCall.GetLevelPercentage (currentGameID.ToString (), "1", "0", (text) => {
@@ -793,19 +792,15 @@ public class GameController : MonoBehaviour
 			if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = SpotMeGameOver;
 				reportsObj = SpotMeReports;
-				gameID = 1;
 			} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = WhichWayGameOver;
 				reportsObj = WhichWayReports;
-				gameID = 2;
 			} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = TotalRecallGameOver;
 				reportsObj = TotalRecallReports;
-				gameID = 3;
 			} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = ShappyGameOver;
 				reportsObj = ShappyReports;
-				gameID = 4;
 			}
 
 			TweenAlpha tweenAlpha = gameOverObject.GetComponent<TweenAlpha> ();
@@ -831,10 +826,8 @@ public class GameController : MonoBehaviour
 				// float.Parse throws on a value that is not a number.
 				dict.Add (Dimension.GetDimension (json.keys [i]), float.Parse (json [i].ToString (), System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
-			List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>> ();
-
 			// Strongest skills come first, so label i shows the i-th best dimension.
-			list = dict.OrderByDescending (x => x.Value).ToList ();
+			List<KeyValuePair<string, float>> list = dict.OrderByDescending (x => x.Value).ToList ();
 
 			UILabel[] reportEntryScore = reportsObj.transform.FindChild ("Scores").GetComponentsInChildren<UILabel> ();
 			UITexture[] reportEntryTime = reportsObj.transform.FindChild ("Time").GetComponentsInChildren<UITexture> ();
@@ -885,26 +878,21 @@ public class GameController : MonoBehaviour
 	}
 
 	public void OnTopScoresPressed () {
-		int gameID = 0;
 		ServiceCall.GetTopScore (currentGameID.ToString (), (text) => {
 			GameObject gameOverObject = null;
 			GameObject topScoreObj = null;
 			if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = SpotMeGameOver;
 				topScoreObj = SpotMeTopScore;
-				gameID = 1;
 			} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = WhichWayGameOver;
 				topScoreObj = WhichWayTopScore;
-				gameID = 2;
 			} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = TotalRecallGameOver;
 				topScoreObj = TotalRecallTopScore;
-				gameID = 3;
 			} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 				gameOverObject = ShappyGameOver;
 				topScoreObj = ShappyTopScore;
-				gameID = 4;
 			}
 
 			TweenAlpha tweenAlpha = gameOverObject.GetComponent<TweenAlpha> ();
@@ -948,26 +936,25 @@ public class GameController : MonoBehaviour
 						try {
 							System.DateTime createdDateTime = new System.DateTime (int.Parse (createdDate [0]), int.Parse (createdDate [1]), int.Parse (createdDate[2]), int.Parse (createdTime [0]), int.Parse (createdTime [1]), (int)float.Parse (createdTime [2], System.Globalization.CultureInfo.InvariantCulture));
 							System.DateTime curTime = System.DateTime.Now;
-							System.TimeSpan ts = System.DateTime.UtcNow.Subtract (createdDateTime);
 
-                            // Age is worked out from calendar dates of local time, not from ts.
+                            // Age is worked out from calendar dates of local time.
                             // Only a score from today's date reads "Today".
                             if (curTime.Date != createdDateTime.Date) {
                                 // Whole calendar days, also across a year end: Jan 2 minus Dec 30
                                 // gives 3.
-                                int DayOfYear = (curTime.Date - createdDateTime.Date).Days;
+                                int days = (curTime.Date - createdDateTime.Date).Days;
                                 // Months are reported only when the day gap is over 30. For
                                 // example, Mar 5 against Jan 20 gives 2 months, and Feb 3 against
                                 // Jan 28 gives "6 days ago".
-                                if ((curTime.Month - createdDateTime.Month) == 1 && DayOfYear > 30) {
+                                if ((curTime.Month - createdDateTime.Month) == 1 && days > 30) {
                                     date_string = (curTime.Month - createdDateTime.Month).ToString() + " month ago";
-                                } else if ((curTime.Month - createdDateTime.Month) > 1 && DayOfYear > 30) {
+                                } else if ((curTime.Month - createdDateTime.Month) > 1 && days > 30) {
                                     date_string = (curTime.Month - createdDateTime.Month).ToString() + " months ago";
 
-                                } else if (DayOfYear == 1) {
-                                    date_string = DayOfYear.ToString() + " day ago";
+                                } else if (days == 1) {
+                                    date_string = days.ToString() + " day ago";
                                 } else {
-                                    date_string = DayOfYear.ToString() + " days ago";
+                                    date_string = days.ToString() + " days ago";
                                 }
                             } else {
                                 date_string = "Today";
@@ -995,23 +982,18 @@ public class GameController : MonoBehaviour
 	{
 		GameObject gameOverObject = null;
 		GameObject topScoreObj = null;
-		int _gameID = 0;
 		if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = SpotMeGameOver;
 			topScoreObj = SpotMeTopScore;
-			_gameID = 1;
 		} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = WhichWayGameOver;
 			topScoreObj = WhichWayTopScore;
-			_gameID = 2;
 		} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = TotalRecallGameOver;
 			topScoreObj = TotalRecallTopScore;
-			_gameID = 3;
 		} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = ShappyGameOver;
 			topScoreObj = ShappyTopScore;
-			_gameID = 4;
 		}
 
 		TweenAlpha tweenAlpha = topScoreObj.GetComponent<TweenAlpha> ();
@@ -1028,33 +1010,28 @@ public class GameController : MonoBehaviour
 	public void OnReportsBackPressed ()
 	{
 		GameObject gameOverObject = null;
-		GameObject topScoreObj = null;
-		int _gameID = 0;
+		GameObject reportsObj = null;
 		if (SpotMeGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = SpotMeGameOver;
-			topScoreObj = SpotMeReports;
-			_gameID = 1;
+			reportsObj = SpotMeReports;
 		} else if (WhichWayGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = WhichWayGameOver;
-			topScoreObj = WhichWayReports;
-			_gameID = 2;
+			reportsObj = WhichWayReports;
 		} else if (TotalRecallGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = TotalRecallGameOver;
-			topScoreObj = TotalRecallReports;
-			_gameID = 3;
+			reportsObj = TotalRecallReports;
 		} else if (ShappyGameOver.transform.parent.gameObject.activeInHierarchy) {
 			gameOverObject = ShappyGameOver;
-			topScoreObj = ShappyReports;
-			_gameID = 4;
+			reportsObj = ShappyReports;
 		}
 
-		TweenAlpha tweenAlpha = topScoreObj.GetComponent<TweenAlpha> ();
+		TweenAlpha tweenAlpha = reportsObj.GetComponent<TweenAlpha> ();
 		tweenAlpha.from = 1;
 		tweenAlpha.to = 0;
 		tweenAlpha.ResetToBeginning ();
 		tweenAlpha.Play ();
 
-		StartCoroutine (OpenGameOverAfterBackPressed (topScoreObj, gameOverObject, tweenAlpha.duration));
+		StartCoroutine (OpenGameOverAfterBackPressed (reportsObj, gameOverObject, tweenAlpha.duration));
 	}
 
 	/// <summary>

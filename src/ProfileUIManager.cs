@@ -298,8 +298,7 @@ public class ProfileUIManager : MonoBehaviour
                 // dimension name, Dictionary.Add throws.
                 temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
-            List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
-            sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+            List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
             post = "My Top Skills\n";
             // Each SkillName slot reads sortedList[i], so the response needs at least as many
             // dimensions as there are skill labels.
@@ -394,8 +393,7 @@ public class ProfileUIManager : MonoBehaviour
                 // and a repeated dimension name throws.
                 temp.Add(Dimension.GetDimension(j1.keys[i]), float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture) * 100f);
             }
-            List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
-            sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+            List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
             string gamename = string.Empty;
             switch (gameId)
             {
@@ -1344,10 +1342,9 @@ public class ProfileUIManager : MonoBehaviour
                     temp.Add(j1.keys[i], float.Parse(j1[i].ToString(), System.Globalization.CultureInfo.InvariantCulture));
                 }
 
-                List<KeyValuePair<string, float>> sortedList = new List<KeyValuePair<string, float>>();
                 // The leaderboard share text lists circles ranked from the highest score down.
                 post = "Top Circles\n";
-                sortedList = temp.OrderByDescending((x) => x.Value).ToList();
+                List<KeyValuePair<string, float>> sortedList = temp.OrderByDescending((x) => x.Value).ToList();
                 for (int i = 0; i < sortedList.Count; i++)
                 {
                     GameObject mObject = NGUITools.AddChild(LeaderboardGrid, LeaderboardPrefab);
@@ -1592,26 +1589,25 @@ public class ProfileUIManager : MonoBehaviour
                                 string[] time = timeData[1].Split(new string[]{":"},System.StringSplitOptions.None);
                                 try
                                 {
-                                    DateTime Today = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2], System.Globalization.CultureInfo.InvariantCulture));
+                                    DateTime createdDateTime = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]), int.Parse(time[0]), int.Parse(time[1]), (int)float.Parse(time[2], System.Globalization.CultureInfo.InvariantCulture));
 
                                     string scoreTime = string.Empty;
                                     DateTime currTime = DateTime.Now;
-                                    TimeSpan timeSpent = (System.DateTime.UtcNow).Subtract(Today);
                                     // Only scores from today's date show "Today".
-                                    if (currTime.Date != Today.Date)
+                                    if (currTime.Date != createdDateTime.Date)
                                     {
                                         // The age is counted in calendar days. For example, a
                                         // score from 10 March seen on 15 March shows "5 days ago".
                                         // "Month(s) ago" is used only when more than 30 days have
                                         // passed and the month number has gone up.
-                                        int days = (currTime.Date - Today.Date).Days;
-                                        if (currTime.Month - Today.Month == 1 && days > 30)
+                                        int days = (currTime.Date - createdDateTime.Date).Days;
+                                        if (currTime.Month - createdDateTime.Month == 1 && days > 30)
                                         {
-                                            scoreTime = (currTime.Month - Today.Month).ToString() + " month ago";
+                                            scoreTime = (currTime.Month - createdDateTime.Month).ToString() + " month ago";
                                         }
-                                        else if (currTime.Month - Today.Month > 1 && days > 30)
+                                        else if (currTime.Month - createdDateTime.Month > 1 && days > 30)
                                         {
-                                            scoreTime = (currTime.Month - Today.Month).ToString() + " months ago";
+                                            scoreTime = (currTime.Month - createdDateTime.Month).ToString() + " months ago";
                                         }
                                         else if (days == 1)
                                         {
@@ -1659,7 +1655,6 @@ public class ProfileUIManager : MonoBehaviour
                         return;
                     }
             
-                    JSONObject j2 = new JSONObject(response);
                     Destroy(mInvite.gameObject);
                     PopupManager.inst.ShowPopupWithoutOptions("Added to " + mInvite.actualCircleName + " circle");
                     // Non-family invites take the first free slot. Family invites always go to
@@ -1702,8 +1697,6 @@ public class ProfileUIManager : MonoBehaviour
             Debug.Log(response);
             try
             {
-                JSONObject j1 = new JSONObject(response);
-                
                     Destroy(mInvite.gameObject);
                     PopupManager.inst.ShowPopupWithoutOptions("Request Declined");
                 // Delayed for the same reason as in AcceptInvite: the destroyed row must be gone
@@ -1826,7 +1819,7 @@ public class ProfileUIManager : MonoBehaviour
        
         // The date of birth sent to the server is written month-day-year with the month as a
         // number, for example "1-15-2010". It uses the day text exactly as typed.
-        dateOfBirth = ((int)DateHandler.instance.getMonthIndex(monthVal)).ToString() + "-" + dateVal + "-" + yearVal;
+        dateOfBirth = DateHandler.instance.getMonthIndex(monthVal).ToString() + "-" + dateVal + "-" + yearVal;
         int dateV = int.Parse(dateVal);
         // The day is capped at DateHandler's MaxDate for the chosen month, so that new DateTime
         // does not throw for a day such as 31 in a 30-day month.
@@ -1834,7 +1827,7 @@ public class ProfileUIManager : MonoBehaviour
         {
             dateV = DateHandler.instance.MaxDate;
         }
-        DateTime dobDate = new DateTime(int.Parse(yearVal), (int)DateHandler.instance.getMonthIndex(monthVal), dateV);
+        DateTime dobDate = new DateTime(int.Parse(yearVal), DateHandler.instance.getMonthIndex(monthVal), dateV);
         // Like the profile check, this compares calendar years only. A year difference of exactly
         // 18 is still accepted.
         if (DateTime.Today.Year - dobDate.Year > 18)
@@ -2132,7 +2125,7 @@ public class ProfileUIManager : MonoBehaviour
             t1.duration = 0.4f;
             t1.Play();
             // Waits for the 0.4-second fade-out before showing the report options again.
-            Invoke ("OpenOptionReports",0.4f);
+            Invoke ("OpenOptionReports",t1.duration);
         }
     }
 
@@ -2299,7 +2292,7 @@ public class ProfileUIManager : MonoBehaviour
         Vector3 temp = UserImage.transform.localScale;
         // Sets the x scale from the y scale and the source aspect ratio, cut down to a whole
         // number. For example, y = 200 with a 600x800 source gives x = (int)(200 * 0.75) = 150.
-        temp.x = (int)(temp.y * ((float)tex.width / (float)tex.height));
+        temp.x = (int)(temp.y * ((float)tex.width / tex.height));
         UserImage.transform.localScale = temp;
         // The full source texture is saved here, not the square crop. The file is named after the
         // first name, so two profiles with the same first name write to the same file.
