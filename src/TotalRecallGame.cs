@@ -164,7 +164,7 @@ public class TotalRecallGame : MonoBehaviour
 			// Analytics failures are swallowed so they cannot stop the game from starting.
 			UIController.instance.GoogleTracking.LogEvent("Game", "Start Playing", "Total Recall", (long)currentLevel);
 		}
-		catch(Exception e)
+		catch(Exception)
 		{
 		}
 
@@ -1133,7 +1133,7 @@ public class TotalRecallGame : MonoBehaviour
 							{
 								UIController.instance.GoogleTracking.LogEvent("Game", "End Playing", "Total Recall", 1);
 							}
-							catch(Exception e)
+							catch(Exception)
 							{
 							}
 						}
@@ -1173,7 +1173,7 @@ public class TotalRecallGame : MonoBehaviour
 							{
 								UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
 							}
-							catch(Exception e)
+							catch(Exception)
 							{
 							}
 						}
@@ -1198,7 +1198,7 @@ public class TotalRecallGame : MonoBehaviour
 						{
 							UIController.instance.GoogleTracking.LogEvent("Game", "End Playing", "Total Recall", 1);
 						}
-						catch(Exception e)
+						catch(Exception)
 						{
 						}
 					}
@@ -1236,7 +1236,7 @@ public class TotalRecallGame : MonoBehaviour
 						{
 							UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
 						}
-						catch(Exception e)
+						catch(Exception)
 						{
 						}
 					}
