@@ -396,7 +396,7 @@ public class ShappyGame : MonoBehaviour
         // behind the connection prompt, and until the reply arrives UniqueID stays empty.
         if (ServiceCall.instance.checkConnection())
         {
-            ServiceCall.CreateStepData(4, (string result) =>
+            ServiceCall.CreateStepData(currentGameID, (string result) =>
             {
                 Debug.Log(result);
                 UniqueID = result.Replace("\"", string.Empty);
@@ -407,7 +407,7 @@ public class ShappyGame : MonoBehaviour
         {
             System.Action callback = () =>
             {
-                ServiceCall.CreateStepData(4, (string result) =>
+                ServiceCall.CreateStepData(currentGameID, (string result) =>
                 {
                     Debug.Log(result);
                     UniqueID = result.Replace("\"", string.Empty);
@@ -1206,7 +1206,7 @@ public class ShappyGame : MonoBehaviour
         {
             // Level 4 unlocks itself again rather than a level 5, because Level.END is not a
             // playable level.
-            LevelManager.instance.UnlockLevel(currentGameID, (int)currentLevel != 4 ? (int)currentLevel + 1 : (int)currentLevel);
+            LevelManager.instance.UnlockLevel(currentGameID, currentLevel != Level.FOUR ? (int)currentLevel + 1 : (int)currentLevel);
         }
 
 
@@ -1287,7 +1287,7 @@ public class ShappyGame : MonoBehaviour
 
             PopupManager.inst.ShowPopupWithSingleOption("Well tried! But you need to score atleast " + MinimumScoreToClear.ToString() + " to clear this level", () =>
             {
-                LevelEndManager.instance.UpdateLevelEnd(4, (int)currentLevel, cscore, icorrect, mScore, HasClearedTheLevel, IsGreen, () =>
+                LevelEndManager.instance.UpdateLevelEnd(currentGameID, (int)currentLevel, cscore, icorrect, mScore, HasClearedTheLevel, IsGreen, () =>
                 {
                     stepTimeCorrect_level.Clear();
                     stepTimeInCorrect_level.Clear();
@@ -1298,7 +1298,7 @@ public class ShappyGame : MonoBehaviour
         }
         else
         {
-            LevelEndManager.instance.UpdateLevelEnd(4, (int)currentLevel, stepTimeCorrect_level.Count, stepTimeInCorrect_level.Count, mScore, HasClearedTheLevel, IsGreen, () =>
+            LevelEndManager.instance.UpdateLevelEnd(currentGameID, (int)currentLevel, stepTimeCorrect_level.Count, stepTimeInCorrect_level.Count, mScore, HasClearedTheLevel, IsGreen, () =>
             {
                 UpdateLevel();
             });

@@ -142,12 +142,12 @@ public class SpotMeGame : MonoBehaviour
 
         currentGameID = 1;
         IsGameFinished = false;
-        GameController.instance.currentGameID = 1;
+        GameController.instance.currentGameID = currentGameID;
         // When offline, the step id is requested only after the user confirms a connection. Until
         // then UniqueID stays empty.
         if (ServiceCall.instance.checkConnection())
         {
-            ServiceCall.CreateStepData(1, (result) =>
+            ServiceCall.CreateStepData(currentGameID, (result) =>
             {
                 Debug.Log(result);
                 UniqueID = result.Replace("\"", string.Empty);
@@ -158,7 +158,7 @@ public class SpotMeGame : MonoBehaviour
         {
             Action mcallBack = () =>
             {
-                ServiceCall.CreateStepData(1, (result) =>
+                ServiceCall.CreateStepData(currentGameID, (result) =>
                 {
                     Debug.Log(result);
                     UniqueID = result.Replace("\"", string.Empty);
@@ -989,7 +989,7 @@ public class SpotMeGame : MonoBehaviour
             int icorrect = stepTimeInCorrect_level.Count;
             PopupManager.inst.ShowPopupWithSingleOption("Well tried! But you need to score atleast " + MinimumScoreToClear + " to clear this level", () =>
             {
-                LevelEndManager.instance.UpdateLevelEnd(1, (int)currentLevel, cscore, icorrect, mScore, HasClearedTheLevel, IsGreen, () =>
+                LevelEndManager.instance.UpdateLevelEnd(currentGameID, (int)currentLevel, cscore, icorrect, mScore, HasClearedTheLevel, IsGreen, () =>
                 {
                     Debug.LogError("x2");
                     stepTimeCorrect_level.Clear();
@@ -1092,7 +1092,7 @@ public class SpotMeGame : MonoBehaviour
         else
         {
             IsGameStarted = false;
-            LevelEndManager.instance.UpdateLevelEnd(1, (int)currentLevel, stepTimeCorrect_level.Count, stepTimeInCorrect_level.Count,
+            LevelEndManager.instance.UpdateLevelEnd(currentGameID, (int)currentLevel, stepTimeCorrect_level.Count, stepTimeInCorrect_level.Count,
                                                     mScore, HasClearedTheLevel, IsGreen, () =>
                                                     {
                                                         Debug.LogError("x2");

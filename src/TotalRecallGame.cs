@@ -113,11 +113,11 @@ public class TotalRecallGame : MonoBehaviour
 		}
 
 		currentGameID = 3;
-		GameController.instance.currentGameID = 3;
+		GameController.instance.currentGameID = currentGameID;
 
 		if (ServiceCall.instance.checkConnection())
 		{
-			ServiceCall.CreateStepData(3, (result) =>
+			ServiceCall.CreateStepData(currentGameID, (result) =>
 				{
 					Debug.Log(result);
 					// The returned id arrives wrapped in quotes; they are removed before it is
@@ -131,7 +131,7 @@ public class TotalRecallGame : MonoBehaviour
 		{
 			System.Action Callback = () => 
 			{
-				ServiceCall.CreateStepData(3, (result) =>
+				ServiceCall.CreateStepData(currentGameID, (result) =>
 					{
 					Debug.Log(result);
 						UniqueID = result.Replace("\"", string.Empty);

@@ -75,12 +75,12 @@ public class WhichWayGame : MonoBehaviour
         Initialize();
 
         currentGameID = 2;
-        GameController.instance.currentGameID = 2;
+        GameController.instance.currentGameID = currentGameID;
         // The step record is created at once when online; otherwise the player is asked to
         // reconnect and the same call runs after a later check succeeds.
         if (ServiceCall.instance.checkConnection())
         {
-            ServiceCall.CreateStepData(2,
+            ServiceCall.CreateStepData(currentGameID,
                 (result) =>
                 {
                     Debug.Log(result);
@@ -95,7 +95,7 @@ public class WhichWayGame : MonoBehaviour
         {
             Action a = () =>
             {
-                ServiceCall.CreateStepData(2,
+                ServiceCall.CreateStepData(currentGameID,
                     (result) =>
                     {
                         Debug.Log(result);
