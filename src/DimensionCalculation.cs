@@ -147,7 +147,7 @@ public class DimensionCalculation
             }
             else
             {
-                result = (((((decimal)Score / (decimal)LevelTopScore)) * (dims[i].LevelPercentages[LevelID-1] == 0 ? 0 : 1)) * 100);
+                result = (((((decimal)Score / LevelTopScore)) * (dims[i].LevelPercentages[LevelID-1] == 0 ? 0 : 1)) * 100);
             }
             returnDims.Add(dims[i].CurrentDimension.ToString(), result);
         }
@@ -175,7 +175,7 @@ public class DimensionCalculation
             {
                 for(int j=0; j<4;j++){
                     // A LevelTopScore of 0 in any level throws DivideByZeroException.
-                    result += ((decimal)Score[j] / (decimal)LevelTopScore[j])*dims[i].LevelPercentages[j];
+                    result += ((decimal)Score[j] / LevelTopScore[j])*dims[i].LevelPercentages[j];
                     totalLevelPercentages+=dims[i].LevelPercentages[j];
                 }
                 // Dividing by the weight sum keeps the result on a 0 to 100 scale when every Score
@@ -185,7 +185,7 @@ public class DimensionCalculation
             else
             {
                 for(int j=0; j<4;j++){
-                    result += ((decimal)Score[j] / (decimal)LevelTopScore[j])*dims[i].LevelPercentages[j];
+                    result += ((decimal)Score[j] / LevelTopScore[j])*dims[i].LevelPercentages[j];
                     totalLevelPercentages+=dims[i].LevelPercentages[j];
                 }
                 result = totalLevelPercentages == 0 ? 0 : (result / totalLevelPercentages)*100;

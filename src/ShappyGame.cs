@@ -1676,7 +1676,7 @@ public class ShappyGame : MonoBehaviour
 
             try
             {
-                UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Shappy", (long)((int)currentLevel - 1));
+                UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Shappy", (int)currentLevel - 1);
             }
             catch (Exception)
             { }

@@ -1171,7 +1171,7 @@ public class TotalRecallGame : MonoBehaviour
 
 							try
 							{
-								UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
+								UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (int)currentLevel - 1);
 							}
 							catch(Exception)
 							{
@@ -1234,7 +1234,7 @@ public class TotalRecallGame : MonoBehaviour
 
 						try
 						{
-							UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
+							UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (int)currentLevel - 1);
 						}
 						catch(Exception)
 						{

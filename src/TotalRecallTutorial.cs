@@ -83,7 +83,7 @@ public class TotalRecallTutorial : MonoBehaviour
         {
             // Random.Range with ints excludes the upper bound, so 'Z' + 1 makes 'Z' reachable;
             // letters here may repeat.
-            tmpBox.ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + (int)1)).ToString();
+            tmpBox.ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + 1)).ToString();
             TweenScale scale = tmpBox.ReferenceLabel.GetComponent<TweenScale>();
             scale.from = Vector3.zero;
             scale.to = Vector3.one;
@@ -112,7 +112,7 @@ public class TotalRecallTutorial : MonoBehaviour
 		
         foreach (Box tmpBox in InputBoxes)
         {
-            tmpBox.ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + (int)1)).ToString();
+            tmpBox.ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + 1)).ToString();
             TweenScale scale = tmpBox.ReferenceLabel.GetComponent<TweenScale>();
             scale.from = Vector3.zero;
             scale.to = Vector3.one;
@@ -475,7 +475,7 @@ public class TotalRecallTutorial : MonoBehaviour
         // Needs at least three boxes, else the index is out of range.
         if(InputBoxes[0].ReferenceLabel.text == InputBoxes[1].ReferenceLabel.text && InputBoxes[1].ReferenceLabel.text == InputBoxes[2].ReferenceLabel.text)
         {
-            InputBoxes[0].ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + (int)1)).ToString();
+            InputBoxes[0].ReferenceLabel.text = ((char)UnityEngine.Random.Range((int)'A', (int)'Z' + 1)).ToString();
         }
         // Scored rounds give only two seconds to memorize, against five in the practice round.
         Invoke("HideText", 2f);

@@ -140,7 +140,7 @@ public class WhichWayGame : MonoBehaviour
         try
         {
             // Tracking errors are swallowed so analytics can never stop the game from starting.
-            UIController.instance.GoogleTracking.LogEvent("Game", "Start Playing", "Which Way",  (long)(int)currentLevel);
+            UIController.instance.GoogleTracking.LogEvent("Game", "Start Playing", "Which Way",  (long)currentLevel);
         }
         catch (Exception) { }
     }
