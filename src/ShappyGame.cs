@@ -1696,21 +1696,21 @@ public class ShappyGame : MonoBehaviour
 
     void PerformGameOver()
     {
-        float CorrectScore = 0;
-        float AverageCorrectScore = 0f;
+        float totalTime = 0;
+        float averageTime = 0f;
         for (int i = 0; i < stepTimeCorrect.Count; i++)
         {
-            CorrectScore += stepTimeCorrect[i];
+            totalTime += stepTimeCorrect[i];
         }
         // With no correct steps this divides by zero; float division then gives NaN rather than
-        // throwing. CorrectScore then goes on to also add the incorrect times, so it ends as the
+        // throwing. totalTime then goes on to also add the incorrect times, so it ends as the
         // total time of all steps.
-        AverageCorrectScore = CorrectScore / stepTimeCorrect.Count;
+        averageTime = totalTime / stepTimeCorrect.Count;
         for (int i = 0; i < stepTimeInCorrect.Count; i++)
         {
-            CorrectScore += stepTimeInCorrect[i];
+            totalTime += stepTimeInCorrect[i];
         }
-        GameController.instance.ShowGameOverShappy(CorrectScore, currentScore, stepTimeInCorrect.Count, AverageCorrectScore);
+        GameController.instance.ShowGameOverShappy(totalTime, currentScore, stepTimeInCorrect.Count, averageTime);
         UniqueID = string.Empty;
     }
 
@@ -1819,17 +1819,17 @@ public class ShappyGame : MonoBehaviour
             {
                 // Remaining whole seconds. For example, GameSessionTime 60 and counterTimer 12.4
                 // give 60 - 12 = 48, shown as "00:48". At 55.3 it gives 5, shown as "00:05".
-                int tempTImer = (int)GameSessionTime - (int)counterTimer;
-                if (tempTImer > 9)
+                int timeLeft = (int)GameSessionTime - (int)counterTimer;
+                if (timeLeft > 9)
                 {
-                    TimerLabel.text = "00:" + tempTImer.ToString();
+                    TimerLabel.text = "00:" + timeLeft.ToString();
                 }
                 else
                 {
-                    TimerLabel.text = "00:0" + tempTImer.ToString();
+                    TimerLabel.text = "00:0" + timeLeft.ToString();
                 }
                 // Catches a full 60 seconds remaining, which would otherwise print as "00:60".
-                if (tempTImer > 59f)
+                if (timeLeft > 59f)
                 {
                     TimerLabel.text = "01:00";
                 }
