@@ -93,7 +93,7 @@ public class WhichWayGame : MonoBehaviour
         }
         else
         {
-            Action a = () =>
+            Action callback = () =>
             {
                 ServiceCall.CreateStepData(currentGameID,
                     (result) =>
@@ -104,7 +104,7 @@ public class WhichWayGame : MonoBehaviour
                     }
                 );
             };
-            CheckExplicitCall(a);
+            CheckExplicitCall(callback);
         }
 
 
@@ -229,17 +229,17 @@ public class WhichWayGame : MonoBehaviour
             if (counterTimer > (int)counterTimer)
             {
                 // Whole seconds left. Below ten a leading zero is added, so 7 shows as "00:07".
-                int a = (int)GameSessionTime - (int)counterTimer;
-                if (a > 9)
+                int timeLeft = (int)GameSessionTime - (int)counterTimer;
+                if (timeLeft > 9)
                 {
-                    TimerLabel.text = "00:" + a.ToString();
+                    TimerLabel.text = "00:" + timeLeft.ToString();
                 }
                 else
                 {
-                    TimerLabel.text = "00:0" + a.ToString();
+                    TimerLabel.text = "00:0" + timeLeft.ToString();
                 }
                 // Only a 60-second session reaches this; it shows "01:00" instead of "00:60".
-                if (a >= 60)
+                if (timeLeft >= 60)
                 {
                     TimerLabel.text = "01:00";
                 }
@@ -810,16 +810,16 @@ public class WhichWayGame : MonoBehaviour
         UIController.IsPlayingGame = false;
         int mScore = 0;
         bool IsGreen = false;
-        int r0 = 0;
-            r0 = ServiceCall.GetCorrectStepDataScore();
+        int correctClicks = 0;
+            correctClicks = ServiceCall.GetCorrectStepDataScore();
 
-        Debug.LogError("Correct clicks: " + r0);
+        Debug.LogError("Correct clicks: " + correctClicks);
         // Row 1 of GameAverage holds the per-level averages for this game, indexed by level minus
         // one. Above the average, each extra correct answer counts double: average 12 and 15
         // correct gives 12 + 3*2 = 18.
-        if (r0 > GameController.GameAverage[1][(int)currentLevel - 1])
+        if (correctClicks > GameController.GameAverage[1][(int)currentLevel - 1])
         {
-            int scoreDiff = r0 - GameController.GameAverage[1][(int)currentLevel - 1];
+            int scoreDiff = correctClicks - GameController.GameAverage[1][(int)currentLevel - 1];
             mScore = GameController.GameAverage[1][(int)currentLevel - 1] + (scoreDiff * 2);
             IsGreen = true;
         }
@@ -827,7 +827,7 @@ public class WhichWayGame : MonoBehaviour
         {
 
             // At or below the average the score is the raw count of correct steps.
-            mScore = r0;
+            mScore = correctClicks;
         }
         if (HasClearedTheLevel)
         {
