@@ -877,11 +877,11 @@ public class TotalRecallGame : MonoBehaviour
 		TA.ResetToBeginning();
 		TA.Play();
 
-		int score = 0;
+		int levelNumber = 0;
 
 		Debug.Log(currentLevel);
 		UpdateLevel();
-		score = (int)currentLevel;
+		levelNumber = (int)currentLevel;
 		int realScore=0;
 		int correctScore=0;
 		correctScore = ServiceCall.GetCorrectStepDataScore();
@@ -902,7 +902,7 @@ public class TotalRecallGame : MonoBehaviour
 
 		if(HasClearedTheLevel)
 		{
-			ServiceCall.AddScore(currentGameID, score, realScore, UniqueID, (result) =>
+			ServiceCall.AddScore(currentGameID, levelNumber, realScore, UniqueID, (result) =>
 				{
 					Debug.Log(result);
 					stepTimeCorrect_level.Clear();
@@ -920,8 +920,8 @@ public class TotalRecallGame : MonoBehaviour
 
 			try
 			{
-				Debug.LogError(score);
-				ServiceCall.AddStepScore(currentGameID, score, UniqueID, (result1) =>
+				Debug.LogError(levelNumber);
+				ServiceCall.AddStepScore(currentGameID, levelNumber, UniqueID, (result1) =>
 					{
 						Debug.Log(result1);
 						ServiceCall.ClearStepData();
