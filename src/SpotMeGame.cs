@@ -32,7 +32,7 @@ public class SpotMeGame : MonoBehaviour
 
     public Level currentLevel;
 
-    private int targetCorreceEntriesPerImage = 0;
+    private int targetCorrectEntriesPerImage = 0;
 
     private int nextCorrectIndex = 0;
     private int currentIndex = 0;
@@ -127,7 +127,7 @@ public class SpotMeGame : MonoBehaviour
         CorrectSpriteNames = GetInitialCorrectSprites(5);
         correctAnswerCount = 0;
         targetCorrectImagesPerLevel = 5;
-        targetCorreceEntriesPerImage = 5;
+        targetCorrectEntriesPerImage = 5;
 
         SequentialList = UpdateSequentialList();
 
@@ -386,14 +386,14 @@ public class SpotMeGame : MonoBehaviour
     /// <summary>
     /// Builds a list with each correct sprite repeated, then shuffles it. The repeat counter is
     /// compared with a hard-coded 5, not itemCount. Example: with 3 sprites and
-    /// targetCorreceEntriesPerImage 5, the list has 15 entries, five of each. If the per-image
+    /// targetCorrectEntriesPerImage 5, the list has 15 entries, five of each. If the per-image
     /// count were not 5, index would drift out of step with the length.
     /// </summary>
     private List<string> UpdateSequentialList()
     {
-        var length = CorrectSpriteNames.Count * targetCorreceEntriesPerImage;
+        var length = CorrectSpriteNames.Count * targetCorrectEntriesPerImage;
         List<string> list = new List<string>();
-        int itemCount = targetCorreceEntriesPerImage;
+        int itemCount = targetCorrectEntriesPerImage;
         int currentCount = 0;
         int index = 0;
         for (int i = 0; i < length; i++)
@@ -670,7 +670,7 @@ public class SpotMeGame : MonoBehaviour
             ServiceCall.AddStepData(true, mTime);
             AudioHandler.instance.PlayAudio(AudioHandler.instance.Correct);
             correctAnswerCount++;
-            Debug.LogError(correctAnswerCount + " Target: " + ((targetCorreceEntriesPerImage * targetCorrectImagesPerLevel).ToString()));
+            Debug.LogError(correctAnswerCount + " Target: " + ((targetCorrectEntriesPerImage * targetCorrectImagesPerLevel).ToString()));
         }
         else
         {
@@ -1054,7 +1054,7 @@ public class SpotMeGame : MonoBehaviour
                         // Level TWO to FOUR use 7, 9 and 11 correct sprites. The level chosen for
                         // next play is decided by currentLevel after any increment.
                         CorrectSpriteNames = GetInitialCorrectSprites(targetCorrectImagesPerLevel);
-                        targetCorreceEntriesPerImage = 5;
+                        targetCorrectEntriesPerImage = 5;
                         SequentialList = UpdateSequentialList();
                         ShowOverlay(string.Empty, "Great Job!\nLet's move to next level");
                         UpdateIndexes();
@@ -1154,7 +1154,7 @@ public class SpotMeGame : MonoBehaviour
 
                                                         AudioHandler.instance.PlayAudio(AudioHandler.instance.LevelUp);
                                                         CorrectSpriteNames = GetInitialCorrectSprites(targetCorrectImagesPerLevel);
-                                                        targetCorreceEntriesPerImage = 5;
+                                                        targetCorrectEntriesPerImage = 5;
                                                         SequentialList = UpdateSequentialList();
                                                         ShowOverlay(string.Empty, "Great Job!\nLet's move to next level");
                                                         UpdateIndexes();
