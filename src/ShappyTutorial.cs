@@ -372,13 +372,13 @@ public class ShappyTutorial : MonoBehaviour
 	{
 		// By default the counter's input is found through the sender's parent. A sender tagged
 		// "Shape" uses its own child input instead.
-		UIInput circle_2 = sender.transform.parent.GetComponentInChildren<UIInput>();
+		UIInput toBeAffected = sender.transform.parent.GetComponentInChildren<UIInput>();
 		if(sender.tag == "Shape")
 		{
-			circle_2 = sender.GetComponentInChildren<UIInput>();
+			toBeAffected = sender.GetComponentInChildren<UIInput>();
 		}
 
-		int number = int.Parse(circle_2.GetComponent<UILabel>().text);
+		int number = int.Parse(toBeAffected.GetComponent<UILabel>().text);
 		if(sender.name == "Plus" || sender.tag == "Shape")
 		{
 			// Tapping Plus or a shape adds one and wraps from 9 back to 0, so a count stays a
@@ -391,6 +391,6 @@ public class ShappyTutorial : MonoBehaviour
 		}
 		// Minus at 0 gives -1, which is raised back to 0 here.
 		number = number < 0 ? 0 : number;
-		circle_2.value = number.ToString();
+		toBeAffected.value = number.ToString();
 	}
 }
