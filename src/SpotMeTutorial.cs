@@ -21,7 +21,7 @@ public class SpotMeTutorial : MonoBehaviour {
 	public Vector3 AnsUpPosition, AnsDownPosition;
 	public UIAtlas characters;
 
-	bool islayingSampleGame;
+	bool isPlayingSampleGame;
 
 	public Vector3 frameTarget,targetScale;
 
@@ -50,7 +50,7 @@ public class SpotMeTutorial : MonoBehaviour {
 
 		// Waits one second so the overlay fade (0.7s) finishes before the intro steps run.
 		Invoke ("InitializeTutorial", 1);
-		islayingSampleGame = false;
+		isPlayingSampleGame = false;
 
 		correctCount = 0;
 		incorrectCount = 0;
@@ -175,7 +175,7 @@ public class SpotMeTutorial : MonoBehaviour {
 		// animating.
 		canTap = false;
 
-		if (!islayingSampleGame) {
+		if (!isPlayingSampleGame) {
 
 			AudioHandler.instance.PlayAudio(AudioHandler.instance.Correct);
 			Invoke ("InvokeOverlay", 0.7f);
@@ -212,7 +212,7 @@ public class SpotMeTutorial : MonoBehaviour {
 			// plus its fade time).
 			Invoke ("ShowSampleImage", 2+OverlayAlpha.duration);
 
-			islayingSampleGame = true;
+			isPlayingSampleGame = true;
 		} else {
 			// Right is correct only when the word equals the sprite name exactly, case included.
 			if (Heading.text == FrameImage.GetComponentInChildren<UISprite>().spriteName) {
@@ -288,7 +288,7 @@ public class SpotMeTutorial : MonoBehaviour {
 		if (!canTap)
 			return;
 		
-		if (!islayingSampleGame)
+		if (!isPlayingSampleGame)
 			return;
 
 		canTap = false;
