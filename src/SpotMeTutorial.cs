@@ -84,17 +84,17 @@ public class SpotMeTutorial : MonoBehaviour {
 	}
 	void EnableUpperText(){
 
-		TweenAlpha a = UpperText.GetComponent<TweenAlpha> ();
-		a.from = 0;
-		a.to = 1;
-		a.ResetToBeginning ();
-		a.Play ();
+		TweenAlpha textAlpha = UpperText.GetComponent<TweenAlpha> ();
+		textAlpha.from = 0;
+		textAlpha.to = 1;
+		textAlpha.ResetToBeginning ();
+		textAlpha.Play ();
 
 		UpperText.GetComponentInChildren<TweenScale> ().Play ();
 
 		// Each intro step is chained by the previous tween's duration, so the text fades in before
 		// the hand starts moving.
-		Invoke ("StartHandPingPongAndFrame",a.duration);
+		Invoke ("StartHandPingPongAndFrame",textAlpha.duration);
 	}
 
 	void StartHandPingPongAndFrame(){
@@ -105,11 +105,11 @@ public class SpotMeTutorial : MonoBehaviour {
 		pos.ResetToBeginning ();
 		pos.Play ();
 
-		TweenAlpha a = FrameImage.GetComponent<TweenAlpha> ();
-		a.from = 0;
-		a.to = 1;
-		a.ResetToBeginning ();
-		a.Play ();
+		TweenAlpha frameAlpha = FrameImage.GetComponent<TweenAlpha> ();
+		frameAlpha.from = 0;
+		frameAlpha.to = 1;
+		frameAlpha.ResetToBeginning ();
+		frameAlpha.Play ();
 
 		FrameImage.GetComponentInChildren<UISprite> ().GetComponent<TweenScale> ().Play ();
 
@@ -185,26 +185,26 @@ public class SpotMeTutorial : MonoBehaviour {
 			FrameImage.GetComponentInChildren<UISprite> ().GetComponent<TweenScale> ().duration = 0.3f;
 
 
-			TweenAlpha a = designalpha;
-			a.from = 1;
-			a.to = 0;
-			a.ResetToBeginning ();
-			a.Play ();
+			TweenAlpha designTween = designalpha;
+			designTween.from = 1;
+			designTween.to = 0;
+			designTween.ResetToBeginning ();
+			designTween.Play ();
 
 
-			TweenAlpha b = Hand.GetComponent<TweenAlpha>();
-			b.from = 1;
-			b.to = 0;
-			b.ResetToBeginning ();
-			b.Play ();
+			TweenAlpha handAlpha = Hand.GetComponent<TweenAlpha>();
+			handAlpha.from = 1;
+			handAlpha.to = 0;
+			handAlpha.ResetToBeginning ();
+			handAlpha.Play ();
 
 
-			TweenAlpha c = Question.GetComponent<TweenAlpha>();
-			c.from = 1;
-			c.to = 0;
-			c.ResetToBeginning ();
-			c.onFinished.Clear ();
-			c.Play ();
+			TweenAlpha questionAlpha = Question.GetComponent<TweenAlpha>();
+			questionAlpha.from = 1;
+			questionAlpha.to = 0;
+			questionAlpha.ResetToBeginning ();
+			questionAlpha.onFinished.Clear ();
+			questionAlpha.Play ();
 
 			Invoke ("DisableOverlay", 2);
 
@@ -224,23 +224,23 @@ public class SpotMeTutorial : MonoBehaviour {
 				incorrectCount++;
 			}
 
-			TweenScale a = Heading.GetComponent<TweenScale> ();
-			a.from = targetScale;
-			a.to = Vector3.zero;
-			a.ResetToBeginning ();
-			a.Play ();
+			TweenScale headingScale = Heading.GetComponent<TweenScale> ();
+			headingScale.from = targetScale;
+			headingScale.to = Vector3.zero;
+			headingScale.ResetToBeginning ();
+			headingScale.Play ();
 
-			TweenScale b = FrameImage.GetComponent<TweenScale> ();
-			b.from = frameTarget;
-			b.to = Vector3.zero;
-			b.ResetToBeginning ();
-			b.Play ();
+			TweenScale frameScale = FrameImage.GetComponent<TweenScale> ();
+			frameScale.from = frameTarget;
+			frameScale.to = Vector3.zero;
+			frameScale.ResetToBeginning ();
+			frameScale.Play ();
 
 			// Exactly 3 ends the tutorial; ShowData is not scheduled then, so no new item appears.
 			if (correctCount == 3)
 				Invoke ("DisableTut", 1);
 			else
-				Invoke ("ShowData", b.duration);
+				Invoke ("ShowData", frameScale.duration);
 
 			// The counters are not cleared in this branch, so they are only reset by Startx or by
 			// the other button.
@@ -303,17 +303,17 @@ public class SpotMeTutorial : MonoBehaviour {
 			incorrectCount++;
 		}
 
-		TweenScale a = Heading.GetComponent<TweenScale> ();
-		a.from = targetScale;
-		a.to = Vector3.zero;
-		a.ResetToBeginning ();
-		a.Play ();
+		TweenScale headingScale = Heading.GetComponent<TweenScale> ();
+		headingScale.from = targetScale;
+		headingScale.to = Vector3.zero;
+		headingScale.ResetToBeginning ();
+		headingScale.Play ();
 
-		TweenScale b = FrameImage.GetComponent<TweenScale> ();
-		b.from = frameTarget;
-		b.to = Vector3.zero;
-		b.ResetToBeginning ();
-		b.Play ();
+		TweenScale frameScale = FrameImage.GetComponent<TweenScale> ();
+		frameScale.from = frameTarget;
+		frameScale.to = Vector3.zero;
+		frameScale.ResetToBeginning ();
+		frameScale.Play ();
 
 		if (correctCount == 3)
 			Invoke ("DisableTut", .7f);
@@ -346,11 +346,11 @@ public class SpotMeTutorial : MonoBehaviour {
 		Heading.transform.localScale = Vector3.zero;
 		FrameImage.transform.localScale = Vector3.zero;
 
-		TweenAlpha a = designalpha;
-		a.from = 0;
-		a.to = 1;
-		a.ResetToBeginning ();
-		a.Play ();
+		TweenAlpha designTween = designalpha;
+		designTween.from = 0;
+		designTween.to = 1;
+		designTween.ResetToBeginning ();
+		designTween.Play ();
 
 		Invoke ("ShowData", designalpha.duration);
 	}
@@ -364,20 +364,20 @@ public class SpotMeTutorial : MonoBehaviour {
 		// sprite, so matches come up a little more than half the time.
 		Heading.text = Random.Range (0, 2) == 1 ? FrameImage.GetComponentInChildren<UISprite> ().spriteName : characters.GetListOfSprites () [Random.Range (0, characters.GetListOfSprites ().size)];
 
-		TweenScale a = Heading.GetComponent<TweenScale> ();
-		a.from = Vector3.zero;
-		a.to = targetScale;
-		a.ResetToBeginning ();
-		a.Play ();
+		TweenScale headingScale = Heading.GetComponent<TweenScale> ();
+		headingScale.from = Vector3.zero;
+		headingScale.to = targetScale;
+		headingScale.ResetToBeginning ();
+		headingScale.Play ();
 
-		TweenScale b = FrameImage.GetComponent<TweenScale> ();
-		b.from = Vector3.zero;
-		b.to = frameTarget;
-		b.ResetToBeginning ();
-		b.Play ();
+		TweenScale frameScale = FrameImage.GetComponent<TweenScale> ();
+		frameScale.from = Vector3.zero;
+		frameScale.to = frameTarget;
+		frameScale.ResetToBeginning ();
+		frameScale.Play ();
 
 		// Taps resume only once the frame has reached full size.
-		Invoke ("EnableTap",b.duration);
+		Invoke ("EnableTap",frameScale.duration);
 	}
 
 	void EnableTap(){
