@@ -286,8 +286,7 @@ public class ShappyTutorial : MonoBehaviour
 			// the five-wrong check.
 			if(correctCount == 3)
 			{
-				string message = "Great Job!";
-				ShowOverlay(message);
+				ShowOverlay("Great Job!");
 				AudioHandler.instance.PlayAudio(AudioHandler.instance.LevelUp);
 				GameController.instance.DisableShappyTutorial();
 				// Marks that the tutorial has just finished.

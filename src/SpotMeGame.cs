@@ -385,7 +385,7 @@ public class SpotMeGame : MonoBehaviour
 
     /// <summary>
     /// Builds a list with each correct sprite repeated, then shuffles it. The repeat counter is
-    /// compared with a hard-coded 5, not itemCount. Example: with 3 sprites and
+    /// compared with a hard-coded 5, not targetCorrectEntriesPerImage. Example: with 3 sprites and
     /// targetCorrectEntriesPerImage 5, the list has 15 entries, five of each. If the per-image
     /// count were not 5, index would drift out of step with the length.
     /// </summary>
@@ -393,7 +393,6 @@ public class SpotMeGame : MonoBehaviour
     {
         var length = CorrectSpriteNames.Count * targetCorrectEntriesPerImage;
         List<string> list = new List<string>();
-        int itemCount = targetCorrectEntriesPerImage;
         int currentCount = 0;
         int index = 0;
         for (int i = 0; i < length; i++)
