@@ -912,7 +912,7 @@ public class WhichWayGame : MonoBehaviour
                      if (HasClearedTheLevel)
                      {
                          // The level moves on only when cleared; a failed level repeats.
-                         currentLevel = (Level)((int)currentLevel + 1);
+                         currentLevel = currentLevel + 1;
                      }
                      stepTimeCorrect_level.Clear();
                      stepTimeInCorrect_level.Clear();
@@ -991,7 +991,7 @@ public class WhichWayGame : MonoBehaviour
                      {
                          if (HasClearedTheLevel)
                          {
-                             currentLevel = (Level)((int)currentLevel + 1);
+                             currentLevel = currentLevel + 1;
                          }
                          if (currentLevel == Level.TWO)
                          {
