@@ -113,11 +113,11 @@ public class TotalRecallGame : MonoBehaviour
 		}
 
 		currentGameID = 3;
-		GameController.instance.currentGameID = 3;
+		GameController.instance.currentGameID = currentGameID;
 
 		if (ServiceCall.instance.checkConnection())
 		{
-			ServiceCall.CreateStepData(3, (result) =>
+			ServiceCall.CreateStepData(currentGameID, (result) =>
 				{
 					Debug.Log(result);
 					// The returned id arrives wrapped in quotes; they are removed before it is
@@ -131,7 +131,7 @@ public class TotalRecallGame : MonoBehaviour
 		{
 			System.Action Callback = () => 
 			{
-				ServiceCall.CreateStepData(3, (result) =>
+				ServiceCall.CreateStepData(currentGameID, (result) =>
 					{
 					Debug.Log(result);
 						UniqueID = result.Replace("\"", string.Empty);
@@ -164,7 +164,7 @@ public class TotalRecallGame : MonoBehaviour
 			// Analytics failures are swallowed so they cannot stop the game from starting.
 			UIController.instance.GoogleTracking.LogEvent("Game", "Start Playing", "Total Recall", (long)currentLevel);
 		}
-		catch(Exception e)
+		catch(Exception)
 		{
 		}
 
@@ -877,11 +877,11 @@ public class TotalRecallGame : MonoBehaviour
 		TA.ResetToBeginning();
 		TA.Play();
 
-		int score = 0;
+		int levelNumber = 0;
 
 		Debug.Log(currentLevel);
 		UpdateLevel();
-		score = (int)currentLevel;
+		levelNumber = (int)currentLevel;
 		int realScore=0;
 		int correctScore=0;
 		correctScore = ServiceCall.GetCorrectStepDataScore();
@@ -902,7 +902,7 @@ public class TotalRecallGame : MonoBehaviour
 
 		if(HasClearedTheLevel)
 		{
-			ServiceCall.AddScore(currentGameID, score, realScore, UniqueID, (result) =>
+			ServiceCall.AddScore(currentGameID, levelNumber, realScore, UniqueID, (result) =>
 				{
 					Debug.Log(result);
 					stepTimeCorrect_level.Clear();
@@ -920,8 +920,8 @@ public class TotalRecallGame : MonoBehaviour
 
 			try
 			{
-				Debug.LogError(score);
-				ServiceCall.AddStepScore(currentGameID, score, UniqueID, (result1) =>
+				Debug.LogError(levelNumber);
+				ServiceCall.AddStepScore(currentGameID, levelNumber, UniqueID, (result1) =>
 					{
 						Debug.Log(result1);
 						ServiceCall.ClearStepData();
@@ -1133,7 +1133,7 @@ public class TotalRecallGame : MonoBehaviour
 							{
 								UIController.instance.GoogleTracking.LogEvent("Game", "End Playing", "Total Recall", 1);
 							}
-							catch(Exception e)
+							catch(Exception)
 							{
 							}
 						}
@@ -1171,9 +1171,9 @@ public class TotalRecallGame : MonoBehaviour
 
 							try
 							{
-								UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
+								UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (int)currentLevel - 1);
 							}
-							catch(Exception e)
+							catch(Exception)
 							{
 							}
 						}
@@ -1198,7 +1198,7 @@ public class TotalRecallGame : MonoBehaviour
 						{
 							UIController.instance.GoogleTracking.LogEvent("Game", "End Playing", "Total Recall", 1);
 						}
-						catch(Exception e)
+						catch(Exception)
 						{
 						}
 					}
@@ -1234,9 +1234,9 @@ public class TotalRecallGame : MonoBehaviour
 
 						try
 						{
-							UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (long)((int)currentLevel - 1));
+							UIController.instance.GoogleTracking.LogEvent("Game", "End Level", "Total Recall", (int)currentLevel - 1);
 						}
-						catch(Exception e)
+						catch(Exception)
 						{
 						}
 					}
